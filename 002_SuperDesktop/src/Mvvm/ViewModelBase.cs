@@ -1,0 +1,39 @@
+using SuperDesktop.Mvvm;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SuperDesktop.Mvvm
+{
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// A static constructor runs once, so IsDesignMode is fixed for the life of the process.
+        /// </summary>
+        static ViewModelBase()
+        {
+            //独立模式 首次执行静态构造函数IsDesignMode为false
+            //设计模式 首次执行静态构造函数IsDesignMode为true;DataContext="{Binding Source={x:Static Application.Current}}"可以显示到设计器上
+            IsDesignMode = DesignerProperties.GetIsInDesignMode(new DependencyObject());
+        }
+
+        public static bool IsDesignMode { get; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public virtual void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Always assigns and raises, even when the value is unchanged, so every set produces a
+        /// notification.
+        /// </summary>
+        protected void Set<T>(string propertyName, ref T field, T value)
+        {
+            field = value;
+            RaisePropertyChanged(propertyName);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace SuperDesktop.Views
+{
+    public partial class NewMicrosoftVipView : Window
+    {
+        /// <summary>
+        /// This code-behind only loads the XAML and adds no logic of its own.
+        /// </summary>
+        public NewMicrosoftVipView()
+        {
+            InitializeComponent();
+        }
+    }
+}
