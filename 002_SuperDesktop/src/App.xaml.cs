@@ -32,14 +32,14 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Microsoft.Extensions.Configuration;
-using Torlavex.Models;
-using Torlavex.Models.App;
+using Netpower.Models;
+using Netpower.Models.App;
 using GlobalHotKey;
 using Forms = System.Windows.Forms;
 using Application = System.Windows.Application;
 using Language = Languages.Models.LanguageInfo;
 using Newtonsoft.Json;
-using Torlavex.Common;
+using Netpower.Common;
 using Common;
 using HandyControl.Tools.Extension;
 using SuperDesktop.Helpers;
@@ -47,7 +47,7 @@ using SuperDesktop.Models;
 using SuperDesktop.ViewModels;
 using SuperDesktop.Views;
 using SuperDesktop.VipViews;
-using Torlavex.AppBase;
+using Netpower.AppBase;
 using System.ComponentModel;
 using SuperDesktop.LibVlcRelated;
 using SuperDesktop.Services;
@@ -408,7 +408,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Application startup failed: {ex}", "Startup");
+                NetpowerDev.Logger.Debug($"Application startup failed: {ex}", "Startup");
                 Shutdown();
             }
             finally
@@ -432,7 +432,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Initialize configuration failed: {ex}", "Configuration");
+                NetpowerDev.Logger.Debug($"Initialize configuration failed: {ex}", "Configuration");
                 return false;
             }
         }
@@ -457,7 +457,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Run command after startup failed: {ex}", "Startup");
+                NetpowerDev.Logger.Debug($"Run command after startup failed: {ex}", "Startup");
             }
         }
         /// <summary>
@@ -484,7 +484,7 @@ namespace SuperDesktop
             }
             catch (Exception e)
             {
-                TorlavexDev.Logger.Error("加载语言列表失败：" + e.Message);
+                NetpowerDev.Logger.Error("加载语言列表失败：" + e.Message);
                 languages = new List<Language>();
             }
             Config.Languages = languages ?? new List<Language>();
@@ -501,7 +501,7 @@ namespace SuperDesktop
             }
             Config.Language = selectedLanguage ?? new Language { ShortCode = "en-US" };
             // IsAbroad is true only on the Formal platform with a non-Chinese UI.
-            IsAbroad = Config.DataServicesPlatform == Torlavex.Models.App.PublishPlatform.Formal && !IsChineseUi;
+            IsAbroad = Config.DataServicesPlatform == Netpower.Models.App.PublishPlatform.Formal && !IsChineseUi;
 
             // The wallpaper service gets a shortened code from LanguageSplit, while the resource
             // lookup keeps the full culture name.
@@ -515,7 +515,7 @@ namespace SuperDesktop
         /// </summary>
         public string LanguageSplit(string lang)
         {
-            if (lang == "en-US" && Config.DataServicesPlatform == Torlavex.Models.App.PublishPlatform.Formal)
+            if (lang == "en-US" && Config.DataServicesPlatform == Netpower.Models.App.PublishPlatform.Formal)
             {
                 return lang;
             }
@@ -782,7 +782,7 @@ namespace SuperDesktop
 
             // Mirrors InitHotKey, which only runs off the Formal platform; the handle exists only
             // if a window source was attached.
-            if (AppManager.Current.AppInfo?.Platform != Torlavex.Models.App.PublishPlatform.Formal)
+            if (AppManager.Current.AppInfo?.Platform != Netpower.Models.App.PublishPlatform.Formal)
             {
                 if (_source?.Handle is { } handle)
                 {
@@ -808,7 +808,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug(ex.Message);
+                NetpowerDev.Logger.Debug(ex.Message);
             }
 
 
@@ -821,7 +821,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug(ex.Message);
+                NetpowerDev.Logger.Debug(ex.Message);
             }
 
 
@@ -856,7 +856,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Sync widget config backup failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Sync widget config backup failed: {ex.Message}");
             }
         }
 
@@ -1425,7 +1425,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Refresh wallpaper after display settings changed failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Refresh wallpaper after display settings changed failed: {ex.Message}");
                 GeneralHelper.ReportException(ex);
             }
             finally
@@ -1469,7 +1469,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Get arrange target screen failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Get arrange target screen failed: {ex.Message}");
             }
 
             return Forms.Screen.PrimaryScreen?.WorkingArea ?? SystemInformation.WorkingArea;
@@ -1584,7 +1584,7 @@ namespace SuperDesktop
                 moved++;
             }
 
-            if (moved > 0) TorlavexDev.Logger.Debug(
+            if (moved > 0) NetpowerDev.Logger.Debug(
                 $"Recovered desktop layout: views={moved}, screens={physicalScreens.Length}",
                 "DesktopLayout");
         }
@@ -1681,7 +1681,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Remap desktop layout for display change failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Remap desktop layout for display change failed: {ex.Message}");
             }
             finally
             {
@@ -1867,7 +1867,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Refresh desktop coordinate layout failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Refresh desktop coordinate layout failed: {ex.Message}");
             }
         }
 
@@ -1912,7 +1912,7 @@ namespace SuperDesktop
                             }
                             else
                             {
-                                if (AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.Formal)
+                                if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.Formal)
                                 {
                                     if (AppManager.Current.Account.User.IsVip)
                                     {
@@ -2228,7 +2228,7 @@ namespace SuperDesktop
                         var layerReady = wallpaperView.RefreshScreen(screen, true);
                         if (!layerReady)
                         {
-                            TorlavexDev.Logger.Debug("Wallpaper desktop layer initialization failed.", "Wallpaper");
+                            NetpowerDev.Logger.Debug("Wallpaper desktop layer initialization failed.", "Wallpaper");
                             allScreensApplied = false;
                             continue;
                         }
@@ -2237,7 +2237,7 @@ namespace SuperDesktop
                         {
                             if (!wallpaperView.ShowWallpaper())
                             {
-                                TorlavexDev.Logger.Debug("Wallpaper window failed to apply media.", "Wallpaper");
+                                NetpowerDev.Logger.Debug("Wallpaper window failed to apply media.", "Wallpaper");
                                 allScreensApplied = false;
                             }
                         }
@@ -2323,7 +2323,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Exit after desktop rename failed: {ex}", "DesktopArrange");
+                NetpowerDev.Logger.Debug($"Exit after desktop rename failed: {ex}", "DesktopArrange");
             }
         }
         /// <summary>
@@ -2385,7 +2385,7 @@ namespace SuperDesktop
                 dynamicWallpaperSystemStateMonitor.StateChanged += DynamicWallpaperSystemStateMonitor_StateChanged;
             }
             dynamicWallpaperSystemStateMonitor.Start();
-            TorlavexDev.Logger.Debug(
+            NetpowerDev.Logger.Debug(
                 $"Apply auto-pause setting: fullScreen={Config.AutoPauseWhenFullScreen}, maximized={Config.AutoPauseWhenMaximized}, manualPause={Config.ManualPauseDynamicWallpaper}, views={_vlcWallPaperViews.Count}, system={dynamicWallpaperSystemStateMonitor.Describe()}",
                 "DynamicWallpaper");
 
@@ -2423,7 +2423,7 @@ namespace SuperDesktop
 
         private void DynamicWallpaperSystemStateMonitor_StateChanged(object sender, EventArgs e)
         {
-            TorlavexDev.Logger.Debug(
+            NetpowerDev.Logger.Debug(
                 $"Dynamic wallpaper system state changed: {dynamicWallpaperSystemStateMonitor?.Describe()}",
                 "DynamicWallpaper");
             UpdateDynamicWallpaperAutoPause();
@@ -2486,14 +2486,14 @@ namespace SuperDesktop
 
                     view.PauseAutomatically();
                     dynamicWallpaperAutoPausedViews.Add(view);
-                    TorlavexDev.Logger.Debug(
+                    NetpowerDev.Logger.Debug(
                         $"Dynamic wallpaper paused automatically: screen={screenName}, systemPause={systemShouldPause}.",
                         "DynamicWallpaper");
                 }
                 else if (dynamicWallpaperAutoPausedViews.Remove(view))
                 {
                     view.Play();
-                    TorlavexDev.Logger.Debug($"Dynamic wallpaper resumed automatically: screen={screenName}.",
+                    NetpowerDev.Logger.Debug($"Dynamic wallpaper resumed automatically: screen={screenName}.",
                         "DynamicWallpaper");
                 }
             }
@@ -2507,7 +2507,7 @@ namespace SuperDesktop
         {
             if (string.Equals(decision, lastDynamicWallpaperAutoPauseDecision, StringComparison.Ordinal)) return;
             lastDynamicWallpaperAutoPauseDecision = decision;
-            TorlavexDev.Logger.Debug($"Auto-pause decision: {decision}", "DynamicWallpaper");
+            NetpowerDev.Logger.Debug($"Auto-pause decision: {decision}", "DynamicWallpaper");
         }
 
         /// <summary>
@@ -2937,7 +2937,7 @@ namespace SuperDesktop
                 }
                 catch (Exception ex)
                 {
-                    TorlavexDev.Logger.Debug(ex.Message);
+                    NetpowerDev.Logger.Debug(ex.Message);
                 }
             }
 
@@ -3019,7 +3019,7 @@ namespace SuperDesktop
                     }
                     catch (Exception ex)
                     {
-                        TorlavexDev.Logger.Debug(ex.Message);
+                        NetpowerDev.Logger.Debug(ex.Message);
                     }
                 }
 
@@ -3081,7 +3081,7 @@ namespace SuperDesktop
         /// </summary>
         private void HandleLiveDesktopViewException(Exception ex, bool showError, bool disableAutoStart = true)
         {
-            TorlavexDev.Logger.Debug($"Wallpaper application failed: {ex}", "Wallpaper");
+            NetpowerDev.Logger.Debug($"Wallpaper application failed: {ex}", "Wallpaper");
             if (disableAutoStart)
             {
                 Config.AutoSetWallpaperOnStart = false;
@@ -3345,7 +3345,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug(ex.Message);
+                NetpowerDev.Logger.Debug(ex.Message);
             }
 
             var loadedConfig = configWriter.Load(ConfigInfo.DeserializeConfiguration, out var isNewConfiguration);
@@ -3422,7 +3422,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Read startup setting failed: {ex}", "Configuration");
+                NetpowerDev.Logger.Debug($"Read startup setting failed: {ex}", "Configuration");
             }
 
             // Set only after every step above succeeded; an exception leaves it false and
@@ -3454,7 +3454,7 @@ namespace SuperDesktop
             Config.SearchVisible = false;
             if (!hasUsableBackup)
             {
-                TorlavexDev.Logger.Debug("Component configuration and backup unavailable; main configuration retained.",
+                NetpowerDev.Logger.Debug("Component configuration and backup unavailable; main configuration retained.",
                     "Configuration");
                 return;
             }
@@ -3687,7 +3687,7 @@ namespace SuperDesktop
             catch (Exception ex)
             {
                 // 处理任何可能发生的异常
-                TorlavexDev.Logger.Debug("Exception: " + ex.Message);
+                NetpowerDev.Logger.Debug("Exception: " + ex.Message);
             }
         }
 
@@ -3781,7 +3781,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Save desktop configuration failed: {ex}", "DesktopArrange");
+                NetpowerDev.Logger.Debug($"Save desktop configuration failed: {ex}", "DesktopArrange");
             }
         }
 
@@ -3833,7 +3833,7 @@ namespace SuperDesktop
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Normalize arrange layout failed: {ex.Message}");
+                NetpowerDev.Logger.Debug($"Normalize arrange layout failed: {ex.Message}");
             }
         }
 
@@ -4195,23 +4195,23 @@ namespace SuperDesktop
             //UI线程未捕获异常处理事件（UI主线程）
             Current.DispatcherUnhandledException += (_, e) =>
             {
-                TorlavexDev.Logger.Debug("捕获UI线程内未处理异常");
+                NetpowerDev.Logger.Debug("捕获UI线程内未处理异常");
                 GeneralHelper.ReportException(WrapException(e.Exception, "DispatcherUnhandledException"));
                 e.Handled = true;
             };
             //Task线程内未捕获异常处理事件
             TaskScheduler.UnobservedTaskException += (_, e) =>
             {
-                TorlavexDev.Logger.Debug("捕获Task线程内未处理异常");
+                NetpowerDev.Logger.Debug("捕获Task线程内未处理异常");
                 GeneralHelper.ReportException(WrapException(e.Exception, "UnobservedTaskException"));
                 e.SetObserved();
             };
             //非UI线程未捕获异常处理事件(例如自己创建的一个子线程)
             AppDomain.CurrentDomain.UnhandledException += (s, e) =>
             {
-                TorlavexDev.Logger.Debug("捕获非UI线程未处理异常");
+                NetpowerDev.Logger.Debug("捕获非UI线程未处理异常");
                 if (e.IsTerminating)
-                    TorlavexDev.Logger.Debug("程序发生致命错误，将终止");
+                    NetpowerDev.Logger.Debug("程序发生致命错误，将终止");
                 var exceptionObject = e.ExceptionObject as Exception ?? new Exception(e.ExceptionObject?.ToString());
                 GeneralHelper.ReportException(WrapException(exceptionObject, "AppDomainUnhandledException", e.IsTerminating));
 

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 
 namespace SuperDesktop.Converters;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using SuperDesktop.Helpers;
 
 namespace SuperDesktop.Converters;

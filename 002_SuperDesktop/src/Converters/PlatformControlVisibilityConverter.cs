@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using SuperDesktop.Helpers;
 
 namespace SuperDesktop.Converters;

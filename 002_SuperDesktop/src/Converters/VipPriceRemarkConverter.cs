@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using SuperDesktop.Helpers;
 
 namespace SuperDesktop.Converters;

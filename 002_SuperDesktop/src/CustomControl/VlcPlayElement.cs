@@ -77,7 +77,7 @@ namespace SuperDesktop.CustomControl
                     }
                     catch (Exception ex)
                     {
-                        Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC layout failed: {ex.Message}", "DynamicWallpaper");
+                        Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC layout failed: {ex.Message}", "DynamicWallpaper");
                     }
                 });
             }
@@ -117,11 +117,11 @@ namespace SuperDesktop.CustomControl
                 // player keeps its own.
                 using var media = new Media(_libVlc, new Uri(path));
                 if (!MediaPlayer.Play(media))
-                    Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC play returned false: {path}", "DynamicWallpaper");
+                    Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC play returned false: {path}", "DynamicWallpaper");
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC play failed: {ex.Message}", "DynamicWallpaper");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC play failed: {ex.Message}", "DynamicWallpaper");
             }
         }
 
@@ -133,7 +133,7 @@ namespace SuperDesktop.CustomControl
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC pause failed: {ex.Message}", "DynamicWallpaper");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC pause failed: {ex.Message}", "DynamicWallpaper");
             }
         }
 
@@ -151,7 +151,7 @@ namespace SuperDesktop.CustomControl
                 }
                 catch (Exception ex)
                 {
-                    Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC stop failed: {ex.Message}", "DynamicWallpaper");
+                    Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC stop failed: {ex.Message}", "DynamicWallpaper");
                 }
                 try
                 {
@@ -159,7 +159,7 @@ namespace SuperDesktop.CustomControl
                 }
                 catch (Exception ex)
                 {
-                    Torlavex.Common.TorlavexDev.Logger.Debug($"Preview VLC dispose failed: {ex.Message}", "DynamicWallpaper");
+                    Netpower.Common.NetpowerDev.Logger.Debug($"Preview VLC dispose failed: {ex.Message}", "DynamicWallpaper");
                 }
                 MediaPlayer = null;
             }
@@ -169,7 +169,7 @@ namespace SuperDesktop.CustomControl
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Preview LibVLC dispose failed: {ex.Message}", "DynamicWallpaper");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Preview LibVLC dispose failed: {ex.Message}", "DynamicWallpaper");
             }
             _libVlc = null;
         }

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Torlavex.AppBase;
+using Netpower.AppBase;
 using SuperDesktop.ViewModels;
 
 namespace SuperDesktop.Helpers

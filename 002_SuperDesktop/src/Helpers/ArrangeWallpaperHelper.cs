@@ -13,7 +13,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Torlavex.Common;
+using Netpower.Common;
 using SuperDesktop.LibVlcRelated;
 using SuperDesktop.Models;
 
@@ -104,7 +104,7 @@ internal static class ArrangeWallpaperHelper
             // to roll back to, so the switch is refused.
             if (!previous.WasApplied && !previous.SystemWallpaper.HasSnapshot)
             {
-                TorlavexDev.Logger.Debug("Current wallpaper could not be captured; leaving it unchanged.", "ArrangeWallpaper");
+                NetpowerDev.Logger.Debug("Current wallpaper could not be captured; leaving it unchanged.", "ArrangeWallpaper");
                 return false;
             }
 
@@ -176,7 +176,7 @@ internal static class ArrangeWallpaperHelper
         }
         catch (Exception ex)
         {
-            TorlavexDev.Logger.Debug($"Apply wallpaper state failed: {ex}", "ArrangeWallpaper");
+            NetpowerDev.Logger.Debug($"Apply wallpaper state failed: {ex}", "ArrangeWallpaper");
             // previous is null when the failure came before the capture, when no configuration had
             // been changed yet, so no rollback is attempted.
             if (previous is not null) await RollbackSafelyAsync(previous, wallpaper, operation, cancellation);
@@ -213,7 +213,7 @@ internal static class ArrangeWallpaperHelper
             var backup = App.Config.ArrangeWallpaperBackup;
             if (backup is null)
             {
-                TorlavexDev.Logger.Debug(
+                NetpowerDev.Logger.Debug(
                     "Arrange wallpaper has no trustworthy previous snapshot; preserving it.",
                     "ArrangeWallpaper");
                 return true;
@@ -257,7 +257,7 @@ internal static class ArrangeWallpaperHelper
         }
         catch (Exception ex)
         {
-            TorlavexDev.Logger.Debug($"Restore arrange wallpaper failed: {ex}", "ArrangeWallpaper");
+            NetpowerDev.Logger.Debug($"Restore arrange wallpaper failed: {ex}", "ArrangeWallpaper");
             // Rolls back toward the arrange state captured before the restore attempt.
             if (current is not null) await RollbackSafelyAsync(current, App.Config.Wallpaper, operation, cancellation);
             return false;
@@ -390,7 +390,7 @@ internal static class ArrangeWallpaperHelper
             if (systemRestore == WallpaperSnapshotRestoreResult.Failed) return false;
             if (systemRestore == WallpaperSnapshotRestoreResult.SourceMissing)
             {
-                TorlavexDev.Logger.Debug(
+                NetpowerDev.Logger.Debug(
                     $"Arrange wallpaper backup image is missing; skip wallpaper restore and continue (rollback={rollback}).",
                     "ArrangeWallpaper");
             }
@@ -433,7 +433,7 @@ internal static class ArrangeWallpaperHelper
             if (cancellation != Volatile.Read(ref cancellationVersion)) return;
             App.Config.AutoSetWallpaperOnStart = previous.AutoSetWallpaperOnStart;
             ConfigBackup.Instance.GUID = previous.Wallpaper?.GUID;
-            TorlavexDev.Logger.Debug("Wallpaper display rollback failed; previous configuration retained.", "ArrangeWallpaper");
+            NetpowerDev.Logger.Debug("Wallpaper display rollback failed; previous configuration retained.", "ArrangeWallpaper");
         }
     }
 
@@ -453,7 +453,7 @@ internal static class ArrangeWallpaperHelper
         }
         catch (Exception ex)
         {
-            TorlavexDev.Logger.Debug($"Wallpaper rollback failed: {ex}", "ArrangeWallpaper");
+            NetpowerDev.Logger.Debug($"Wallpaper rollback failed: {ex}", "ArrangeWallpaper");
         }
     }
 
@@ -461,7 +461,7 @@ internal static class ArrangeWallpaperHelper
     {
         if (!await applicationGate.WaitAsync(TimeSpan.FromSeconds(30)))
         {
-            TorlavexDev.Logger.Debug("Waiting for the previous wallpaper operation timed out.", "ArrangeWallpaper");
+            NetpowerDev.Logger.Debug("Waiting for the previous wallpaper operation timed out.", "ArrangeWallpaper");
             return false;
         }
         Interlocked.Increment(ref applyingCount);

@@ -88,7 +88,7 @@ namespace SuperDesktop.Helpers
                 // Writes the backup's text back over the damaged primary without waiting; the
                 // returned task is not observed here.
                 SaveAsync(json);
-                Torlavex.Common.TorlavexDev.Logger.Debug(
+                Netpower.Common.NetpowerDev.Logger.Debug(
                     $"Loaded configuration backup path={backupPath}",
                     "Configuration");
                 return backup;
@@ -123,7 +123,7 @@ namespace SuperDesktop.Helpers
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug(
+                Netpower.Common.NetpowerDev.Logger.Debug(
                     $"Read configuration failed path={path}, error={ex.GetType().Name}",
                     "Configuration");
                 return null;
@@ -143,7 +143,7 @@ namespace SuperDesktop.Helpers
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug(
+                Netpower.Common.NetpowerDev.Logger.Debug(
                     $"Read configuration failed path={path}, error={ex.GetType().Name}",
                     "Configuration");
                 return null;
@@ -248,7 +248,7 @@ namespace SuperDesktop.Helpers
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug(
+                Netpower.Common.NetpowerDev.Logger.Debug(
                     $"Save configuration failed path={filePath}: {ex}",
                     "Configuration");
                 return false;
@@ -268,7 +268,7 @@ namespace SuperDesktop.Helpers
                     }
                     catch (Exception cleanupEx)
                     {
-                        Torlavex.Common.TorlavexDev.Logger.Debug(
+                        Netpower.Common.NetpowerDev.Logger.Debug(
                             $"Clean configuration temporary file failed path={temporaryPath}: {cleanupEx}",
                             "Configuration");
                     }

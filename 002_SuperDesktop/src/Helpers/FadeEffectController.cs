@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Torlavex.Common;
+using Netpower.Common;
 
 namespace SuperDesktop.Helpers
 {
@@ -166,7 +166,7 @@ namespace SuperDesktop.Helpers
                     convertedValue = value as ImageSource;
                     if (convertedValue == null && value != null)
                     {
-                        TorlavexDev.Logger.Debug($"无效图片源类型: {value.GetType()}");
+                        NetpowerDev.Logger.Debug($"无效图片源类型: {value.GetType()}");
                     }
                 }
 

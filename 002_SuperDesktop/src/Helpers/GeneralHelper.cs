@@ -6,28 +6,28 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
-using Torlavex.Analysis.Models;
+using Netpower.Analysis.Models;
 using SuperDesktop.Helpers;
-using Torlavex.Common;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Account;
-using Torlavex.AppBase.Data;
-using Torlavex.AppBase.Pay;
-using Torlavex.Common.WinApi;
-using Torlavex.Models.App;
-using Torlavex.AppBase.Models.Api;
-using Torlavex.Common.AppLike;
-using Torlavex.AppBase.Models.CastScreen;
+using Netpower.Common;
+using Netpower.AppBase;
+using Netpower.AppBase.Account;
+using Netpower.AppBase.Data;
+using Netpower.AppBase.Pay;
+using Netpower.Common.WinApi;
+using Netpower.Models.App;
+using Netpower.AppBase.Models.Api;
+using Netpower.Common.AppLike;
+using Netpower.AppBase.Models.CastScreen;
 using Microsoft.Win32;
 using System.Diagnostics;
-using Account = Torlavex.AppBase.Account.AccountManager;
-using Torlavex.AppBase.Account.ViewModels;
+using Account = Netpower.AppBase.Account.AccountManager;
+using Netpower.AppBase.Account.ViewModels;
 
 namespace SuperDesktop.Helpers
 {
     public class GeneralHelper
     {
-        public static PublishPlatform Platform = PublishPlatform.Torlavex;
+        public static PublishPlatform Platform = PublishPlatform.Netpower;
         public static bool IsYSGPack = false;
         private static Task startupLoginTask;
 
@@ -62,20 +62,20 @@ namespace SuperDesktop.Helpers
                         {
                             // Switch to the device account only when another account type is
                             // active, so an existing device login is not re-registered.
-                            if (account.User.AccountType != AccountType.TorlavexDevice)
+                            if (account.User.AccountType != AccountType.NetpowerDevice)
                             {
-                                account.RegisterTorlavexDeviceAccount();
+                                account.RegisterNetpowerDeviceAccount();
                                 account.UseWxAliAccount();
-                                account.EnableUsingTorlavexDeviceVipInfo(false);
+                                account.EnableUsingNetpowerDeviceVipInfo(false);
                             }
 
-                            await account.TryAutoLoginWithCacheOrTorlavexDeviceAsync();
+                            await account.TryAutoLoginWithCacheOrNetpowerDeviceAsync();
                             // A device user id of "0" is treated as an unusable login: log out and
                             // try once more. There is no loop, so a second "0" is kept.
                             if (account.User.VipDeviceUserId == "0")
                             {
                                 await account.LogoutAsync();
-                                await account.TryAutoLoginWithCacheOrTorlavexDeviceAsync();
+                                await account.TryAutoLoginWithCacheOrNetpowerDeviceAsync();
                             }
 
                             break;
@@ -85,9 +85,9 @@ namespace SuperDesktop.Helpers
                     case PublishPlatform.featurephone:
                         await account.TryAutoLoginAsync();
                         break;
-                    // Torlavex is listed only for readability; it behaves the same as any unlisted
+                    // Netpower is listed only for readability; it behaves the same as any unlisted
                     // platform.
-                    case PublishPlatform.Torlavex:
+                    case PublishPlatform.Netpower:
                     default:
                         await account.TryAutoLoginAsync();
                         break;
@@ -95,7 +95,7 @@ namespace SuperDesktop.Helpers
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug($"Startup login failed: {ex}", "Startup");
+                NetpowerDev.Logger.Debug($"Startup login failed: {ex}", "Startup");
             }
         }
 
@@ -111,7 +111,7 @@ namespace SuperDesktop.Helpers
 
             // Logging is enabled first so that the later initialisation steps can write logs.
             AppManager.Current.EnabledDevLogs();
-            TorlavexDev.Logger.Info("程序启动", "OnStartup");
+            NetpowerDev.Logger.Info("程序启动", "OnStartup");
 
 
             // The account, data and payment managers must be registered before
@@ -263,7 +263,7 @@ namespace SuperDesktop.Helpers
                 Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                 Package = @"windows.torlavex.superdesktop",
                 Platform = App.Config.DataServicesPlatform,                
-                TorlavexApiKey = @"YOUR_API_KEY",
+                NetpowerApiKey = @"YOUR_API_KEY",
             };
             // Channel builds replace the default icon. Only evritra and qhjoinvip are covered.
             if (App.Config.DataServicesPlatform == PublishPlatform.evritra) {
@@ -328,7 +328,7 @@ namespace SuperDesktop.Helpers
                         // account active.
                         AppManager.Current.Account.EnabledVipTrial();
                         AppManager.Current.Account.RegisterWxOfficialAccount();
-                        AppManager.Current.Account.RegisterTorlavexDeviceAccount();
+                        AppManager.Current.Account.RegisterNetpowerDeviceAccount();
                         AppManager.Current.Account.UseWxOfficialAccount();
                         break;
 
@@ -347,11 +347,11 @@ namespace SuperDesktop.Helpers
                                 OpenIdAndUnionId_DualLoginEnabled = true,
                             };
                         });
-                        AppManager.Current.Account.RegisterTorlavexDeviceAccount();
+                        AppManager.Current.Account.RegisterNetpowerDeviceAccount();
                         AppManager.Current.Account.UseWxAliAccount();
                         // Passing false means the device account's VIP info is not used while the
                         // WxAli account is active.
-                        AppManager.Current.Account.EnableUsingTorlavexDeviceVipInfo(false);
+                        AppManager.Current.Account.EnableUsingNetpowerDeviceVipInfo(false);
                         break;
 
                     }
@@ -364,7 +364,7 @@ namespace SuperDesktop.Helpers
                         AppManager.Current.Account.TryAutoLoginWithMicrosoftAsync();
                         break;
                     }
-                case PublishPlatform.Torlavex:
+                case PublishPlatform.Netpower:
                 default:
                     {
                         AppManager.Current.Account.RegisterWxAliAccount(options =>
@@ -410,7 +410,7 @@ namespace SuperDesktop.Helpers
                     }
                 case PublishPlatform.featurephoneYSG:
                 case PublishPlatform.featurephone:
-                case PublishPlatform.Torlavex:
+                case PublishPlatform.Netpower:
                 default:
                     {
                         AppManager.Current.Payment.RegisterWxQrcodePay(new WxQrcodePayConfig()
@@ -617,7 +617,7 @@ namespace SuperDesktop.Helpers
         /// async void: exceptions here reach the synchronization context and are not returned to
         /// the caller.
         /// </summary>
-        private static async void Account_UserChanging(object sender, Torlavex.AppBase.UserChangingEventArgs e)
+        private static async void Account_UserChanging(object sender, Netpower.AppBase.UserChangingEventArgs e)
         {
             StackTrace st = new StackTrace();
             string s = st.ToString();

@@ -1,5 +1,5 @@
 using GlobalHotKey;
-using Torlavex.AppBase.Account;
+using Netpower.AppBase.Account;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -67,6 +67,13 @@ internal static class LibVlcHelper
             arguments.AddRange(options.Where(option => !string.IsNullOrWhiteSpace(option)));
         }
 
+        // An explicit --avcodec-hw option from the caller overrides the config setting; a missing
+        // config means hardware decoding is off.
+        if (!arguments.Any(option => option.StartsWith("--avcodec-hw", StringComparison.OrdinalIgnoreCase)))
+        {
+            arguments.Add(App.Config?.EnableDynamicWallpaperHardwareAcceleration ?? false ? "--avcodec-hw=any" : "--avcodec-hw=none");
+        }
+
         // The match ignores case, so a caller-supplied form is not added twice.
         if (!arguments.Any(option => string.Equals(option, "--no-video-title-show", StringComparison.OrdinalIgnoreCase)))
         {

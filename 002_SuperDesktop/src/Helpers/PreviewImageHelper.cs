@@ -3,8 +3,8 @@
  * preview downloads share a single queue; Clear empties that pool.
  */
 using SuperDesktop.Components.Base;
-using Torlavex.AppBase;
-using Torlavex.UI.Controls.Data;
+using Netpower.AppBase;
+using Netpower.UI.Controls.Data;
 
 
 

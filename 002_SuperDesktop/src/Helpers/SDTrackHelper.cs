@@ -10,9 +10,9 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Torlavex.Analysis;
-using Torlavex.Analysis.Models;
-using Torlavex.AppBase;
+using Netpower.Analysis;
+using Netpower.Analysis.Models;
+using Netpower.AppBase;
 using SuperDesktop.Models;
 
 namespace SuperDesktop.Helpers

@@ -10,7 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Torlavex.Common.TorlavexDev;
+using Netpower.Common.NetpowerDev;
 using SuperDesktop.Interop;
 using SuperDesktop.Models;
 using SuperDesktop.ViewModels;

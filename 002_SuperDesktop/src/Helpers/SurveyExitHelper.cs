@@ -12,9 +12,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using HandyControl.Controls;
 using HandyControl.Tools.Extension;
-using Torlavex.AppBase;
-using Torlavex.Common;
-using Torlavex.Models.App;
+using Netpower.AppBase;
+using Netpower.Common;
+using Netpower.Models.App;
 using SuperDesktop.ViewModels.UserControls;
 using SuperDesktop.Views.UserControls;
 
@@ -107,7 +107,7 @@ namespace SuperDesktop.Helpers
                 }
                 catch (Exception ex)
                 {
-                    TorlavexDev.Logger.Error($"保存问卷展示标记失败：{ex}", "Survey");
+                    NetpowerDev.Logger.Error($"保存问卷展示标记失败：{ex}", "Survey");
                 }
             }
             survey.Loaded += OnSurveyLoaded;
@@ -154,7 +154,7 @@ namespace SuperDesktop.Helpers
                 }
                 catch (Exception ex)
                 {
-                    TorlavexDev.Logger.Error($"退出问卷显示失败：{ex}", "Survey");
+                    NetpowerDev.Logger.Error($"退出问卷显示失败：{ex}", "Survey");
                 }
                 await exitAsync();
             }

@@ -139,7 +139,7 @@ namespace SuperDesktop.Helpers
             catch (Exception ex)
             {
                 // Any failure is logged, and the entries collected before it are still returned.
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Detect occupied screens failed: {ex.Message}", "DynamicWallpaper");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Detect occupied screens failed: {ex.Message}", "DynamicWallpaper");
             }
             return result;
         }

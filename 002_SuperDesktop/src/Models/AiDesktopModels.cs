@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Torlavex.Analysis.Windows;
+using Netpower.Analysis.Windows;
 using SuperDesktop.Helpers;
 using SuperDesktop.Mvvm;
 

@@ -72,7 +72,7 @@ namespace SuperDesktop.Models
                 var stopWatch = Stopwatch.StartNew();
                 if (await MainViewModel.Instance.Arrange.SwitchSkin(this, true, false, true))
                     ConfigBackup.Instance.GUID = Wallpaper?.GUID ?? ConfigBackup.Instance.GUID;
-                Torlavex.Common.TorlavexDev.Logger.Debug(stopWatch.ElapsedMilliseconds.ToString()+"切换皮肤时间（毫秒）", "Debug");
+                Netpower.Common.NetpowerDev.Logger.Debug(stopWatch.ElapsedMilliseconds.ToString()+"切换皮肤时间（毫秒）", "Debug");
             });
         }
 
@@ -84,8 +84,8 @@ namespace SuperDesktop.Models
 
         private ArrangeSkin(ResourceDictionary dic) : this()
         {
-            Torlavex.Common.TorlavexDev.Logger.Debug(dic["Key"].ToString(), "Debug");
-            Torlavex.Common.TorlavexDev.Logger.Debug(dic["Name"].ToString(), "Debug");
+            Netpower.Common.NetpowerDev.Logger.Debug(dic["Key"].ToString(), "Debug");
+            Netpower.Common.NetpowerDev.Logger.Debug(dic["Name"].ToString(), "Debug");
             string key = string.Empty;
             if (dic["Key"] != null)
             {
@@ -265,11 +265,11 @@ namespace SuperDesktop.Models
             {
                 var completedTask = await Task.WhenAny(contentTask, Task.Delay(timeout));
                 if (completedTask == contentTask) await contentTask;
-                else Torlavex.Common.TorlavexDev.Logger.Debug("Skin page loading exceeded the UI wait limit; pending images will refresh on completion.", "ArrangeSkin");
+                else Netpower.Common.NetpowerDev.Logger.Debug("Skin page loading exceeded the UI wait limit; pending images will refresh on completion.", "ArrangeSkin");
             }
             catch (Exception exception)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Skin page loading failed: {exception}", "ArrangeSkin");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Skin page loading failed: {exception}", "ArrangeSkin");
             }
             finally
             {
@@ -342,7 +342,7 @@ namespace SuperDesktop.Models
             }
             catch (Exception exception)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Load skin content failed: {exception}", "ArrangeSkin");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Load skin content failed: {exception}", "ArrangeSkin");
             }
         }
 
@@ -373,7 +373,7 @@ namespace SuperDesktop.Models
             }
             catch (Exception exception)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Download skin catalog failed: {exception}", "ArrangeSkin");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Download skin catalog failed: {exception}", "ArrangeSkin");
             }
             finally
             {
@@ -390,7 +390,7 @@ namespace SuperDesktop.Models
             }
             catch (Exception exception)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Skin temporary file cleanup failed: {exception}", "ArrangeSkin");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Skin temporary file cleanup failed: {exception}", "ArrangeSkin");
             }
         }
 
@@ -486,7 +486,7 @@ namespace SuperDesktop.Models
             }
             catch (Exception exception)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug($"Download skin image failed: {exception}", "ArrangeSkin");
+                Netpower.Common.NetpowerDev.Logger.Debug($"Download skin image failed: {exception}", "ArrangeSkin");
                 return null;
             }
             finally

@@ -9,7 +9,7 @@
  */
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using SuperDesktop.Mvvm;
 using SuperDesktop.ViewModels;
 using Languages.Models;

@@ -1,4 +1,4 @@
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using System.Collections.Generic;
 
 namespace SuperDesktop.Models

@@ -94,7 +94,7 @@ namespace SuperDesktop.Models
             }
 
             stopwatch.Stop();
-            Torlavex.Common.TorlavexDev.Logger.Debug(stopwatch.ElapsedMilliseconds,"Debug");
+            Netpower.Common.NetpowerDev.Logger.Debug(stopwatch.ElapsedMilliseconds,"Debug");
 
             PreviewImageHelper.Execute(() =>
             {
@@ -122,7 +122,7 @@ namespace SuperDesktop.Models
                 }
                 catch (Exception exception)
                 {
-                    Torlavex.Common.TorlavexDev.Logger.Debug(exception.Message, "Debug");
+                    Netpower.Common.NetpowerDev.Logger.Debug(exception.Message, "Debug");
                 }
             });
         }

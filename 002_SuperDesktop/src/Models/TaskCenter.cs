@@ -1,5 +1,5 @@
 using LantanexUI;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using System.Windows.Media.Imaging;
 
 namespace SuperDesktop.Models

@@ -3,7 +3,7 @@
  * SetValue and passes its own name as a string literal.
  */
 using LantanexUI;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using System.Windows.Media.Imaging;
 
 namespace SuperDesktop.Models;

@@ -3,7 +3,7 @@
  * through the inherited SetValue.
  */
 using LantanexUI;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 using System.Windows.Media.Imaging;
 
 namespace SuperDesktop.Models;

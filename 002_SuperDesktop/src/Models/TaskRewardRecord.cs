@@ -2,7 +2,7 @@
  * A bindable record of a claimed reward, using the same SetValue pattern as the other task models.
  */
 using LantanexUI;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 
 namespace SuperDesktop.Models;
 

@@ -1,4 +1,4 @@
-using Torlavex.AppBase;
+using Netpower.AppBase;
 using SuperDesktop.Helpers;
 using SuperDesktop.Mvvm;
 using SuperDesktop.Models;
@@ -123,8 +123,8 @@ namespace SuperDesktop.ViewModels
                 // first question on a new day starts again from zero. A missing date reads as 0,
                 // which never matches, so a fresh install also starts at zero.
                 var today = int.Parse(DateTime.Today.ToString("yyyyMMdd"));
-                var savedDate = Torlavex.AppBase.AppManager.Current.DataManager.LocalStore.TryGet<int>(AiQuestionAndAnswerDateKey, out var dateValue) ? dateValue : 0;
-                var count = savedDate == today && Torlavex.AppBase.AppManager.Current.DataManager.LocalStore.TryGet<int>(AiQuestionAndAnswerCountKey, out var countValue) ? countValue : 0;
+                var savedDate = Netpower.AppBase.AppManager.Current.DataManager.LocalStore.TryGet<int>(AiQuestionAndAnswerDateKey, out var dateValue) ? dateValue : 0;
+                var count = savedDate == today && Netpower.AppBase.AppManager.Current.DataManager.LocalStore.TryGet<int>(AiQuestionAndAnswerCountKey, out var countValue) ? countValue : 0;
                 if (count >= AiQuestionAndAnswerDailyLimit)
                 {
                     ShowAiChatLimitVipDialog();
@@ -134,8 +134,8 @@ namespace SuperDesktop.ViewModels
                 // The count is written before the request is sent, so a question that fails, is
                 // stopped or gets no reply still uses up one of the three daily questions. Keeps
                 // the rule that at most three requests leave per day without a subscription.
-                Torlavex.AppBase.AppManager.Current.DataManager.LocalStore.Set(AiQuestionAndAnswerCountKey, count + 1);
-                Torlavex.AppBase.AppManager.Current.DataManager.LocalStore.Set(AiQuestionAndAnswerDateKey, today);
+                Netpower.AppBase.AppManager.Current.DataManager.LocalStore.Set(AiQuestionAndAnswerCountKey, count + 1);
+                Netpower.AppBase.AppManager.Current.DataManager.LocalStore.Set(AiQuestionAndAnswerDateKey, today);
             }
 
             GeneralHelper.ReportButtonClickEvent("AI助手", "发送");

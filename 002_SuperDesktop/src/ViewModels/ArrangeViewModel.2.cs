@@ -2,8 +2,8 @@ using SuperDesktop.Converters;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.Mvvm;
-using Torlavex.AppBase;
-using Torlavex.Common;
+using Netpower.AppBase;
+using Netpower.Common;
 using HandyControl.Controls;
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ using System.Windows;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class ArrangeViewModel : ViewModelBase
+    public sealed partial class ArrangeViewModel : ViewModelBase
     {
         private static readonly RuleTypeNameConverter ruleTypeNameConverter = new RuleTypeNameConverter();
         private IEnumerable<ArrangeSkin> funkySkins;
@@ -383,7 +383,7 @@ namespace SuperDesktop.ViewModels
                 {
                     ClearSkinSelection();
                     Program.CurrentApp.HideMainView();
-                    TorlavexDev.Logger.Debug($"Restore arrange state failed: {restoreEx}", "DesktopArrange");
+                    NetpowerDev.Logger.Debug($"Restore arrange state failed: {restoreEx}", "DesktopArrange");
                 }
                 return false;
             }

@@ -17,14 +17,14 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using HandyControl.Controls;
-using Torlavex.AppBase;
-using Torlavex.Common;
+using Netpower.AppBase;
+using Netpower.Common;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class ArrangeViewModel : Mvvm.ViewModelBase
+    public sealed partial class ArrangeViewModel : Mvvm.ViewModelBase
     {
         /// <summary>
         /// Shared converter, used only by CreateDefaultRuleView to turn a RuleType into a box
@@ -610,7 +610,7 @@ namespace SuperDesktop.ViewModels
                 {
                     ClearSkinSelection();
                     Program.CurrentApp.HideMainView();
-                    TorlavexDev.Logger.Debug($"Restore arrange state failed: {restoreEx}", "DesktopArrange");
+                    NetpowerDev.Logger.Debug($"Restore arrange state failed: {restoreEx}", "DesktopArrange");
                 }
                 return false;
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
-using Torlavex.AppBase;
+using Netpower.AppBase;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.Views;

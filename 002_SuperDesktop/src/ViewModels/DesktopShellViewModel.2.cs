@@ -15,7 +15,7 @@ using System.Windows.Threading;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class DesktopShellViewModel : ShellViewModel
+    public sealed partial class DesktopShellViewModel : ShellViewModel
     {
         public static readonly string UserDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
         public static readonly string CommonDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);

@@ -26,7 +26,7 @@ using SuperDesktop.Views;
 namespace SuperDesktop.ViewModels
 {
     // 桌面 - 桌面文件夹
-    public sealed class DesktopShellViewModel : ShellViewModel
+    public sealed partial class DesktopShellViewModel : ShellViewModel
     {
         /// <summary>
         /// Both desktop folders are resolved once, and every path check here compares against them

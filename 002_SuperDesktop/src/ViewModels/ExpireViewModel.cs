@@ -1,6 +1,6 @@
 using SuperDesktop.Helpers;
 using SuperDesktop.Mvvm;
-using Torlavex.AppBase;
+using Netpower.AppBase;
 using System.Windows;
 
 namespace SuperDesktop.ViewModels

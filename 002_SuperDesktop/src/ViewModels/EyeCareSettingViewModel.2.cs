@@ -13,7 +13,7 @@ namespace SuperDesktop.ViewModels
     /// 护眼设置视图模型。
     /// 作用：接收设置页按钮点击，修改护眼配置并请求保存、应用和预览更新。
     /// </summary>
-    public sealed class EyeCareSettingViewModel : ViewModelBase
+    public sealed partial class EyeCareSettingViewModel : ViewModelBase
     {
         /// <summary>
         /// Normalize the config before the first bind. PropertyChangedEventManager is a weak-event

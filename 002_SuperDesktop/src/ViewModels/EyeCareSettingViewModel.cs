@@ -19,7 +19,7 @@ using SuperDesktop.Views;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class EyeCareSettingViewModel : ViewModelBase
+    public sealed partial class EyeCareSettingViewModel : ViewModelBase
     {
         public EyeCareSettingViewModel()
         {

@@ -16,7 +16,7 @@ namespace SuperDesktop.ViewModels
     /// A movable tab container on the desktop that holds one or more partitions. Its position and
     /// size come from the base class.
     /// </summary>
-    public sealed class GroupViewModel : SkinViewModelBase
+    public sealed partial class GroupViewModel : SkinViewModelBase
     {
         private int selectedViewIndex;
         /// <summary>
@@ -124,7 +124,7 @@ namespace SuperDesktop.ViewModels
         {
             // Non-members are capped at 3 partitions. The dialog runs on the UI thread and its
             // result is not used; the method returns false either way.
-            if (!Torlavex.AppBase.AppManager.Current.Account.User.IsVip &&
+            if (!Netpower.AppBase.AppManager.Current.Account.User.IsVip &&
                 MainViewModel.Instance.ShellViews.Count() >= 3)
             {
                 CurrentApp.Dispatcher.Invoke(() =>

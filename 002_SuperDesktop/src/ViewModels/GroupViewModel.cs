@@ -13,13 +13,13 @@ using System.Linq;
 using System.Windows;
 using SuperDesktop.Helpers;
 using SuperDesktop.Mvvm;
-using Torlavex.AppBase; // for AppManager
+using Netpower.AppBase; // for AppManager
 using Newtonsoft.Json;
 using System;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class GroupViewModel : SkinViewModelBase
+    public sealed partial class GroupViewModel : SkinViewModelBase
     {
         public ObservableCollection<ShellViewModel> ShellViews { get; }
 

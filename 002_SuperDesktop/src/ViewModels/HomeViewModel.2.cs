@@ -3,9 +3,9 @@ using HandyControl.Controls;
 using HandyControl.Tools.Command;
 using HandyControl.Tools.Extension;
 using HandyControl.Util.SingleInstance;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Extensions;
-using Torlavex.AppBase.Pay;
+using Netpower.AppBase;
+using Netpower.AppBase.Extensions;
+using Netpower.AppBase.Pay;
 using Newtonsoft.Json;
 using SuperDesktop.Helpers;
 using SuperDesktop.Mvvm;
@@ -23,7 +23,7 @@ using System.Windows.Threading;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class HomeViewModel : ViewModelBase
+    public sealed partial class HomeViewModel : ViewModelBase
     {
         private int selectedPageIndex;
         public RelayCommand CloseCommand { get; }
@@ -119,7 +119,7 @@ namespace SuperDesktop.ViewModels
 
         private void OpenMyOrders(Window window)
         {
-            Torlavex.AppBase.Account.OrderEx.OpenMyOrdersWindow(AppManager.Current.Account, window, new OrderTopView());
+            Netpower.AppBase.Account.OrderEx.OpenMyOrdersWindow(AppManager.Current.Account, window, new OrderTopView());
         }
 
         private async void Score()
@@ -174,7 +174,7 @@ namespace SuperDesktop.ViewModels
 
             // Only a permanent lifetime AI-stream VIP gets the info dialog; everyone else goes to
             // the purchase view. User is read without a null check here, unlike the report above.
-            if (AppManager.Current.Account.User.VipType == Torlavex.Models.App.VipType.AiSingleStreamLifetimeVip
+            if (AppManager.Current.Account.User.VipType == Netpower.Models.App.VipType.AiSingleStreamLifetimeVip
                   && AppManager.Current.Account.User.IsPermanentVip)
                 Dialog.Show(new VipInfoView(), "").Initialize<VipInfoViewModel>(s =>
                 {
@@ -195,11 +195,11 @@ namespace SuperDesktop.ViewModels
 
             // These platforms always open the user window directly, with no login step or culture
             // check.
-            if (AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.MainlandDesktop
-                || AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.TorrentDesktop
-                || AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.HKMicrosoftStoreStarter
-                || AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.HKGooglePlayStarter
-                || AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.MainlandSuperDesktop
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MainlandDesktop
+                || AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.TorrentDesktop
+                || AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.HKMicrosoftStoreStarter
+                || AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.HKGooglePlayStarter
+                || AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MainlandSuperDesktop
                 )
             {
                 AppManager.Current.Account.ShowUserWindow(Program.CurrentApp.homeView);
@@ -208,7 +208,7 @@ namespace SuperDesktop.ViewModels
             {
                 // Outside zh-CN on the default data platform, the account button opens the VIP
                 // view instead of the user window.
-                if (CultureInfo.CurrentCulture.Name != "zh-CN" && App.Config.DataServicesPlatform == Torlavex.Models.App.PublishPlatform.Default)
+                if (CultureInfo.CurrentCulture.Name != "zh-CN" && App.Config.DataServicesPlatform == Netpower.Models.App.PublishPlatform.Default)
                 {
                     VIPManagHelper.OpenDefaultVIP("default");
                 }
@@ -240,7 +240,7 @@ namespace SuperDesktop.ViewModels
         {
             // Microsoft Store builds show a retain-VIP offer to non-VIP users before closing; the
             // window still hides afterward.
-            if (AppManager.Current.AppInfo.Platform == Torlavex.Models.App.PublishPlatform.MicrosoftStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MicrosoftStore)
             {
                 if (AppManager.Current.Account.User.IsVip == false)
                 {

@@ -31,7 +31,7 @@ using System.Windows;
 
 namespace SuperDesktop.ViewModels
 {
-    public sealed class HomeViewModel : ViewModelBase
+    public sealed partial class HomeViewModel : ViewModelBase
     {
         /// <summary>
         /// Backing field for SelectedPageIndex; starts at 0, the first tab.

@@ -35,12 +35,12 @@ namespace SuperDesktop.ViewModels
         /// </summary>
         public async void BuyPrivilegesMethod(System.Windows.Window window)
         {
-            if (!Torlavex.AppBase.AppManager.Current.Account.IsLogin)
+            if (!Netpower.AppBase.AppManager.Current.Account.IsLogin)
             {
-                await Torlavex.AppBase.AppManager.Current.Account.LoginAsync();
+                await Netpower.AppBase.AppManager.Current.Account.LoginAsync();
             }
 
-            await Torlavex.AppBase.AppManager.Current.Payment.OpenPayWindowAsync(new Torlavex.AppBase.OrderInfo() { PayType = Torlavex.Models.App.PayType.WxMobileWithholding, GoodsId = this.SelectedGoods.Id }, window);
+            await Netpower.AppBase.AppManager.Current.Payment.OpenPayWindowAsync(new Netpower.AppBase.OrderInfo() { PayType = Netpower.Models.App.PayType.WxMobileWithholding, GoodsId = this.SelectedGoods.Id }, window);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace SuperDesktop.ViewModels
             {
                 IsGoodsLoading = true;
 
-                var products = await Torlavex.AppBase.AppManager.Current.Payment.GetGoodsByIdsAsync("9NLQHSWTLQ48");
+                var products = await Netpower.AppBase.AppManager.Current.Payment.GetGoodsByIdsAsync("9NLQHSWTLQ48");
 
                 //清空。
                 this.GoodsCollection?.Clear();
@@ -77,7 +77,7 @@ namespace SuperDesktop.ViewModels
             }
             catch (Exception ex)
             {
-                Torlavex.Common.TorlavexDev.Logger.Debug(ex.Message, "Debug");
+                Netpower.Common.NetpowerDev.Logger.Debug(ex.Message, "Debug");
             }
 
             // Outside the try, so loading ends after success or after a logged failure.

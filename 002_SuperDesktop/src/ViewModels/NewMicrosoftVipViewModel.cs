@@ -1,8 +1,8 @@
 using GalaSoft.MvvmLight.Command;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Pay;
-using Torlavex.Models.App;
-using Torlavex.UI.WPF.Controls;
+using Netpower.AppBase;
+using Netpower.AppBase.Pay;
+using Netpower.Models.App;
+using Netpower.UI.WPF.Controls;
 using SuperDesktop.Helpers;
 using SuperDesktop.Converters;
 using SuperDesktop.Mvvm;
@@ -61,7 +61,7 @@ internal class NewMicrosoftVipViewModel : MicrosoftVipViewModel
         }
         catch (System.Exception ex)
         {
-            Torlavex.Common.TorlavexDev.Logger.Debug(ex.Message, "Debug");
+            Netpower.Common.NetpowerDev.Logger.Debug(ex.Message, "Debug");
         }
         finally
         {

@@ -1,5 +1,5 @@
-using Torlavex.Models;
-using Torlavex.Models.App;
+using Netpower.Models;
+using Netpower.Models.App;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using System;
@@ -14,18 +14,18 @@ using System.Windows.Forms;
 using SuperDesktop.Views;
 using System.Windows;
 using System.Windows.Media;
-using Torlavex.AppBase;
-using Torlavex.Qh360Sdk.Models;
+using Netpower.AppBase;
+using Netpower.Qh360Sdk.Models;
 using GlobalHotKey;
 using System.Configuration.Assemblies;
-using Torlavex.AppBase.FakeUser;
+using Netpower.AppBase.FakeUser;
 using SuperDesktop.Utils;
 using System.Diagnostics.PerformanceData;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Drawing.Drawing2D;
 using SuperDesktop.UI;
 
-using Torlavex.Analysis;
+using Netpower.Analysis;
 namespace SuperDesktop.ViewModels
 {
     public sealed class SettingsViewModel : ViewModelBase

@@ -42,7 +42,7 @@ namespace SuperDesktop.ViewModels
     /// When serialized with Json.NET, the public properties without JsonIgnore make up the stored
     /// state of a box; the JsonIgnore members are runtime-only.
     /// </summary>
-    public class ShellViewModel : Mvvm.ViewModelBase
+    public partial class ShellViewModel : Mvvm.ViewModelBase
     {
         #region Fields
 

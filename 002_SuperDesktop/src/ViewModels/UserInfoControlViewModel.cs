@@ -14,15 +14,15 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using HandyControl.Interactivity;
 using HandyControl.Tools.Extension;
-using Torlavex.Common.TorlavexDev;
-using Torlavex.Models.App;
-using Torlavex.AppBase;
+using Netpower.Common.NetpowerDev;
+using Netpower.Models.App;
+using Netpower.AppBase;
 using SuperDesktop.Helpers;
 using SuperDesktop.View.Windows.Account;
 using Common;
-using Torlavex.AppBase.Account;
+using Netpower.AppBase.Account;
 using static NPService.NPHelper;
-using Torlavex.AppBase.Pay;
+using Netpower.AppBase.Pay;
 using HandyControl.Data;
 
 namespace SuperDesktop.ViewModels
@@ -31,7 +31,7 @@ namespace SuperDesktop.ViewModels
     /// Result and CloseAction form the HandyControl dialog-result contract; Close sets Result to
     /// false and calls CloseAction, which the hosting dialog supplies.
     /// </summary>
-    public class UserInfoControlViewModel : ViewModelBase, IDialogResultable<bool>
+    public partial class UserInfoControlViewModel : ViewModelBase, IDialogResultable<bool>
     {
         public bool Result { get; set; }
 
@@ -50,9 +50,9 @@ namespace SuperDesktop.ViewModels
         /// </summary>
         public bool IsQihuIntermodal => AppManager.Current.AppInfo?.Platform == PublishPlatform.QihuIntermodal || AppManager.Current.AppInfo?.Platform == PublishPlatform.QihuandLenVo;
         public bool IsMicrosoftStore => AppManager.Current.AppInfo?.Platform == PublishPlatform.MicrosoftStore;
-        public bool IsEvritraDevice => AppManager.Current.Account.User.AccountType == AccountType.Evritra;
+        public bool IsEvritraDevice => AppManager.Current.Account.User.AccountType == AccountType.EvritraDevice;
 
-        public bool IsTorlavexDevice => AppManager.Current.Account.User.AccountType == AccountType.Velvirex;
+        public bool IsNetpowerDevice => AppManager.Current.Account.User.AccountType == AccountType.NetpowerDevice;
 
         /// <summary>
         /// Both SEM variants count, so SEMAndEvritra never takes the Evritra paths.
@@ -146,7 +146,7 @@ namespace SuperDesktop.ViewModels
         }
         /// <summary>
         /// Fetches the channel's device ID when the view loads: Evritra uses the Evritra device
-        /// lookup, both Qihu variants and both SEM variants use the Torlavex device lookup, and
+        /// lookup, both Qihu variants and both SEM variants use the Netpower device lookup, and
         /// other channels keep the constructor snapshot.
         /// </summary>
         public async void Loade()
@@ -157,7 +157,7 @@ namespace SuperDesktop.ViewModels
             }
             if (IsQihuIntermodal || AppManager.Current.AppInfo.Platform == PublishPlatform.SEMIntermodal || AppManager.Current.AppInfo.Platform == PublishPlatform.SEMAndEvritra)
             {
-                DeviceId = (await TorlavexDeviceAccountEx.GetTorlavexDeviceUserInfoAsync(AppManager.Current.Account)).Id;
+                DeviceId = (await NetpowerDeviceAccountEx.GetNetpowerDeviceUserInfoAsync(AppManager.Current.Account)).Id;
             }
 
 
@@ -202,7 +202,7 @@ namespace SuperDesktop.ViewModels
         /// </summary>
         public async void Login()
         {
-            TorlavexDev.Logger.Debug("AAAAAAAAAAAA", "Debug");
+            NetpowerDev.Logger.Debug("AAAAAAAAAAAA", "Debug");
             bool o;
             if (AppManager.Current.AppInfo?.Platform == PublishPlatform.EvritraIntermodal)
             {
@@ -210,9 +210,9 @@ namespace SuperDesktop.ViewModels
                 {
                     if (AppManager.Current.Account.User.AccountType == AccountType.Evritra)
                     {
-                        Torlavex.AppBase.Account.EvritraEx.UseEvritraAccount(AppManager.Current.Account);
+                        Netpower.AppBase.Account.EvritraEx.UseEvritraAccount(AppManager.Current.Account);
                         // 登录状态检查
-                        o = await Torlavex.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
                         if (o)
                         {
                             // Assigning triggers a HeadImg notification so the avatar is re-read
@@ -220,7 +220,7 @@ namespace SuperDesktop.ViewModels
                             HeadImg = new BitmapImage();
                         }
                     }
-                    Torlavex.Models.App.User device = await Torlavex.AppBase.Account.EvritraDeviceEx.GetEvritraDeviceUserInfoAsync(AppManager.Current.Account);
+                    Netpower.Models.App.User device = await Netpower.AppBase.Account.EvritraDeviceEx.GetEvritraDeviceUserInfoAsync(AppManager.Current.Account);
                     this.DeviceId = device.Id;
                 }
                 catch (Exception)
@@ -234,15 +234,15 @@ namespace SuperDesktop.ViewModels
                 {
                     if (AppManager.Current.Account.User.AccountType == AccountType.Velvirex)
                     {
-                        Torlavex.AppBase.Account.WxOfficialAccountEx.UseWxOfficialAccount(AppManager.Current.Account);
-                        o = await Torlavex.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        Netpower.AppBase.Account.WxOfficialAccountEx.UseWxOfficialAccount(AppManager.Current.Account);
+                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
                         if (o)
                         {
                             HeadImg = new BitmapImage();
                         }
                     }
                     //ID设备
-                    Torlavex.Models.App.User device = await Torlavex.AppBase.Account.TorlavexDeviceAccountEx.GetTorlavexDeviceUserInfoAsync(AppManager.Current.Account);
+                    Netpower.Models.App.User device = await Netpower.AppBase.Account.NetpowerDeviceAccountEx.GetNetpowerDeviceUserInfoAsync(AppManager.Current.Account);
                     this.DeviceId = device.Id;
                 }
                 catch (Exception)
@@ -255,17 +255,17 @@ namespace SuperDesktop.ViewModels
                 {
                     if (AppManager.Current.Account.User.AccountType == AccountType.Velvirex)
                     {
-                        TorlavexDev.Logger.Debug("a", "Debug");
-                        Torlavex.AppBase.Account.WxAliAccountEx.UseWxAliAccount(AppManager.Current.Account);
+                        NetpowerDev.Logger.Debug("a", "Debug");
+                        Netpower.AppBase.Account.WxAliAccountEx.UseWxAliAccount(AppManager.Current.Account);
                         // 登录状态检查
-                        o = await Torlavex.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
                         if (o)
                         {
                             HeadImg = new BitmapImage();
                         }
 
                     }
-                    Torlavex.Models.App.User device = await Torlavex.AppBase.Account.TorlavexDeviceAccountEx.GetTorlavexDeviceUserInfoAsync(AppManager.Current.Account);
+                    Netpower.Models.App.User device = await Netpower.AppBase.Account.NetpowerDeviceAccountEx.GetNetpowerDeviceUserInfoAsync(AppManager.Current.Account);
                     this.DeviceId = device.Id;
                 }
                 catch (Exception)
@@ -280,7 +280,7 @@ namespace SuperDesktop.ViewModels
             RaisePropertyChanged("IsLogin");
             RaisePropertyChanged("IsVip");
             RaisePropertyChanged("IsEvritraDevice");
-            RaisePropertyChanged("IsTorlavexDevice");
+            RaisePropertyChanged("IsNetpowerDevice");
         }
 
         /// <summary>
@@ -299,13 +299,13 @@ namespace SuperDesktop.ViewModels
             {
                 await AppManager.Current.Account.LogoutAsync();
 
-                Torlavex.AppBase.Account.EvritraDeviceEx.UseEvritraDeviceAccount(AppManager.Current.Account);
+                Netpower.AppBase.Account.EvritraDeviceEx.UseEvritraDeviceAccount(AppManager.Current.Account);
                 // 登录状态检查
                 await EvritraDeviceEx.TryAutoLoginWithCacheOrEvritraDeviceAsync(AppManager.Current.Account);
                 RaisePropertyChanged("IsLogin");
                 RaisePropertyChanged("IsVip");
                 RaisePropertyChanged("IsEvritraDevice");
-                RaisePropertyChanged("IsTorlavexDevice");
+                RaisePropertyChanged("IsNetpowerDevice");
 
                 this.Close();
             }
@@ -313,14 +313,14 @@ namespace SuperDesktop.ViewModels
             {
                 await AppManager.Current.Account.LogoutAsync();
 
-                Torlavex.AppBase.Account.TorlavexDeviceAccountEx.UseTorlavexDeviceAccount(AppManager.Current.Account);
+                Netpower.AppBase.Account.NetpowerDeviceAccountEx.UseNetpowerDeviceAccount(AppManager.Current.Account);
                 // 登录状态检查
-                await Torlavex.AppBase.Account.TorlavexDeviceAccountEx.TryAutoLoginWithCacheOrTorlavexDeviceAsync(AppManager.Current.Account);
+                await Netpower.AppBase.Account.NetpowerDeviceAccountEx.TryAutoLoginWithCacheOrNetpowerDeviceAsync(AppManager.Current.Account);
 
                 RaisePropertyChanged("IsLogin");
                 RaisePropertyChanged("IsVip");
                 RaisePropertyChanged("IsEvritraDevice");
-                RaisePropertyChanged("IsTorlavexDevice");
+                RaisePropertyChanged("IsNetpowerDevice");
 
                 this.Close();
             }
@@ -328,14 +328,14 @@ namespace SuperDesktop.ViewModels
             {
                 await AppManager.Current.Account.LogoutAsync();
 
-                Torlavex.AppBase.Account.TorlavexDeviceAccountEx.UseTorlavexDeviceAccount(AppManager.Current.Account);
+                Netpower.AppBase.Account.NetpowerDeviceAccountEx.UseNetpowerDeviceAccount(AppManager.Current.Account);
                 // 登录状态检查
-                await Torlavex.AppBase.Account.TorlavexDeviceAccountEx.TryAutoLoginWithCacheOrTorlavexDeviceAsync(AppManager.Current.Account);
+                await Netpower.AppBase.Account.NetpowerDeviceAccountEx.TryAutoLoginWithCacheOrNetpowerDeviceAsync(AppManager.Current.Account);
 
                 RaisePropertyChanged("IsLogin");
                 RaisePropertyChanged("IsVip");
                 RaisePropertyChanged("IsEvritraDevice");
-                RaisePropertyChanged("IsTorlavexDevice");
+                RaisePropertyChanged("IsNetpowerDevice");
 
                 this.Close();
             }
@@ -349,7 +349,7 @@ namespace SuperDesktop.ViewModels
                 RaisePropertyChanged("IsLogin");
                 RaisePropertyChanged("IsVip");
                 RaisePropertyChanged("IsEvritraDevice");
-                RaisePropertyChanged("IsTorlavexDevice");
+                RaisePropertyChanged("IsNetpowerDevice");
 
             }
 

@@ -4,13 +4,13 @@
  */
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Pay;
+using Netpower.AppBase;
+using Netpower.AppBase.Pay;
 using SuperDesktop.Helpers;
 
 namespace SuperDesktop.ViewModels
 {
-    public class VipInfoViewModel : GoodsWindowVm
+    public partial class VipInfoViewModel : GoodsWindowVm
     {
         public ICommand CloseCommand { get; }
         public ICommand LogoutCommand { get; set; }

@@ -1,4 +1,4 @@
-using Torlavex.Common;
+using Netpower.Common;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.ViewModels;
@@ -88,7 +88,7 @@ namespace SuperDesktop.Views
             }
             catch (Exception ex)
             {
-                TorlavexDev.Logger.Debug("并行处理异常: " + ex.Message, "Debug");
+                NetpowerDev.Logger.Debug("并行处理异常: " + ex.Message, "Debug");
             }
 
             // Runs whether or not the downloads threw, so the overlay is always removed.

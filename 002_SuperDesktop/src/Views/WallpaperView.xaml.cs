@@ -13,7 +13,7 @@ using System.Windows.Media;
 using System.Threading;
 using System.Collections.Generic;
 using System.Globalization;
-using Torlavex.Models.App;
+using Netpower.Models.App;
 
 namespace SuperDesktop.Views;
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.Win32;
 using SuperDesktop.Helpers;
-using Torlavex.Common;
+using Netpower.Common;
 using Screen = System.Windows.Forms.Screen;
 
 namespace SuperDesktop.Views;
@@ -119,7 +119,7 @@ public sealed partial class WidgetRootView
         }
         catch (Exception ex)
         {
-            TorlavexDev.Logger.Debug($"Restore widget layout failed: {ex}", "DesktopLayout");
+            NetpowerDev.Logger.Debug($"Restore widget layout failed: {ex}", "DesktopLayout");
         }
     }
 }

@@ -38,12 +38,12 @@ namespace SuperDesktop.Views
         /// </summary>
         private void WidgetView_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Torlavex.AppBase.AppManager.Current.AppInfo?.Platform == Torlavex.Models.App.PublishPlatform.Microsoft)
+            if (Netpower.AppBase.AppManager.Current.AppInfo?.Platform == Netpower.Models.App.PublishPlatform.Microsoft)
             {
                 searchItem.Visibility = Visibility.Collapsed;
             }
 
-            if (Torlavex.AppBase.AppManager.Current.AppInfo?.Platform != Torlavex.Models.App.PublishPlatform.Microsoft)
+            if (Netpower.AppBase.AppManager.Current.AppInfo?.Platform != Netpower.Models.App.PublishPlatform.Microsoft)
             {
                 screenshotItem.Visibility = Visibility.Collapsed;
             }
@@ -404,7 +404,7 @@ namespace SuperDesktop.Views
         /// </summary>
         private bool CanUseWidget(ListBoxItem item)
         {
-            return IsFreeWidget(item) || Torlavex.AppBase.AppManager.Current.Account.User.IsVip;
+            return IsFreeWidget(item) || Netpower.AppBase.AppManager.Current.Account.User.IsVip;
         }
 
         private bool IsFreeWidget(ListBoxItem item)

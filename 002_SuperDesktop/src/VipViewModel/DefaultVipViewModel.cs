@@ -36,7 +36,7 @@ namespace SuperDesktop.VipViewModel
     /// <summary>
     /// 默认会员购买窗口第A套
     /// </summary>
-    public class DefaultVipViewModel : VipViewModelBase
+    public partial class DefaultVipViewModel : VipViewModelBase
     {
         private bool _couponReceived = false;
 

@@ -1,4 +1,4 @@
-using Torlavex.AppBase;
+using Netpower.AppBase;
 
 namespace SuperDesktop.Helpers.Manage
 {
@@ -10,9 +10,9 @@ namespace SuperDesktop.Helpers.Manage
         public static bool NewUserCouponTest20260722()
         {
             if (AppManager.Current.ABTest.IsRole("NewUserCouponTest20260722", "A")) return false;
-            if (AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Microsoft
-                && AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.MicrosoftPaid
-                && AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Default)
+            if (AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Microsoft
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.MicrosoftPaid
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Default)
                 return false;
             return true;
         }
@@ -34,15 +34,15 @@ namespace SuperDesktop.Helpers.Manage
             if (!AppManager.Current.ABTest.IsRole("PreviewModeVipTest20260827", "B")) return false;
             // Needs group B and the Microsoft or Default channel; MicrosoftPaid is left out here,
             // unlike the other channel checks.
-            if (AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Microsoft && AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Default) return false;
+            if (AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Microsoft && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Default) return false;
             return true;
         }
         public static bool MainWindowsTabSwitch20260811()
         {
             if (AppManager.Current.ABTest.IsRole("MainWindowsTabSwitch20260811", "A")) return false;
-            if (AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Microsoft
-                && AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.MicrosoftPaid
-                && AppManager.Current.AppInfo.Platform != Torlavex.Models.App.PublishPlatform.Default)
+            if (AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Microsoft
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.MicrosoftPaid
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Default)
                 return false;
             // A new user who is already VIP is excluded; a missing user counts as not VIP.
             if (App.Config.IsNewUser && (AppManager.Current.Account.User?.IsVip ?? false))
