@@ -28,6 +28,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace SuperDesktop.ViewModels
 {
@@ -49,6 +50,23 @@ namespace SuperDesktop.ViewModels
         public RelayCommand UserInfoCommand { get; }
         public RelayCommand GetTaskVipCommand { get; set; }
         public OsTipViewModel OsTipViewModel { get; } = new OsTipViewModel();
+        private TabItem currentTabItem;
+        private object accountEntryView;
+        private Dialog dialog;
+        public TabItem CurrentTabItem
+        {
+            get => currentTabItem;
+            set => Set(nameof(CurrentTabItem), ref currentTabItem, value);
+        }
+
+        /// <summary>
+        /// 账户入口视图
+        /// </summary>
+        public object AccountEntryView
+        {
+            get => accountEntryView;
+            set => Set(nameof(AccountEntryView), ref accountEntryView, value);
+        }
 
         /// <summary>
         /// Score is subscribed to the application's ShowScoreView event, so it runs each time the
@@ -67,6 +85,7 @@ namespace SuperDesktop.ViewModels
             LoadeCommand = new AsyncRelayCommand(LoadeCommandExecute);
             ConsoleCommand = new RelayCommand(ConsoleCommandExecute);
             GetTaskVipCommand = new RelayCommand(GetTaskVip);
+            Program.CurrentApp.TrialUseShowScoreView += TrialUseScore;
         }
 
         /// <summary>
@@ -111,14 +130,40 @@ namespace SuperDesktop.ViewModels
 
         private async void Score()
         {
-            // Shows ScoreView in the "Home" dialog host and waits for its boolean result.
-            var v = await Dialog.Show<ScoreView>("Home").Initialize<ScoreViewModel>(s =>
+            // Runs from an app event, so it is async void; an exception after the await is not
+            // seen by the caller.
+            var result = await Dialog.Show(new ScoreView(),"Home").Initialize<ScoreViewModel>(s =>
             {
             }).GetResultAsync<bool>();
-            if (v)
+            if (result)
             {
-                // A true result moves to index 3, the last tab in the SelectedPageIndex mapping.
+                // Switching to index 3 fires the tab-click report like a user click;
+                // CurrentTabItem is read right after, so the bound tab must already hold the
+                // settings view when the setter returns.
                 SelectedPageIndex = 3;
+                // CurrentTabItem is dereferenced without a null check; this relies on the view
+                // having bound a tab before a rating prompt can fire.
+                var settingView = CurrentTabItem.Content as SettingsView;
+                if (settingView != null)
+                {
+                    settingView.IsScoreLoaded = true;
+                }
+            }
+        }
+
+        private async void TrialUseScore()
+        {
+            var result = await Dialog.Show(new ScoreControl(), "Home").Initialize<ScoreControlViewModel>(s =>
+            {
+            }).GetResultAsync<bool>();
+            if (result)
+            {
+                SelectedPageIndex = 3;
+                var settingView = CurrentTabItem.Content as SettingsView;
+                if (settingView != null)
+                {
+                    settingView.IsScoreLoaded = true;
+                }
             }
         }
 
