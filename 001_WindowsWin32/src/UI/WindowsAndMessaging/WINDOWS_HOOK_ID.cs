@@ -1,0 +1,6 @@
+namespace Windows.Win32.UI.WindowsAndMessaging;
+
+/// <summary>Hook procedure type (WH_*).</summary>
+public enum WINDOWS_HOOK_ID : int
+{
+}
