@@ -1,6 +1,5 @@
 using System.Runtime;
 using System.Windows;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;

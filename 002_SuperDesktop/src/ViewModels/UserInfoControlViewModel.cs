@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using HandyControl.Interactivity;
 using HandyControl.Tools.Extension;
 using Netpower.Common.NetpowerDev;
 using Netpower.Models.App;
@@ -23,7 +22,6 @@ using Common;
 using Netpower.AppBase.Account;
 using static NPService.NPHelper;
 using Netpower.AppBase.Pay;
-using HandyControl.Data;
 
 namespace SuperDesktop.ViewModels
 {

@@ -24,7 +24,6 @@ using SuperDesktop.Models;
 using SuperDesktop.Base;
 using SuperDesktop.VipViews;
 using Microsoft.Extensions.Configuration;
-using DryIoc;
 using QRCoder;
 
 namespace SuperDesktop.VipViewModel
