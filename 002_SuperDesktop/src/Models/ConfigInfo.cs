@@ -387,6 +387,10 @@ namespace SuperDesktop.Models
         public bool AiDesktopArrangePromptAccepted { get; set; }
         public DateTime AiWallpaperWidgetPromptLastShownTime { get; set; }
         public string AiWallpaperWidgetPromptLastShownType { get; set; }
+        /// <summary>
+        /// Base address of the AI chat service; YiyanChatClient builds its token and chat URLs from it.
+        /// </summary>
+        public string AiChatBaseUrl { get; set; } = "https://aip.baidubce.com";
 
         public bool StartWithoutOpenMain { get; set; }
 

@@ -14,10 +14,13 @@ namespace SuperDesktop.Mvvm
         {
             //独立模式 首次执行静态构造函数IsDesignMode为false
             //设计模式 首次执行静态构造函数IsDesignMode为true;DataContext="{Binding Source={x:Static Application.Current}}"可以显示到设计器上
-            IsDesignMode = DesignerProperties.GetIsInDesignMode(new DependencyObject());
+            isDesignMode = new System.Lazy<bool>(() => DesignerProperties.GetIsInDesignMode(new DependencyObject()));
         }
 
-        public static bool IsDesignMode { get; }
+        private static readonly System.Lazy<bool> isDesignMode;
+
+        // Read on first use, so view models built where WPF is absent (tests) never load it.
+        public static bool IsDesignMode => isDesignMode.Value;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -22,8 +22,9 @@ namespace SuperDesktop.Services
         private const string Model = "completions";
         private const string ApiKey = "YOUR_API_KEY";
         private const string SecretKey = "YOUR_SECRET_KEY";
-        private const string ChatUrl = "https://aip.baidubce.com/rpc/2.0/ai_custom/v1/wenxinworkshop/chat";
-        private const string TokenUrl = "https://aip.baidubce.com/oauth/2.0/token";
+        // Paths under the base address (ConfigInfo.AiChatBaseUrl, "https://aip.baidubce.com" by default).
+        private const string ChatUrl = "/rpc/2.0/ai_custom/v1/wenxinworkshop/chat";
+        private const string TokenUrl = "/oauth/2.0/token";
         private static readonly HttpClient s_httpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
         private static readonly object s_tokenLock = new object();
         private static string s_accessToken;
@@ -34,12 +35,19 @@ namespace SuperDesktop.Services
         /// </summary>
         private readonly string userId = Guid.NewGuid().ToString("N");
 
+        private readonly string baseUrl;
+
+        public YiyanChatClient(string baseUrl)
+        {
+            this.baseUrl = baseUrl.TrimEnd('/');
+        }
+
         public async Task SendMessageStreamAsync(IEnumerable<AiChatMessage> messages,
             Action<string> onChunk, CancellationToken cancellationToken)
         {
             var token = await GetAccessTokenAsync(cancellationToken).ConfigureAwait(false);
             // The token travels in the query string, escaped.
-            var url = ChatUrl.TrimEnd('/') + "/" + Model + "?access_token=" + Uri.EscapeDataString(token);
+            var url = baseUrl + ChatUrl.TrimEnd('/') + "/" + Model + "?access_token=" + Uri.EscapeDataString(token);
             var body = new Dictionary<string, object>
             {
                 ["messages"] = messages.Where(p => !string.IsNullOrWhiteSpace(p.Content))
@@ -116,7 +124,7 @@ namespace SuperDesktop.Services
             return json["result"]?.ToString();
         }
 
-        private static async Task<string> GetAccessTokenAsync(CancellationToken cancellationToken)
+        private async Task<string> GetAccessTokenAsync(CancellationToken cancellationToken)
         {
             lock (s_tokenLock)
             {
@@ -127,7 +135,7 @@ namespace SuperDesktop.Services
 
             // The fetch runs outside the lock, so concurrent callers may each request a token; the
             // last one stored wins.
-            var url = TokenUrl + "?grant_type=client_credentials&client_id=" + Uri.EscapeDataString(ApiKey) +
+            var url = baseUrl + TokenUrl + "?grant_type=client_credentials&client_id=" + Uri.EscapeDataString(ApiKey) +
                 "&client_secret=" + Uri.EscapeDataString(SecretKey);
 
             using (var request = new HttpRequestMessage(HttpMethod.Post, url))

@@ -18,7 +18,7 @@ namespace SuperDesktop.ViewModels
         private const int AiQuestionAndAnswerDailyLimit = 3;
         private const string AiQuestionAndAnswerCountKey = "AiQuestionAndAnswerCount";
         private const string AiQuestionAndAnswerDateKey = "AiQuestionAndAnswerDate";
-        private readonly YiyanChatClient chatClient = new YiyanChatClient();
+        private readonly YiyanChatClient chatClient = new YiyanChatClient(App.Config.AiChatBaseUrl);
         private readonly AiChatHistoryStore historyStore = new AiChatHistoryStore();
         private CancellationTokenSource cancellationTokenSource;
         private AiChatSession selectedSession;
