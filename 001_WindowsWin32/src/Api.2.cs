@@ -22,7 +22,7 @@ namespace Windows.Win32
 
         /// <inheritdoc cref="GetRawInputDeviceInfo(HANDLE, RAW_INPUT_DEVICE_INFO_COMMAND, void*, uint*)" />
         public static unsafe uint GetRawInputDeviceInfo(
-            System.Runtime.InteropServices.SafeHandle hDevice,
+            global::System.Runtime.InteropServices.SafeHandle hDevice,
             Windows.Win32.UI.Input.RAW_INPUT_DEVICE_INFO_COMMAND uiCommand,
             void* pData,
             ref uint pcbSize)
@@ -456,7 +456,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetPointerDevice(HANDLE, POINTER_DEVICE_INFO*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDevice(System.Runtime.InteropServices.SafeHandle device, out Windows.Win32.UI.Controls.POINTER_DEVICE_INFO pointerDevice)
+        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDevice(global::System.Runtime.InteropServices.SafeHandle device, out Windows.Win32.UI.Controls.POINTER_DEVICE_INFO pointerDevice)
         {
             // Same add-ref and release pattern as the other SafeHandle wrappers, but here a null
             // device throws ArgumentNullException instead of passing a zero handle.
@@ -491,7 +491,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetPointerDeviceProperties(HANDLE, uint*, POINTER_DEVICE_PROPERTY*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceProperties(System.Runtime.InteropServices.SafeHandle device, ref uint propertyCount, Windows.Win32.UI.Controls.POINTER_DEVICE_PROPERTY* pointerProperties)
+        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceProperties(global::System.Runtime.InteropServices.SafeHandle device, ref uint propertyCount, Windows.Win32.UI.Controls.POINTER_DEVICE_PROPERTY* pointerProperties)
         {
             // Add-ref and release keep the device handle valid across the call; a null device is
             // rejected.
@@ -524,7 +524,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetPointerDeviceRects(HANDLE, RECT*, RECT*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceRects(System.Runtime.InteropServices.SafeHandle device, out Windows.Win32.Foundation.RECT pointerDeviceRect, out Windows.Win32.Foundation.RECT displayRect)
+        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceRects(global::System.Runtime.InteropServices.SafeHandle device, out Windows.Win32.Foundation.RECT pointerDeviceRect, out Windows.Win32.Foundation.RECT displayRect)
         {
             // Add-ref and release keep the device handle valid across the call; a null device is
             // rejected.
@@ -558,7 +558,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetPointerDeviceCursors(HANDLE, uint*, POINTER_DEVICE_CURSOR_INFO*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceCursors(System.Runtime.InteropServices.SafeHandle device, ref uint cursorCount, Windows.Win32.UI.Controls.POINTER_DEVICE_CURSOR_INFO* deviceCursors)
+        public static unsafe Windows.Win32.Foundation.BOOL GetPointerDeviceCursors(global::System.Runtime.InteropServices.SafeHandle device, ref uint cursorCount, Windows.Win32.UI.Controls.POINTER_DEVICE_CURSOR_INFO* deviceCursors)
         {
             // Add-ref and release keep the device handle valid across the call; a null device is
             // rejected.
@@ -654,7 +654,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="LoadString(HINSTANCE, uint, PWSTR, int)" />
-        public static int LoadString(System.Runtime.InteropServices.SafeHandle hInstance, uint uID, Windows.Win32.Foundation.PWSTR lpBuffer, int cchBufferMax)
+        public static int LoadString(global::System.Runtime.InteropServices.SafeHandle hInstance, uint uID, Windows.Win32.Foundation.PWSTR lpBuffer, int cchBufferMax)
         {
             // This wrapper has no fixed block, so only the handle reference needs cleanup; a null
             // instance becomes a zero HINSTANCE.
@@ -753,7 +753,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="RegisterDeviceNotification(HANDLE, void*, REGISTER_NOTIFICATION_FLAGS)" />
-        public static unsafe UnregisterDeviceNotificationSafeHandle RegisterDeviceNotification(System.Runtime.InteropServices.SafeHandle hRecipient, void* NotificationFilter, Windows.Win32.UI.WindowsAndMessaging.REGISTER_NOTIFICATION_FLAGS Flags)
+        public static unsafe UnregisterDeviceNotificationSafeHandle RegisterDeviceNotification(global::System.Runtime.InteropServices.SafeHandle hRecipient, void* NotificationFilter, Windows.Win32.UI.WindowsAndMessaging.REGISTER_NOTIFICATION_FLAGS Flags)
         {
             // The recipient reference is held only for the registration call; the returned safe
             // handle owns the registration, not the recipient.
@@ -797,7 +797,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="UnregisterClass(PCWSTR, HINSTANCE)" />
-        public static unsafe Windows.Win32.Foundation.BOOL UnregisterClass(string lpClassName, System.Runtime.InteropServices.SafeHandle hInstance)
+        public static unsafe Windows.Win32.Foundation.BOOL UnregisterClass(string lpClassName, global::System.Runtime.InteropServices.SafeHandle hInstance)
         {
             // The class-name string stays pinned for the whole call; a null instance handle
             // becomes zero.
@@ -830,7 +830,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetClassInfo(HINSTANCE, PCWSTR, WNDCLASSW*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetClassInfo(System.Runtime.InteropServices.SafeHandle hInstance, string lpClassName, out Windows.Win32.UI.WindowsAndMessaging.WNDCLASSW lpWndClass)
+        public static unsafe Windows.Win32.Foundation.BOOL GetClassInfo(global::System.Runtime.InteropServices.SafeHandle hInstance, string lpClassName, out Windows.Win32.UI.WindowsAndMessaging.WNDCLASSW lpWndClass)
         {
             bool hInstance_addRef = false;
             try
@@ -861,7 +861,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="GetClassInfoEx(HINSTANCE, PCWSTR, WNDCLASSEXW*)" />
-        public static unsafe Windows.Win32.Foundation.BOOL GetClassInfoEx(System.Runtime.InteropServices.SafeHandle hInstance, string lpszClass, out Windows.Win32.UI.WindowsAndMessaging.WNDCLASSEXW lpwcx)
+        public static unsafe Windows.Win32.Foundation.BOOL GetClassInfoEx(global::System.Runtime.InteropServices.SafeHandle hInstance, string lpszClass, out Windows.Win32.UI.WindowsAndMessaging.WNDCLASSEXW lpwcx)
         {
             bool hInstance_addRef = false;
             try
@@ -892,7 +892,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="CreateWindowEx(WINDOW_EX_STYLE, PCWSTR, PCWSTR, WINDOW_STYLE, int, int, int, int, HWND, HMENU, HINSTANCE, void*)" />
-        public static unsafe Windows.Win32.Foundation.HWND CreateWindowEx(Windows.Win32.UI.WindowsAndMessaging.WINDOW_EX_STYLE dwExStyle, string lpClassName, string lpWindowName, Windows.Win32.UI.WindowsAndMessaging.WINDOW_STYLE dwStyle, int X, int Y, int nWidth, int nHeight, Windows.Win32.Foundation.HWND hWndParent, System.Runtime.InteropServices.SafeHandle hMenu, System.Runtime.InteropServices.SafeHandle hInstance, void* lpParam)
+        public static unsafe Windows.Win32.Foundation.HWND CreateWindowEx(Windows.Win32.UI.WindowsAndMessaging.WINDOW_EX_STYLE dwExStyle, string lpClassName, string lpWindowName, Windows.Win32.UI.WindowsAndMessaging.WINDOW_STYLE dwStyle, int X, int Y, int nWidth, int nHeight, Windows.Win32.Foundation.HWND hWndParent, global::System.Runtime.InteropServices.SafeHandle hMenu, global::System.Runtime.InteropServices.SafeHandle hInstance, void* lpParam)
         {
             // Each handle has its own flag so that if the second AddRef throws, only the first
             // reference is released.
@@ -961,7 +961,7 @@ namespace Windows.Win32
         }
 
         /// <inheritdoc cref="IsMenu(HMENU)" />
-        public static Windows.Win32.Foundation.BOOL IsMenu(System.Runtime.InteropServices.SafeHandle hMenu)
+        public static Windows.Win32.Foundation.BOOL IsMenu(global::System.Runtime.InteropServices.SafeHandle hMenu)
         {
             // A null menu throws here, while CreateWindowEx accepts a null menu as zero.
             bool hMenu_addRef = false;

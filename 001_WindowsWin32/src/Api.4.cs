@@ -10,7 +10,6 @@ using Windows.Win32.UI.WindowsAndMessaging;
 
 namespace Windows.Win32
 {
-    [GeneratedCode("Microsoft.Windows.CsWin32", "0.3.49-beta+91f5c15987")]
     public static partial class Api
     {
         public static unsafe BOOL SetMenuInfo(SafeHandle param0, in MENUINFO param1)
