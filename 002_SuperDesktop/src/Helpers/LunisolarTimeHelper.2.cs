@@ -7,9 +7,8 @@ namespace SuperDesktop.Helpers
     /// <summary>
     /// Builds a Chinese lunar date string and picks a seasonal sale label from today's date.
     /// </summary>
-    public static class LunisolarTimeHelper
+    public static partial class LunisolarTimeHelper
     {
-        private static readonly ChineseLunisolarCalendar calendar = new ChineseLunisolarCalendar();
         /// <summary>
         /// 日期转换为农历
         /// </summary>
@@ -39,53 +38,6 @@ namespace SuperDesktop.Helpers
             sb.Append("初十廿三"[day == 10 ? 0 : day / 10]);
             sb.Append("十一二三四五六七八九"[day % 10]);
             return sb.ToString();
-        }
-        /// <summary>
-        /// 获取日期标签备注,元旦、新年、春节等
-        /// </summary>
-        /// <returns></returns>
-        public static string GetPermanentRemark()
-        {
-            string dateRemark;
-            var date = DateTime.Now;
-            // "MM.dd" read as a number: 5 Jan is 1.05 and 20 Dec is 12.2, so a bound like 12.20
-            // means 20 Dec.
-            var month_day = double.Parse(date.ToString("MM.dd"), CultureInfo.InvariantCulture);
-            var lunisolarTime = GetChineseLunisolarTime(date);
-            // Order matters, because each lunar check wins over every later date window. "正月十"
-            // matches days 11–19 only. Dates matching nothing get 周年庆.
-            if (month_day < 1.1)
-                dateRemark = "元旦";
-            else if (lunisolarTime.Contains("腊月廿"))
-                dateRemark = "新年";
-            else if (lunisolarTime.Contains("正月十"))
-                dateRemark = "元宵";
-            else if (lunisolarTime.Contains("正月"))
-                dateRemark = "春节";
-            else if (month_day > 2.25 && month_day < 4.25)
-                dateRemark = "新春";
-            else if (month_day > 6.1 && month_day < 6.25)
-                dateRemark = "6.18";
-            else if (lunisolarTime.Contains("七月"))
-                dateRemark = "七夕";
-            else if (lunisolarTime.Contains("八月"))
-                dateRemark = "中秋";
-            else if (month_day >= 6.25 && month_day < 8.25)
-                dateRemark = "暑期";
-            else if (month_day >= 8.25 && month_day < 9.25)
-                dateRemark = "开学季";
-            else if (month_day >= 9.25 && month_day < 10.25)
-                dateRemark = "国庆";
-            else if (month_day >= 10.25 && month_day < 11.25)
-                dateRemark = "11.11";
-            else if (month_day >= 11.25 && month_day < 12.20)
-                dateRemark = "12.12";
-            else if (month_day >= 12.20)
-                dateRemark = "圣诞";
-            else
-                dateRemark = "周年庆";
-            dateRemark += "特惠";
-            return dateRemark;
         }
     }
 }

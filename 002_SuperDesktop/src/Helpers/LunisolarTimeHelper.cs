@@ -10,34 +10,8 @@ using System.Text;
 
 namespace SuperDesktop.Helpers
 {
-    public static class LunisolarTimeHelper
+    public static partial class LunisolarTimeHelper
     {
-        public static string GetChineseLunisolarTime(DateTime dt)
-        {
-            // GetYear throws ArgumentOutOfRangeException for dates outside the calendar's
-            // supported range.
-            int yy = calendar.GetYear(dt);
-            int mm = calendar.GetMonth(dt);
-            int dd = calendar.GetDayOfMonth(dt);
-            int leapInd = calendar.GetLeapMonth(yy);
-            StringBuilder vbCnDate = new StringBuilder();
-            // Offsetting by 4 aligns both cycles. For 2024, (2024-4)%10 = 0 gives 甲 and
-            // (2024-4)%12 = 4 gives 辰.
-            vbCnDate.Append("甲乙丙丁戊己庚辛壬癸"[(yy - 4) % 10]);
-            vbCnDate.Append("子丑寅卯辰巳午未申酉戌亥"[(yy - 4) % 12]);
-            vbCnDate.Append("年 ");
-            if (leapInd == mm)
-                vbCnDate.Append("闰");
-            // GetMonth counts a leap month as an extra month, and GetLeapMonth returns its number,
-            // so from the leap month on the index drops one more. With leapInd = 3, mm = 3 gives 闰
-            // and index 1, 二, and mm = 4 gives index 2, 三.
-            vbCnDate.Append("正二三四五六七八九十冬腊"[leapInd > 0 && leapInd <= mm ? mm - 2 : mm - 1]);
-            vbCnDate.Append("月");
-            // The tens character comes from dd/10, except that day 10 reads 初十. dd = 5 gives 初五
-            // and dd = 15 gives 十五.
-            vbCnDate.Append("初十廿三"[dd == 10 ? 0 : dd / 10]).Append("十一二三四五六七八九"[dd % 10]);
-            return vbCnDate.ToString();
-        }
         /// <summary>
         /// 根据日期返回活动标语
         /// </summary>

@@ -1,0 +1,32 @@
+/*
+ * One entry of the todo list, saved with the configuration in TodoItems. IsEditing only switches
+ * the list between text and edit box, so it is not saved.
+ */
+using Newtonsoft.Json;
+using System;
+using System.ComponentModel;
+
+namespace SuperDesktop.Models
+{
+    public class TodoItem : INotifyPropertyChanged
+    {
+        private bool isEditing;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public DateTime Date { get; set; }
+        public string Todo { get; set; }
+        public bool Completed { get; set; }
+
+        [JsonIgnore]
+        public bool IsEditing
+        {
+            get => isEditing;
+            set
+            {
+                isEditing = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEditing)));
+            }
+        }
+    }
+}
