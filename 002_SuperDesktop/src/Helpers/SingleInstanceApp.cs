@@ -9,24 +9,30 @@ namespace SuperDesktop.Helpers
 {
     public sealed class SingleInstanceApp : WindowsFormsApplicationBase
     {
+        public static readonly SingleInstanceApp Instance = new SingleInstanceApp();
+
         private SingleInstanceApp()
         {
-            IsSingleInstance = true;
+            // Keeps a single process. A second launch is redirected to this instance by the base
+            // class.
+            this.IsSingleInstance = true;
             EnableVisualStyles = true;
             Log.TraceSource.Listeners.Clear();
         }
+
         protected override bool OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            // Returning false ends startup here, so the framework never starts its own main form.
+
+            // Returning false ends startup without running a main form.
             return false;
         }
+
         protected override bool OnUnhandledException(UnhandledExceptionEventArgs e)
         {
+            // Keeps the process alive after an unhandled exception instead of exiting.
             e.ExitApplication = false;
             return base.OnUnhandledException(e);
         }
-
-        public static readonly SingleInstanceApp Instance = new();
     }
 }

@@ -3,15 +3,19 @@
  */
 using System.Windows;
 
-namespace SuperDesktop.Views;
-
-/// <summary>
-/// WxOfficialQrCodeWindow.xaml 的交互逻辑
-/// </summary>
-public partial class WxOfficialQrCodeWindow : Window
+namespace SuperDesktop.Views
 {
-    public WxOfficialQrCodeWindow()
+    /// <summary>
+    /// 微信公众号二维码窗口
+    /// </summary>
+    public partial class WxOfficialQrCodeWindow : Window
     {
-        InitializeComponent();
+        /// <summary>
+        /// Window with no content of its own; it sizes to its content and opens centered.
+        /// </summary>
+        public WxOfficialQrCodeWindow()
+        {
+            InitializeComponent();
+        }
     }
 }
