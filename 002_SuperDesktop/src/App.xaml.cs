@@ -79,6 +79,14 @@ namespace SuperDesktop
         /// and has not yet scored the app.
         /// </summary>
         public event Action ShowScoreView;
+
+        public event Action TrialUseShowScoreView;
+
+        public void TrialUseShowScore()
+        {
+            TrialUseShowScoreView();
+        }
+
         /// <summary>
         /// Set only when the file search helper's pipe connects; HwndHook treats null as "helper
         /// not running yet" and launches it instead of writing a toggle message.
