@@ -37,10 +37,6 @@ namespace SuperDesktop.ViewModels
 
         private ImageSource _headImg;
 
-        public bool IsLogin => AppManager.Current.Account.IsLogin;
-
-        public bool IsVip => AppManager.Current.Account.User.IsVip;
-
         public bool IsEvritraIntermodal => AppManager.Current.AppInfo?.Platform == PublishPlatform.EvritraIntermodal;
         /// <summary>
         /// QihuandLenVo counts as Qihu here, so that combined platform takes the Qihu paths in

@@ -42,10 +42,12 @@ namespace Netpower.AppBase.Pay
 
         /// <summary>Shows the view with its view model until it closes; nothing is bought, so false.</summary>
         public bool OpenCustomGoodsWindow<TView, TVm>(Window owner = null, object parameter = null)
-            where TView : FrameworkElement, new() where TVm : GoodsWindowVm, new()
+            where TView : new() where TVm : GoodsWindowVm, new()
         {
             var vm = new TVm();
-            var view = new TView { DataContext = vm };
+            // No FrameworkElement constraint: it would load WPF as soon as PaymentManager loads.
+            var view = (FrameworkElement)(object)new TView();
+            view.DataContext = vm;
             var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
             vm.Window = window;
             if (owner != null && owner != window) window.Owner = owner;
@@ -54,7 +56,7 @@ namespace Netpower.AppBase.Pay
             return false;
         }
 
-        public void RegisterGoodsWindow<TView, TVm>() where TView : FrameworkElement, new() where TVm : GoodsWindowVm, new()
+        public void RegisterGoodsWindow<TView, TVm>() where TView : new() where TVm : GoodsWindowVm, new()
             => goodsWindow = owner => OpenCustomGoodsWindow<TView, TVm>(owner);
 
         public bool OpenGoodsWindow(Window owner = null) => goodsWindow?.Invoke(owner) ?? false;
