@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using Windows.Win32.Foundation;
 using Windows.Win32.Graphics.Gdi;
+using static Windows.Win32.PInvoke;
 using Windows.Win32.UI.WindowsAndMessaging;
 
 namespace Windows.Win32
