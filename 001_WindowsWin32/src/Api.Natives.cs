@@ -647,15 +647,15 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern HPOWERNOTIFY RegisterPowerSettingNotification(HANDLE local_hRecipient, Guid* p1, uint Flags);
+        public static extern HPOWERNOTIFY RegisterPowerSettingNotification(HANDLE hRecipient, Guid* PowerSettingGuid, uint Flags);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern HPOWERNOTIFY RegisterSuspendResumeNotification(HANDLE local_hRecipient, REGISTER_NOTIFICATION_FLAGS Flags);
+        public static extern HPOWERNOTIFY RegisterSuspendResumeNotification(HANDLE hRecipient, REGISTER_NOTIFICATION_FLAGS Flags);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL UnregisterSuspendResumeNotification(HPOWERNOTIFY local_Handle);
+        public static extern BOOL UnregisterSuspendResumeNotification(HPOWERNOTIFY Handle);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -667,7 +667,7 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "DdeInitializeW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern uint DdeInitialize(uint* pidInst, PFNCALLBACK pfnCallback, DDE_INITIALIZE_COMMAND afCmd, int p3);
+        public static extern uint DdeInitialize(uint* pidInst, PFNCALLBACK pfnCallback, DDE_INITIALIZE_COMMAND afCmd, uint ulRes);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -691,7 +691,7 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern HANDLE SetClipboardData(uint uFormat, HANDLE local_hMem);
+        public static extern HANDLE SetClipboardData(uint uFormat, HANDLE hMem);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "RegisterClipboardFormatW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -707,7 +707,7 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL ShutdownBlockReasonCreate(HWND hWnd, PCWSTR p1);
+        public static extern BOOL ShutdownBlockReasonCreate(HWND hWnd, PCWSTR pwszReason);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -723,19 +723,19 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "EnumDesktopsW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL EnumDesktops(HWINSTA local_hwinsta, DESKTOPENUMPROCW lpEnumFunc, LPARAM lParam);
+        public static extern BOOL EnumDesktops(HWINSTA hwinsta, DESKTOPENUMPROCW lpEnumFunc, LPARAM lParam);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL EnumDesktopWindows(HDESK local_hDesktop, WNDENUMPROC lpfn, LPARAM lParam);
+        public static extern BOOL EnumDesktopWindows(HDESK hDesktop, WNDENUMPROC lpfn, LPARAM lParam);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL SwitchDesktop(HDESK local_hDesktop);
+        public static extern BOOL SwitchDesktop(HDESK hDesktop);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL SetThreadDesktop(HDESK local_hDesktop);
+        public static extern BOOL SetThreadDesktop(HDESK hDesktop);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "OpenWindowStationW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -743,27 +743,27 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL SetProcessWindowStation(HWINSTA local_hWinSta);
+        public static extern BOOL SetProcessWindowStation(HWINSTA hWinSta);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "GetUserObjectInformationW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL GetUserObjectInformation(HANDLE local_hObj, USER_OBJECT_INFORMATION_INDEX nIndex, void* pvInfo, uint nLength, uint* lpnLengthNeeded);
+        public static extern BOOL GetUserObjectInformation(HANDLE hObj, USER_OBJECT_INFORMATION_INDEX nIndex, void* pvInfo, uint nLength, uint* lpnLengthNeeded);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "SetUserObjectInformationW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL SetUserObjectInformation(HANDLE local_hObj, int nIndex, void* pvInfo, uint nLength);
+        public static extern BOOL SetUserObjectInformation(HANDLE hObj, int nIndex, void* pvInfo, uint nLength);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern uint WaitForInputIdle(HANDLE local_hProcess, uint dwMilliseconds);
+        public static extern uint WaitForInputIdle(HANDLE hProcess, uint dwMilliseconds);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern uint GetGuiResources(HANDLE local_hProcess, GET_GUI_RESOURCES_FLAGS uiFlags);
+        public static extern uint GetGuiResources(HANDLE hProcess, GET_GUI_RESOURCES_FLAGS uiFlags);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL IsImmersiveProcess(HANDLE local_hProcess);
+        public static extern BOOL IsImmersiveProcess(HANDLE hProcess);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -803,7 +803,7 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL UserHandleGrantAccess(HANDLE local_hUserHandle, HANDLE local_hJob, BOOL bGrant);
+        public static extern BOOL UserHandleGrantAccess(HANDLE hUserHandle, HANDLE hJob, BOOL bGrant);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -811,11 +811,11 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "DlgDirListW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern int DlgDirList(HWND hDlg, PWSTR local_lpPathSpec, int nIDListBox, int nIDStaticPath, DLG_DIR_LIST_FILE_TYPE uFileType);
+        public static extern int DlgDirList(HWND hDlg, PWSTR lpPathSpec, int nIDListBox, int nIDStaticPath, DLG_DIR_LIST_FILE_TYPE uFileType);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "DlgDirListComboBoxW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern int DlgDirListComboBox(HWND hDlg, PWSTR local_lpPathSpec, int nIDComboBox, int nIDStaticPath, DLG_DIR_LIST_FILE_TYPE uFiletype);
+        public static extern int DlgDirListComboBox(HWND hDlg, PWSTR lpPathSpec, int nIDComboBox, int nIDStaticPath, DLG_DIR_LIST_FILE_TYPE uFiletype);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -839,19 +839,19 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern uint GetSystemDpiForProcess(HANDLE local_hProcess);
+        public static extern uint GetSystemDpiForProcess(HANDLE hProcess);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern DPI_AWARENESS_CONTEXT GetDpiAwarenessContextForProcess(HANDLE local_hProcess);
+        public static extern DPI_AWARENESS_CONTEXT GetDpiAwarenessContextForProcess(HANDLE hProcess);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern BOOL SetMenuContextHelpId(HMENU local_param0, uint param1);
+        public static extern BOOL SetMenuContextHelpId(HMENU param0, uint param1);
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern uint GetMenuContextHelpId(HMENU local_param0);
+        public static extern uint GetMenuContextHelpId(HMENU param0);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "WinHelpW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -859,7 +859,7 @@ namespace Windows.Win32
 
         [DllImport("USER32.dll", ExactSpelling = true, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern HWINEVENTHOOK SetWinEventHook(uint eventMin, uint eventMax, HMODULE local_hmodWinEventProc, WINEVENTPROC pfnWinEventProc, uint idProcess, uint idThread, uint dwFlags);
+        public static extern HWINEVENTHOOK SetWinEventHook(uint eventMin, uint eventMax, HMODULE hmodWinEventProc, WINEVENTPROC pfnWinEventProc, uint idProcess, uint idThread, uint dwFlags);
 
         [DllImport("USER32.dll", ExactSpelling = true, EntryPoint = "CreateWindowExW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
