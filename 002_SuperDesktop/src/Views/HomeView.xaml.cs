@@ -17,7 +17,7 @@ using SuperDesktop.Helpers;
 using SuperDesktop.Helpers.Manage;
 using SuperDesktop.Models;
 using SuperDesktop.ViewModels;
-using SuperDesktop.VIPViewModel;
+using SuperDesktop.VipViewModel;
 using SuperDesktop.VipViews;
 
 namespace SuperDesktop.Views
