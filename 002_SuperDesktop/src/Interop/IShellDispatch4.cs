@@ -5,8 +5,9 @@ namespace SuperDesktop.Interop
     /// <summary>
     /// Shell automation object, version 4 (shldisp.h), dual interface. COM vtables do not follow
     /// C# interface inheritance, so the inherited IShellDispatch and IShellDispatch2 methods are
-    /// declared here in vtable order up to ShellExecute; those before ShellExecute only hold their
-    /// slots. Later members are not used.
+    /// declared here in vtable order up to ToggleDesktop; those the app does not call (all but
+    /// ShutdownWindows, ShellExecute and ToggleDesktop) only hold their slots. Later members are
+    /// not used.
     /// </summary>
     [ComImport]
     [Guid("EFD84B2D-4BCF-4298-BE25-EB542A59FBDA")]
@@ -49,5 +50,23 @@ namespace SuperDesktop.Interop
         /// the verb (empty for the default), vShow an SW_* value.
         /// </summary>
         void ShellExecute(string File, object vArgs, object vDir, object vOperation, object vShow);
+        void FindPrinter(string name, string location, string model);
+        object GetSystemInformation(string name);
+        object ServiceStart(string ServiceName, object Persistent);
+        object ServiceStop(string ServiceName, object Persistent);
+        object IsServiceRunning(string ServiceName);
+        object CanStartStopService(string ServiceName);
+        object ShowBrowserBar(string bstrClsid, object bShow);
+
+        // IShellDispatch3
+        void AddToRecent(object varFile, string bstrCategory);
+
+        // IShellDispatch4
+        void WindowsSecurity();
+
+        /// <summary>
+        /// Shows the desktop, or restores the windows if the desktop is already shown (Win+D).
+        /// </summary>
+        void ToggleDesktop();
     }
 }
