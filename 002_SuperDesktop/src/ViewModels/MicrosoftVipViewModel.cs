@@ -5,7 +5,6 @@ using Netpower.Common.NetpowerDev;
 using Netpower.Models.App;
 using SuperDesktop.Helpers;
 using SuperDesktop.UserControls;
-using SuperDesktop.Windows;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

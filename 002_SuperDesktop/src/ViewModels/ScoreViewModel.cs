@@ -4,7 +4,6 @@ using log4net;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.Mvvm;
-using SuperDesktop.Windows;
 using System.Diagnostics;
 using SuperDesktop.UserControls;
 using NotificationShowStyle = SuperDesktop.UserControls.NotificationShowStyle;

@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.WindowsAPICodePack.Shell;
-using SuperDesktop.Common;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.ViewModels;

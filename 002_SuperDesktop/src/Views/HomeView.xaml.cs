@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using Netpower.AppBase.Data;
 using Netpower.AppBase.Microsoft;
-using SuperDesktop.Common;
 using SuperDesktop.Contracts;
 using SuperDesktop.Helpers;
 using SuperDesktop.Helpers.Manage;
