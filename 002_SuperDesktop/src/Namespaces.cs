@@ -14,3 +14,4 @@ namespace SuperDesktop.Contracts { internal static class NamespaceMarker { } }
 namespace SuperDesktop.Controls { internal static class NamespaceMarker { } }
 namespace SuperDesktop.NetpowerTools { internal static class NamespaceMarker { } }
 namespace FakeUser.Services { internal static class NamespaceMarker { } }
+namespace SuperDesktop.PInvoke { internal static class NamespaceMarker { } }
