@@ -7,7 +7,6 @@
  */
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -85,13 +84,13 @@ public class VlcWallPaperView : Window
     public void RefreshVideoLayout()
     {
         if (mediaPlayer == null || Screen == null) return;
-        var track = mediaPlayer.Media?.Tracks.FirstOrDefault(t => t.TrackType == TrackType.Video);
-        if (track is not { } videoTrack || videoTrack.Data.Video.Width == 0 || videoTrack.Data.Video.Height == 0)
+        uint width = 0, height = 0;
+        if (!mediaPlayer.Size(0, ref width, ref height) || width == 0 || height == 0)
         {
             mediaPlayer.Scale = 0f;
             return;
         }
-        mediaPlayer.Scale = (float)ResolutionHelper.ScaleRatio(videoTrack.Data.Video.Width, videoTrack.Data.Video.Height, Screen, IntPtr.Zero);
+        mediaPlayer.Scale = (float)ResolutionHelper.ScaleRatio(width, height, Screen, IntPtr.Zero);
     }
 
     /// <summary>
