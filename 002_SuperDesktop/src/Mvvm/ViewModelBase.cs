@@ -1,5 +1,6 @@
 using SuperDesktop.Mvvm;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -24,7 +25,7 @@ namespace SuperDesktop.Mvvm
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void RaisePropertyChanged(string propertyName)
+        public virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
@@ -38,5 +39,8 @@ namespace SuperDesktop.Mvvm
             field = value;
             RaisePropertyChanged(propertyName);
         }
+
+        // The short form the view models call: Set(ref field, value) inside the property's setter.
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null) => Set(propertyName, ref field, value);
     }
 }
