@@ -375,14 +375,14 @@ namespace SuperDesktop.Helpers
         /// <summary>
         /// 记录主动提示气泡展示。
         /// </summary>
-        public static void ReportAiPromptShown(string promptType, string triggerSource, bool isFirstOpen)
+        public static void ReportAiPromptShown(string promptType, string triggerSource, bool isFirstPromptOfDay = false)
         {
             var eventParams = CreateBaseParams("-", "AI 主动提示气泡", "展示");
             eventParams["ai_session_id"] = CreateEventId();
             eventParams["prompt_type"] = promptType ?? string.Empty;
             eventParams["trigger_source"] = triggerSource ?? string.Empty;
             // is_first_open is stored as a bool value, not through GetBoolText.
-            eventParams["is_first_open"] = isFirstOpen;
+            eventParams["is_first_open"] = isFirstPromptOfDay;
             ReportEvent("SD_ai_assistant", eventParams);
         }
 
