@@ -40,10 +40,15 @@ namespace Netpower.Models.App
         public string Avatar { get; set; }
         public AccountType AccountType { get; set; }
         public string VipDeviceUserId { get; set; }
-        public bool IsVip { get; private set; }
+        /// <summary>
+        /// Only the maker's account server can grant VIP, and this stand-in has none: a value the
+        /// program assigns here (its developer button does) is dropped, so IsVip stays false.
+        /// </summary>
+        public bool IsVip { get => false; set { } }
         public bool IsPermanentVip { get; private set; }
         public VipType VipType { get; private set; }
-        public DateTime VipExpiredTime { get; private set; }
+        /// <summary>Dropped on assignment like IsVip: no VIP time is granted without the server.</summary>
+        public DateTime VipExpiredTime { get => default; set { } }
 
         public void OnPropertyChanging(string propertyName)
         {
