@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using SuperDesktop.Interop;
-using Windows.Win32.Foundation;
 using Point = System.Windows.Point;
 using Screen = System.Windows.Forms.Screen;
 using SystemInformation = System.Windows.Forms.SystemInformation;
