@@ -36,6 +36,7 @@ using Netpower.Models;
 using Netpower.Models.App;
 using GlobalHotKey;
 using Forms = System.Windows.Forms;
+using MenuItem = System.Windows.Forms.ToolStripMenuItem;
 using Application = System.Windows.Application;
 using Language = Languages.Models.LanguageInfo;
 using Newtonsoft.Json;
@@ -64,6 +65,10 @@ namespace SuperDesktop
         /// before that finishes sees a fresh default ConfigInfo rather than the saved settings.
         /// </summary>
         public static ConfigInfo Config { get; private set; } = new ConfigInfo();
+        /// <summary>
+        /// 本次启动是否命中随机优惠券实验组；源码中没有分组的来源，故默认不命中。
+        /// </summary>
+        public static bool RandomCouponExperimentGroup { get; private set; }
         /// <summary>
         /// Roaming AppData folder under SuperDesktop and the product name; the config, wallpaper
         /// data, wallpaper cache and skin library paths below are all built from it.
@@ -1985,22 +1990,22 @@ namespace SuperDesktop
             {
                 Text = Config.ProductName,
                 Icon = Icon.ExtractAssociatedIcon(Forms.Application.ExecutablePath),
-                ContextMenu = new ContextMenu(),
+                ContextMenuStrip = new ContextMenuStrip(),
                 Visible = true
             };
             var item1 = new MenuItem(LanguageHelper.GetResourceValue("OpenSetting"));
-            var item2 = new MenuItem("-");
+            var item2 = new ToolStripSeparator();
             var item3 = new MenuItem(LanguageHelper.GetResourceValue("OneClick"));
             var item4 = new MenuItem(LanguageHelper.GetResourceValue("StopDesktop"));
             var item5 = new MenuItem(LanguageHelper.GetResourceValue("EnableDesktop"));
-            var item6 = new MenuItem("-");
+            var item6 = new ToolStripSeparator();
             var item7 = new MenuItem(LanguageHelper.GetResourceValue("PlayDynamicWallpaper"));
             var item8 = new MenuItem(LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
             var item9 = new MenuItem(LanguageHelper.GetResourceValue("DeactivateWallpaper"));
             var item10 = new MenuItem(LanguageHelper.GetResourceValue("EnableWallpaper"));
-            var item11 = new MenuItem("-");
+            var item11 = new ToolStripSeparator();
             var item12 = new MenuItem(LanguageHelper.GetResourceValue("ExitDesktop"));
-            notifyIcon.ContextMenu.MenuItems.AddRange(new[] { item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11, item12 });
+            notifyIcon.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11, item12 });
 
             TrackTrayMenuItemClick(item1, "open_settings");
             TrackTrayMenuItemClick(item3, "one_click_arrange");
@@ -2018,7 +2023,7 @@ namespace SuperDesktop
                 GeneralHelper.ReportButtonClickEvent("托盘图标", "双击打开设置");
                 ShowHomeView();
             };
-            notifyIcon.ContextMenu.Popup += (_, _) =>
+            notifyIcon.ContextMenuStrip.Opening += (_, _) =>
             {
                 // Arrange items are shown only for a non-raw skin, with One-click and Stop while
                 // the arrange window is visible and Enable while it is not.
@@ -4159,8 +4164,8 @@ namespace SuperDesktop
             {
                 if (!InternetHelper.IsConnected())
                 {
-                    var msg = new MsgBoxDialog { ShowCancel = false };
-                    msg.ShowDialog(LanguageHelper.GetResourceValue("L_ShowWindow_2"), LanguageHelper.GetResourceValue("L_ShowWindow_3"));
+                    var offlineMsg = new MsgBoxDialog { ShowCancel = false };
+                    offlineMsg.ShowDialog(LanguageHelper.GetResourceValue("L_ShowWindow_2"), LanguageHelper.GetResourceValue("L_ShowWindow_3"));
                     return;
                 }
                 string title;

@@ -52,7 +52,7 @@ namespace SuperDesktop.Helpers
         public static void StartSurveySessionTimer()
         {
             // Starts only once; later calls keep the first start time.
-            if (surveySessionWatch is null && AppManager.Current.AppInfo?.Platform == AppPlatform.微软应用商店 && AppManager.Current.IsFirstRun) surveySessionWatch = Stopwatch.StartNew();
+            if (surveySessionWatch is null && AppManager.Current.AppInfo?.Platform == PublishPlatform.MicrosoftStore && AppManager.Current.IsFirstRun) surveySessionWatch = Stopwatch.StartNew();
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace SuperDesktop.Helpers
 
         static bool CanShowSurvey(TimeSpan? elapsedAtExit)
         {
-            if (AppManager.Current.AppInfo?.Platform != AppPlatform.微软应用商店) return false;
+            if (AppManager.Current.AppInfo?.Platform != PublishPlatform.MicrosoftStore) return false;
             if (!AppManager.Current.IsFirstRun) return false;
             // A missing user counts as VIP, so no survey is shown without user information.
             if (AppManager.Current.Account.User?.IsVip ?? true) return false;

@@ -90,21 +90,21 @@ namespace SuperDesktop.Helpers
                                 // selected by that value.
                                 switch (cv.Channel)
                                 {
-                                    case App.PublishPlatform.MicrosoftStore:
+                                    case Netpower.Models.App.PublishPlatform.MicrosoftStore:
                                         ExplorerHelper.Execute("ms-windows-store://pdp/?productid=YOUR_STORE_PRODUCT_ID", null);
                                         break;
-                                    case App.PublishPlatform.EvritraStoreEn:
+                                    case Netpower.Models.App.PublishPlatform.EvritraStoreEn:
                                         ExplorerHelper.Execute("https://lestore.evritra.com/detail/YOUR_EVRITRA_APP_ID_EN", null);
                                         break;
-                                    case App.PublishPlatform.EvritraStore:
+                                    case Netpower.Models.App.PublishPlatform.EvritraStore:
                                     // Both of these channels open the same store page.
-                                    case App.PublishPlatform.EvritraStore3rd:
+                                    case Netpower.Models.App.PublishPlatform.EvritraStore3rd:
                                         ExplorerHelper.Execute("https://lestore.evritra.com/detail/YOUR_EVRITRA_APP_ID", null);
                                         break;
-                                    case App.PublishPlatform.TencentStore:
+                                    case Netpower.Models.App.PublishPlatform.TencentStore:
                                         ExplorerHelper.Execute("https://pc.qq.com/detail/16/detail_YOUR_TENCENT_APP_ID.html", null);
                                         break;
-                                    case App.PublishPlatform.Qh360Store:
+                                    case Netpower.Models.App.PublishPlatform.Qh360Store:
                                         ExplorerHelper.Execute("https://baoku.360.cn/soft/show/appid/YOUR_360_APP_ID", null);
                                         break;
                                     // Other channels have no store page, so a confirmed dialog

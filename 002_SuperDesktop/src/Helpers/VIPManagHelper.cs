@@ -133,7 +133,7 @@ namespace SuperDesktop.Helpers
             // Both events are reported before any window opens, whatever the channel.
             GeneralHelper.ReportOpenVipPageEvent("DefaultVip", source);
             SDTrackHelper.ReportVipPageShown("default_vip", "DefaultVip", source, AppManager.Current.Account.User?.IsVip ?? false);
-            if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.MicrosoftStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MicrosoftStore)
             {
                 // The A/B test picks the experiment window over the standard MicrosoftStore view.
                 if (!ABTestManageHelper.MicrosoftVIPTest20260729())
@@ -141,7 +141,7 @@ namespace SuperDesktop.Helpers
                 else
                     return AppManager.Current.Payment.OpenCustomGoodsWindow<MicrosoftPayExperimentWindow, MicrosoftPayExperimentViewModel>();
             }
-            else if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.AmazonStore)
+            else if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.AmazonStore)
             {
                 AppManager.Current.Payment.OpenGoodsWindow();
                 return false;
@@ -159,7 +159,7 @@ namespace SuperDesktop.Helpers
         public static void RegisterVIP()
         {
             SDTrackHelper.ReportVipPageShown("register_vip", "RegisterVIP", "register", AppManager.Current.Account.User?.IsVip ?? false);
-            if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.MicrosoftStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MicrosoftStore)
             {
                 if (!ABTestManageHelper.MicrosoftVIPTest20260729())
                     AppManager.Current.Payment.RegisterGoodsWindow<MicrosoftVipView, MicrosoftVipViewModel>();
@@ -167,7 +167,7 @@ namespace SuperDesktop.Helpers
                     AppManager.Current.Payment.RegisterGoodsWindow<MicrosoftPayExperimentWindow, MicrosoftPayExperimentViewModel>();
 
             }
-            else if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.AmazonStore)
+            else if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.AmazonStore)
             {
                 AppManager.Current.Payment.OpenGoodsWindow();
             }
@@ -185,15 +185,15 @@ namespace SuperDesktop.Helpers
         public static async void OpenStayViewVIP()
         {
             // 微软商店及亚马逊商店不需要弹窗
-            if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStoreEn ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.IntlEvritraX30 ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStore ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStore3rd ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.AmazonStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStoreEn ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.IntlEvritraX30 ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStore ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStore3rd ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.AmazonStore)
             {
                 return;
             }
-            if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.MicrosoftStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.MicrosoftStore)
             {
                 return;
             }
@@ -212,17 +212,17 @@ namespace SuperDesktop.Helpers
         {
             // No retention window and no tracking for these channels. The method returns false, as
             // the other refusals do.
-            if (AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStoreEn ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStore ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.IntlEvritraX30 ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.Official ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.Qh360Store ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.EvritraStore3rd ||
-          AppManager.Current.AppInfo.Platform == App.PublishPlatform.AmazonStore)
+            if (AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStoreEn ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStore ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.IntlEvritraX30 ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.Official ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.Qh360Store ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.EvritraStore3rd ||
+          AppManager.Current.AppInfo.Platform == Netpower.Models.App.PublishPlatform.AmazonStore)
             {
                 return false;
             }
-            else if (App.Config.DataServicesPlatform == App.PublishPlatform.MicrosoftStore)
+            else if (App.Config.DataServicesPlatform == Netpower.Models.App.PublishPlatform.MicrosoftStore)
             {
                 // This test reads the configured data-service channel, not AppInfo.Platform.
                 return false;

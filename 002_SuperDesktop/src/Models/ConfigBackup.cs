@@ -43,6 +43,7 @@ namespace SuperDesktop.Models
                         // Fills in any sections absent from an older file without overwriting
                         // sections already present.
                         CheckingUpdatesBackup();
+                        HasUsableConfiguration = true;
                     }
                 }
                 catch (JsonException)
@@ -152,6 +153,30 @@ namespace SuperDesktop.Models
         /// 备份配置对象
         /// </summary>
         public static ConfigBackup Instance { get; private set; }
+
+        /// <summary>
+        /// 备份文件存在且读取成功（不是由 App.Config 新建的默认备份）
+        /// </summary>
+        public static bool HasUsableConfiguration { get; private set; }
+
+        /// <summary>
+        /// Every setter already writes the file at once, so nothing is queued; this writes the
+        /// current state once more so items added to the collections in place also reach disk.
+        /// </summary>
+        public static void FlushPendingWrites()
+        {
+            if (Instance == null || !Instance.isInitialize) return;
+            // Called while the process exits: like the main config flush, a write failure is
+            // logged rather than surfaced as a shutdown crash.
+            try
+            {
+                Instance.Save();
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Netpower.Common.NetpowerDev.Logger.Debug($"Config backup flush failed: {ex.Message}", "Configuration");
+            }
+        }
 
         /// <summary>
         /// Every setter below stores the value and then rewrites the whole file once initialization

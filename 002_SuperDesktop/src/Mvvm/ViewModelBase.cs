@@ -1,5 +1,7 @@
 using SuperDesktop.Mvvm;
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,5 +44,18 @@ namespace SuperDesktop.Mvvm
 
         // The short form the view models call: Set(ref field, value) inside the property's setter.
         protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null) => Set(propertyName, ref field, value);
+
+        // The expression form some view models call: Set(() => Property, ref field, value).
+        protected void Set<T>(Expression<Func<T>> propertyExpression, ref T field, T value) => Set(GetPropertyName(propertyExpression), ref field, value);
+
+        /// <summary>
+        /// The name of the member the lambda reads; a body that is not a member access throws.
+        /// </summary>
+        protected static string GetPropertyName<T>(Expression<Func<T>> propertyExpression)
+        {
+            if (propertyExpression?.Body is not MemberExpression member)
+                throw new ArgumentException("The expression must read a property, as in () => Property.", nameof(propertyExpression));
+            return member.Member.Name;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using Netpower.Common.Caches;
+using Netpower.Analysis.Models;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
 using SuperDesktop.Mvvm;
@@ -184,7 +185,7 @@ namespace SuperDesktop.ViewModels
             }
             catch (Exception)
             {
-                GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"MainBox读取失败" });
+                GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"MainBox读取失败" });
             }
 
             //分组
@@ -228,7 +229,7 @@ namespace SuperDesktop.ViewModels
             }
             catch (Exception)
             {
-                GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Groups读取失败" });
+                GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Groups读取失败" });
             }
 
             try
@@ -243,7 +244,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Folder.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Folder.TargetView读取失败" });
                 }
                 try
                 {
@@ -258,7 +259,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Document.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Document.TargetView读取失败" });
                 }
                 try
                 {
@@ -266,7 +267,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Image.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Image.TargetView读取失败" });
                 }
                 try
                 {
@@ -274,7 +275,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Video.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Video.TargetView读取失败" });
                 }
                 try
                 {
@@ -282,7 +283,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Audio.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Audio.TargetView读取失败" });
                 }
                 try
                 {
@@ -290,7 +291,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Compressed.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Compressed.TargetView读取失败" });
                 }
                 try
                 {
@@ -298,7 +299,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Other.TargetView读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Other.TargetView读取失败" });
                 }
                 try
                 {
@@ -308,7 +309,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Computer.ArrangeID读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Computer.ArrangeID读取失败" });
                 }
                 try
                 {
@@ -316,7 +317,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"RecycleBin.ArrangeID读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"RecycleBin.ArrangeID读取失败" });
                 }
                 try
                 {
@@ -324,7 +325,7 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"Computer.Visible读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"Computer.Visible读取失败" });
                 }
                 try
                 {
@@ -332,14 +333,14 @@ namespace SuperDesktop.ViewModels
                 }
                 catch (Exception)
                 {
-                    GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"RecycleBin.Visible读取失败" });
+                    GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"RecycleBin.Visible读取失败" });
                 }
                 // Watchers are started only after all boxes and rule targets exist.
                 DesktopShellViewModel.StartWatchers();
             }
             catch (Exception)
             {
-                GeneralHelper.ReportException(new() { ClassName = nameof(MainViewModel), StackMsg = $"DesktopShellViews读取失败" });
+                GeneralHelper.ReportException(new ExceptionEventParams { ClassName = nameof(MainViewModel), StackMsg = $"DesktopShellViews读取失败" });
             }
         }
     }

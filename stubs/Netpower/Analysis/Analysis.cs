@@ -16,6 +16,8 @@ namespace Netpower.Analysis.Models
     public class ExceptionEventParams
     {
         public Exception Exception { get; set; }
+        public string ClassName { get; set; }
+        public string StackMsg { get; set; }
     }
 }
 

@@ -16,6 +16,19 @@ namespace SuperDesktop.Helpers.Manage
                 return false;
             return true;
         }
+        /// <summary>
+        /// The later run of the new-user coupon test under its own name, on the same terms as
+        /// NewUserCouponTest20260722: the Microsoft or default channels, never group A.
+        /// </summary>
+        public static bool NewUserCouponTest20261104()
+        {
+            if (AppManager.Current.ABTest.IsRole("NewUserCouponTest20261104", "A")) return false;
+            if (AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Microsoft
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.MicrosoftPaid
+                && AppManager.Current.AppInfo.Platform != Netpower.Models.App.PublishPlatform.Default)
+                return false;
+            return true;
+        }
         public static bool MicrosoftVIPTest20260729()
         {
             // Every user outside group A gets the variant, on any channel.

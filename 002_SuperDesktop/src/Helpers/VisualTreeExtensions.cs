@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+
+namespace SuperDesktop.Helpers
+{
+    public static class VisualTreeExtensions
+    {
+        /// <summary>
+        /// Every descendant of type T in the visual tree, depth first; a null parent yields none.
+        /// </summary>
+        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject parent) where T : DependencyObject
+        {
+            if (parent == null) yield break;
+
+            int count = VisualTreeHelper.GetChildrenCount(parent);
+            for (int i = 0; i < count; i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T typedChild) yield return typedChild;
+
+                foreach (var descendant in child.FindVisualChildren<T>())
+                    yield return descendant;
+            }
+        }
+    }
+}
