@@ -132,7 +132,7 @@ internal static class ArrangeWallpaperHelper
             App.Config.Wallpaper = wallpaper;
             // First verify this exact wallpaper, then restore the previous display.
             if (!await Program.CurrentApp.ShowLiveDesktopViewAsync(false, false,
-                    restoreAfterSuccessfulPreview: true, restoreOnEmptyConfiguration: false))
+                    restartExistingWallpaper: true, updateAutoStart: false))
             {
                 // RollbackAsync acts only if App.Config.Wallpaper is still this target.
                 await RollbackAsync(previous, wallpaper, operation, cancellation);
@@ -378,7 +378,7 @@ internal static class ArrangeWallpaperHelper
             // Keep startup prerequisites active for the restored configuration.  A native
             // wallpaper snapshot can be valid while the app itself never captured VLC/HDMI.
             if (!await Program.CurrentApp.ShowLiveDesktopViewAsync(false, false,
-                    restoreAfterSuccessfulPreview: true, restoreOnEmptyConfiguration: false)) return false;
+                    restartExistingWallpaper: true, updateAutoStart: false)) return false;
         }
         else
         {

@@ -495,6 +495,34 @@ namespace SuperDesktop.Models
             }
         }
 
+        /// <summary>
+        /// Downloads this skin's catalogue preview picture (once) and shows it as
+        /// PreviewImageSource; on failure PreviewImageSource stays null, so the caller can retry.
+        /// </summary>
+        public async Task DownloadSkinPreview()
+        {
+            var model = skinDataModel?.FirstOrDefault(x => x.Key == Key);
+            if (model == null) return;
+            await SetPreviewLoadingAsync(true);
+            try
+            {
+                string path = await DownloadSkinsPicturesAsync(model, SkinEnum.SkinPreview);
+                if (path == null) return;
+                var image = LoadPreviewImage(path);
+                var dispatcher = Application.Current?.Dispatcher;
+                if (dispatcher == null || dispatcher.CheckAccess()) PreviewImageSource = image;
+                else await dispatcher.InvokeAsync(() => PreviewImageSource = image);
+            }
+            catch (Exception exception)
+            {
+                Netpower.Common.NetpowerDev.Logger.Debug($"Load skin preview failed: {exception}", "ArrangeSkin");
+            }
+            finally
+            {
+                await SetPreviewLoadingAsync(false);
+            }
+        }
+
         public static void InitGroupSkins(SkinDataModel info)
         {
             int i = 1;
