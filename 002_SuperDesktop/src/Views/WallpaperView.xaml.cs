@@ -77,7 +77,7 @@ public sealed partial class WallpaperView : UserControl
         if (App.Config.DataServicesPlatform == PublishPlatform.CommunityEdition)
         {
             // Uses only the language part of the culture, e.g. "fr-FR" becomes BackTop_fr.svg.
-            string resourcePath = "pack://application:,,/SuperDesktop;component/Resources/Svgs/BackTop_" + CultureInfo.CurrentCulture.Name.ToLower().Split('-')[0] + ".svg";
+            string resourcePath = "pack://application:,,,/SuperDesktop;component/Resources/Svgs/BackTop_" + CultureInfo.CurrentCulture.Name.ToLower().Split('-')[0] + ".svg";
 
             // 如果资源存在，则加载它；否则加载默认的英文资源
             if (CultureInfo.CurrentCulture.Name != "zh-CN")
@@ -88,7 +88,7 @@ public sealed partial class WallpaperView : UserControl
                 }
                 else
                 {
-                    BackTo.Source = new Uri("pack://application:,,/SuperDesktop;component/Resources/Svgs/BackTop_en.svg");
+                    BackTo.Source = new Uri("pack://application:,,,/SuperDesktop;component/Resources/Svgs/BackTop_en.svg");
                 }
             }
         }
