@@ -213,13 +213,13 @@ namespace SuperDesktop.ViewModels
 
         /// <summary>
         /// The main board and non-desktop paths are ignored. A path that is missing from disk also
-        /// marks the board for recovery, unless needsRecovery is false.
+        /// marks the board for recovery, unless asVirtual is false.
         /// </summary>
-        internal void RememberUnloadedDesktopItem(string filePath, bool needsRecovery = true)
+        internal void RememberUnloadedDesktopItem(string filePath, bool asVirtual = true)
         {
             if (this == MainBox || CreateDesktopItem(filePath) == null) return;
             unloadedDesktopPaths.Add(filePath);
-            if (needsRecovery && !File.Exists(filePath) && !Directory.Exists(filePath))
+            if (asVirtual && !File.Exists(filePath) && !Directory.Exists(filePath))
                 NeedsDesktopItemRecovery = true;
         }
 

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Diagnostics;
+using SuperDesktop.Interop;
 using HandyControl.Tools.Extension;
 using SuperDesktop.Helpers;
 using SuperDesktop.Models;
