@@ -7,6 +7,16 @@ namespace SuperDesktop.Helpers
     public static class VisualTreeExtensions
     {
         /// <summary>
+        /// The first descendant of type T in the visual tree, depth first, or null.
+        /// </summary>
+        public static T FindVisualChild<T>(this DependencyObject parent) where T : DependencyObject
+        {
+            foreach (var child in parent.FindVisualChildren<T>())
+                return child;
+            return null;
+        }
+
+        /// <summary>
         /// Every descendant of type T in the visual tree, depth first; a null parent yields none.
         /// </summary>
         public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject parent) where T : DependencyObject

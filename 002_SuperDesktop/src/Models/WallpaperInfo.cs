@@ -153,7 +153,9 @@ namespace SuperDesktop.Models
                 SuperDesktop.Helpers.ArrangeWallpaperHelper.BeginWallpaperOperation());
         }
 
-        private static BitmapImage LoadImage(string path)
+        private static BitmapImage LoadImage(string path) => SuperDesktop.Helpers.WallpaperPreviewImageHelper.Load(path, Decode);
+
+        private static BitmapImage Decode(string path)
         {
             var image = new BitmapImage();
             image.BeginInit();
