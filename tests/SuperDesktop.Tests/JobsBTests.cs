@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Newtonsoft.Json;
@@ -46,14 +47,14 @@ namespace SuperDesktop.Tests
 
     public class WallpaperResolutionTests
     {
-        [Theory]
-        [InlineData(1920, 1200, ResolutionSize._1080P)]
-        [InlineData(1280, 720, ResolutionSize._720P)]
-        [InlineData(3440, 1440, ResolutionSize._4K)]
-        [InlineData(0, 0, ResolutionSize._1080P)]
-        public void SmallestFrameCoveringTheScreenIsPreferred(int width, int height, ResolutionSize expected)
+        [Theory] // the sizes go by name: rows of the app's enum type are dropped from discovery since it is a WinExe
+        [InlineData(1920, 1200, nameof(ResolutionSize._1080P))]
+        [InlineData(1280, 720, nameof(ResolutionSize._720P))]
+        [InlineData(3440, 1440, nameof(ResolutionSize._4K))]
+        [InlineData(0, 0, nameof(ResolutionSize._1080P))]
+        public void SmallestFrameCoveringTheScreenIsPreferred(int width, int height, string expected)
         {
-            Assert.Equal(expected, WallpaperResolutionSelector.GetPreferredSize(new[] { new Size(width, height) }));
+            Assert.Equal(Enum.Parse<ResolutionSize>(expected), WallpaperResolutionSelector.GetPreferredSize(new[] { new Size(width, height) }));
         }
 
         [Fact]
