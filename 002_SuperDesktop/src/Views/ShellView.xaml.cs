@@ -45,6 +45,11 @@ namespace SuperDesktop.Views
 		public ShellView()
 		{
 			InitializeComponent();
+			// The item template's ShellItemViews reach the item handlers through the routed mouse
+			// events: XAML cannot hook events of a type from this assembly inside a template.
+			itemsControl.AddHandler(MouseDownEvent, new MouseButtonEventHandler((s, e) => { if (ItemViewOf(e) is { } v) ItemMouseDown(v, e); }));
+			itemsControl.AddHandler(MouseMoveEvent, new MouseEventHandler((s, e) => { if (ItemViewOf(e) is { } v) ItemMouseMove(v, e); }));
+			itemsControl.AddHandler(MouseUpEvent, new MouseButtonEventHandler((s, e) => { if (ItemViewOf(e) is { } v) ItemMouseUp(v, e); }));
 			// Both events are needed because the DPI can only be read once the control is loaded,
 			// and the view model may arrive before or after that.
 			Loaded += (sender, e) => UpdateDpiScale();
@@ -53,6 +58,14 @@ namespace SuperDesktop.Views
 				if (e.NewValue is ShellViewModel)
 					UpdateDpiScale();
 			};
+		}
+
+		static ShellItemView ItemViewOf(RoutedEventArgs e)
+		{
+			var d = e.OriginalSource as DependencyObject;
+			while (d is Visual && d is not ShellItemView)
+				d = VisualTreeHelper.GetParent(d);
+			return d as ShellItemView;
 		}
 
 		void UpdateDpiScale()
