@@ -6,9 +6,9 @@
  */
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 using Netpower.Common;
+using SuperDesktop.Interop;
 using SuperDesktop.Models;
 
 namespace SuperDesktop.Helpers
@@ -27,8 +27,6 @@ namespace SuperDesktop.Helpers
     {
         private const uint SPI_SETDESKWALLPAPER = 0x0014;
         private const uint SPI_GETDESKWALLPAPER = 0x0073;
-        private const uint SPIF_UPDATEINIFILE = 0x01;
-        private const uint SPIF_SENDCHANGE = 0x02;
         private const int MAX_PATH = 260;
 
         private static readonly object sync = new object();
@@ -51,7 +49,7 @@ namespace SuperDesktop.Helpers
             try
             {
                 var path = new StringBuilder(MAX_PATH);
-                if (SystemParametersInfo(SPI_GETDESKWALLPAPER, (uint)path.Capacity, path, 0))
+                if (User32.SystemParametersInfo(SPI_GETDESKWALLPAPER, (uint)path.Capacity, path, 0))
                     snapshot.Path = path.ToString();
             }
             catch (Exception e)
@@ -73,7 +71,7 @@ namespace SuperDesktop.Helpers
             if (path.Length > 0 && !File.Exists(path)) return WallpaperSnapshotRestoreResult.SourceMissing;
             try
             {
-                return SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, new StringBuilder(path), SPIF_UPDATEINIFILE | SPIF_SENDCHANGE)
+                return User32.SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, new StringBuilder(path), SPIF.UPDATEINIFILE | SPIF.SENDCHANGE)
                     ? WallpaperSnapshotRestoreResult.Restored
                     : WallpaperSnapshotRestoreResult.Failed;
             }
@@ -98,8 +96,5 @@ namespace SuperDesktop.Helpers
                 if (originalSnapshot == snapshot) originalSnapshot = null;
             }
         }
-
-        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool SystemParametersInfo(uint action, uint param, StringBuilder value, uint winIni);
     }
 }

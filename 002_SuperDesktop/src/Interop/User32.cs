@@ -89,6 +89,13 @@ namespace SuperDesktop.Interop
         public static extern bool SystemParametersInfo(uint uiAction, uint uiParam, IntPtr pvParam, SPIF fWinIni);
 
         /// <summary>
+        /// For actions that read or write a string in pvParam, such as the desktop wallpaper path.
+        /// </summary>
+        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", CharSet = CharSet.Unicode, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SystemParametersInfo(uint uiAction, uint uiParam, StringBuilder pvParam, SPIF fWinIni);
+
+        /// <summary>
         /// For SPI_SET* actions that take a BOOL in pvParam: the value travels as the pointer itself.
         /// </summary>
         public static bool SystemParametersInfo(uint uiAction, uint uiParam, bool pvParam, SPIF fWinIni)

@@ -5,11 +5,11 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using Netpower.Common;
 using SuperDesktop.Helpers;
+using SuperDesktop.Interop;
 
 namespace SuperDesktop.LibVlcRelated;
 
@@ -18,7 +18,6 @@ public class WallpaperDesktopHelper
     private const string ScreenNamePrefix = "Screen";
     private const uint SPI_SETDESKWALLPAPER = 0x0014;
     private const uint SPI_GETDESKWALLPAPER = 0x0073;
-    private const uint SPIF_UPDATEINIFILE = 0x01;
     private const int MAX_PATH = 260;
 
     private static readonly Dictionary<string, WallpaperDesktopHelper> instances = new();
@@ -76,17 +75,14 @@ public class WallpaperDesktopHelper
             if (path == null)
             {
                 var current = new StringBuilder(MAX_PATH);
-                if (!SystemParametersInfo(SPI_GETDESKWALLPAPER, (uint)current.Capacity, current, 0)) return;
+                if (!User32.SystemParametersInfo(SPI_GETDESKWALLPAPER, (uint)current.Capacity, current, 0)) return;
                 path = current.ToString();
             }
-            SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, new StringBuilder(path), SPIF_UPDATEINIFILE);
+            User32.SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, new StringBuilder(path), SPIF.UPDATEINIFILE);
         }
         catch (Exception e)
         {
             NetpowerDev.Logger.Debug($"Refresh wallpaper failed: {e.Message}", "Wallpaper");
         }
     }
-
-    [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", CharSet = CharSet.Unicode, SetLastError = true)]
-    private static extern bool SystemParametersInfo(uint action, uint param, StringBuilder value, uint winIni);
 }
