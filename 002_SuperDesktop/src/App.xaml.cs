@@ -401,6 +401,7 @@ namespace SuperDesktop
                     BeginAutoSaveConfig();
                     BeginAIProactiveWallpaperWidgetPromptCheck();
                     BeginAIProactiveEyeCarePromptCheck();
+                    SurveyExitHelper.StartSurveySessionTimer();
                     EyeCareService.Instance.Initialize();
 
                     // Non-Formal platforms pre-cache one dynamic wallpaper; the call is not

@@ -73,6 +73,7 @@ namespace SuperDesktop.ViewModels
             using (Process proc = new Process())
             {
                 proc.StartInfo.FileName = url;
+                proc.StartInfo.UseShellExecute = true;
                 proc.Start();
             }
         }

@@ -9,7 +9,7 @@ namespace SuperDesktop.Views
     public partial class FeedbackView : UserControl
     {
         /// <summary>
-        /// Only loads the XAML, whose sole content is an empty Grid.
+        /// Only loads the XAML; its bindings go to the FeedbackViewModel the settings view supplies.
         /// </summary>
         public FeedbackView()
         {

@@ -206,8 +206,8 @@ namespace SuperDesktop.VipViewModel
 
         private void CreateFakeUsers()
         {
-            FakeVipUsers.Clear();
-            FakeAskInfos.Clear();
+            lock (this) FakeVipUsers.Clear();
+            lock (this) FakeAskInfos.Clear();
 
             List<FakeUserInfo> fakeUsers = new List<FakeUserInfo>();
             var userCount = 16;
@@ -227,7 +227,7 @@ namespace SuperDesktop.VipViewModel
                     Name = fakeUsers[i].Name,
                     Avatar = fakeUsers[i].Avatar,
                 };
-                FakeVipUsers.Add(user);
+                lock (this) FakeVipUsers.Add(user);
             }
 
             var askInfos = FakeAskInfo.Questions.ToArray();
@@ -245,7 +245,7 @@ namespace SuperDesktop.VipViewModel
                     Answer = info.Value,
                 };
 
-                FakeAskInfos.Add(fakeAskInfo);
+                lock (this) FakeAskInfos.Add(fakeAskInfo);
             }
         }
 

@@ -92,9 +92,9 @@ public class PositiveReviewViewModel : ViewModelBase, IDialogResultable<bool>
             return;
         }
         using Process process = new Process();
-        // On .NET Framework, ProcessStartInfo uses shell execute by default, so the
-        // ms-windows-store URI goes to its registered handler.
-        process.StartInfo = new ProcessStartInfo(url);
+        // Shell execute, off by default on .NET, sends the ms-windows-store URI to its registered
+        // handler.
+        process.StartInfo = new ProcessStartInfo(url) { UseShellExecute = true };
         process.Start();
     }
 }
