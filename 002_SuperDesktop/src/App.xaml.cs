@@ -314,9 +314,10 @@ namespace SuperDesktop
             }
             else
             {
-                // A later launch forwards its arguments; the task waits for startup to finish and
-                // is fire-and-forget, with failures only logged inside it.
-                _ = RunCommandAfterStartupAsync(args, false);
+                // A later launch forwards its arguments from a pool thread, so the command runs on
+                // the App's dispatcher; the task waits for startup to finish and is fire-and-forget,
+                // with failures only logged inside it.
+                Dispatcher.BeginInvoke(new Action(() => _ = RunCommandAfterStartupAsync(args, false)));
             }
         }
 
