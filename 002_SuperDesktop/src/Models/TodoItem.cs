@@ -11,11 +11,20 @@ namespace SuperDesktop.Models
     public class TodoItem : INotifyPropertyChanged
     {
         private bool isEditing;
+        private string todo;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public DateTime Date { get; set; }
-        public string Todo { get; set; }
+        public string Todo
+        {
+            get => todo;
+            set
+            {
+                todo = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Todo)));
+            }
+        }
         public bool Completed { get; set; }
 
         [JsonIgnore]

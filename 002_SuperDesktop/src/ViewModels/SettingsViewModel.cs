@@ -260,6 +260,8 @@ namespace SuperDesktop.ViewModels
         }
         private void LanguageChanged(LanguageInfo language)
         {
+            LanguageHelper.SetLanguage(language.ShortCode);
+            Program.CurrentApp?.publicSaveConfig();
         }
         /// <summary>
         /// 重置投诉中心
