@@ -2708,6 +2708,13 @@ namespace SuperDesktop
 
         public void ShowAIFloatingWindow(bool activate = false, bool saveConfig = false)
         {
+            Config.AiAssistantVisible = true;
+            if (saveConfig) publicSaveConfig();
+            if (!WindowHelper.IsWindowExists(aiFloatingWindow))
+                aiFloatingWindow = new AIFloatingWindow();
+
+            aiFloatingWindow.Show();
+            if (activate) aiFloatingWindow.Activate();
         }
 
         /// <summary>

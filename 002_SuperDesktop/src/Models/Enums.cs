@@ -7,7 +7,7 @@ public enum WallpaperType { Static, Dynamic }
 /// </summary>
 public enum WallpaperChangeSource { Unknown, User, Arrange }
 
-public enum AiProactivePromptType { FirstOpenGreeting, DesktopArrange, Wallpaper, FeatureDiscovery, EyeCare, Widget }
+public enum AiProactivePromptType { FirstOpenGreeting, DesktopArrange, Wallpaper, FeatureDiscovery, EyeCare, Widget = FeatureDiscovery }
 
 /// <summary>
 /// Kinds of arrange rules, in the order RuleTypeNameConverter lists them.
