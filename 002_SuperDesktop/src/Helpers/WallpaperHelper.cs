@@ -1,7 +1,8 @@
 /*
  * The online wallpaper catalogue: loads the wallpaper database and the online wallpaper config
  * through the data source, keeps their last good copies under the app data folder for offline
- * starts, finds which database wallpapers are already downloaded, and counts the wallpapers that
+ * starts, downloads database wallpapers and their thumbnails into App.WallpaperDirPath (keeping a
+ * file already there), finds which are already downloaded, and counts the wallpapers that
  * are new since the last saved copy. The data source's base URL is the "WallpaperDataUrl" setting
  * of appsettings.json.
  */
@@ -24,8 +25,9 @@ namespace SuperDesktop.Helpers
         private const string DataBaseOssPath = "SuperDesktop/WallpaperData.json";
         private const string OnlineConfigOssPath = "SuperDesktop/WallpaperConfig.json";
         private const string WallpaperOssPath = "SuperDesktop/Wallpapers/";
+        private const string PreviewOssPath = "SuperDesktop/WallpaperPreviews/";
 
-        public static readonly WallpaperDataSource dataSource = new WallpaperDataSource(() => App.Configuration?["WallpaperDataUrl"]);
+        public static WallpaperDataSource dataSource = new WallpaperDataSource(() => App.Configuration?["WallpaperDataUrl"]);
 
         /// <summary>
         /// Language code of the wallpaper service (App.LanguageSplit).
@@ -41,7 +43,13 @@ namespace SuperDesktop.Helpers
         private static readonly SemaphoreSlim dataBaseLock = new SemaphoreSlim(1, 1);
         private static WallpaperDataBase dataBase;
 
-        public static string WallpaperDirPath => Path.Combine(App.AppdataDirPath, "Wallpapers");
+        /// <summary>
+        /// The wallpaper cache, App.WallpaperDirPath, which Settings measures and clears; read
+        /// through a delegate so that it can be pointed elsewhere where App (WPF) does not load.
+        /// </summary>
+        public static Func<string> WallpaperDir = () => App.WallpaperDirPath;
+
+        public static string WallpaperDirPath => WallpaperDir();
 
         private static string DataBasePath => Path.Combine(App.AppdataDirPath, "WallpaperData.json");
 
@@ -133,10 +141,7 @@ namespace SuperDesktop.Helpers
                     .OrderByDescending(x => x.Hot)
                     .FirstOrDefault();
                 if (wallpaper == null) return;
-                var path = GetLocalPath(wallpaper);
-                var temporaryPath = path + ".download";
-                if (await dataSource.DownloadFile(Bucket, WallpaperOssPath + wallpaper.GUID + wallpaper.Extension, temporaryPath))
-                    File.Move(temporaryPath, path, true);
+                await DownloadWallpaperAsync(wallpaper);
             }
             catch (Exception e)
             {
@@ -145,9 +150,43 @@ namespace SuperDesktop.Helpers
         }
 
         /// <summary>
-        /// Where a database wallpaper's file is kept: Wallpapers\{GUID}{Extension}.
+        /// Where a database wallpaper's file is kept: Wallpaper\{GUID}{Extension}.
         /// </summary>
         public static string GetLocalPath(WallpaperInfo info) => Path.Combine(WallpaperDirPath, info.GUID + info.Extension);
+
+        /// <summary>
+        /// A database wallpaper's file at GetLocalPath, or null when it is not there and could not
+        /// be fetched.
+        /// </summary>
+        public static Task<string> DownloadWallpaperAsync(WallpaperInfo info)
+            => DownloadToLocalPathAsync(WallpaperOssPath + info.GUID + info.Extension, GetLocalPath(info));
+
+        /// <summary>
+        /// A database wallpaper's thumbnail at Wallpaper\Previews\{GUID}.jpg, or null.
+        /// </summary>
+        public static Task<string> DownloadPreviewAsync(WallpaperInfo info)
+            => DownloadToLocalPathAsync(PreviewOssPath + info.GUID + ".jpg", Path.Combine(WallpaperDirPath, "Previews", info.GUID + ".jpg"));
+
+        /// <summary>
+        /// Fetches an object to path through a temporary file, so path never holds a partial file;
+        /// a file already at path is kept. Returns path, or null when there is no file there.
+        /// </summary>
+        private static async Task<string> DownloadToLocalPathAsync(string ossPath, string path)
+        {
+            if (File.Exists(path)) return path;
+            var temporaryPath = path + "." + Guid.NewGuid().ToString("N") + ".download";
+            try
+            {
+                if (await dataSource.DownloadFile(Bucket, ossPath, temporaryPath)) File.Move(temporaryPath, path, true);
+            }
+            catch (Exception e)
+            {
+                // Another download of the same file may have finished first and hold it open.
+                NetpowerDev.Logger.Debug($"Save {path} failed: {e.Message}", "Wallpaper");
+                File.Delete(temporaryPath);
+            }
+            return File.Exists(path) ? path : null;
+        }
 
         private static async Task<string> DownloadTextAsync(string ossPath)
         {

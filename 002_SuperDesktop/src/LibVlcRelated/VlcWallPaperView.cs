@@ -1,8 +1,9 @@
 /*
- * One dynamic-wallpaper window per screen, kept by App in _vlcWallPaperViews. RefreshScreen sizes
- * it to its screen and puts it on the desktop wallpaper layer; ShowWallpaper plays
- * App.Config.Wallpaper's file in a LibVLC player, looping and silent. IsPlaying is the state of
- * the last Play or Pause here, as LiveDesktopView keeps it. Pause(manual) records whether the
+ * One wallpaper window per screen, kept by App in _vlcWallPaperViews. RefreshScreen sizes it to
+ * its screen and puts it on the desktop wallpaper layer; ShowWallpaper shows a static
+ * App.Config.Wallpaper as a picture filling the screen and plays a dynamic one's file in a LibVLC
+ * player, looping and silent. IsPlaying is the state of the last Play or Pause here, as
+ * LiveDesktopView keeps it. Pause(manual) records whether the
  * user paused, PauseAutomatically leaves that flag alone so auto-pause can resume later.
  */
 using System;
@@ -10,6 +11,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using LibVLCSharp.Shared;
 using Netpower.Common;
 using SuperDesktop.Helpers;
@@ -22,6 +24,7 @@ namespace SuperDesktop.LibVlcRelated;
 public class VlcWallPaperView : Window
 {
     private readonly VideoView videoView = new VideoView();
+    private readonly System.Windows.Controls.Image image = new System.Windows.Controls.Image { Stretch = Stretch.UniformToFill };
     private LibVLC libVlc;
     private LibVLCSharp.Shared.MediaPlayer mediaPlayer;
     private string currentPath;
@@ -94,12 +97,23 @@ public class VlcWallPaperView : Window
     }
 
     /// <summary>
-    /// False when the file is missing or LibVLC cannot start; the window then stays as it was.
+    /// False when the file is missing or, for a dynamic wallpaper, LibVLC cannot start; the
+    /// window then stays as it was. A static wallpaper needs no player.
     /// </summary>
     public bool ShowWallpaper()
     {
         var path = App.Config.Wallpaper?.LocalPath;
         if (!File.Exists(path)) return false;
+        if (App.Config.Wallpaper.Type == WallpaperType.Static)
+        {
+            mediaPlayer?.Stop();
+            IsPlaying = false;
+            image.Source = BitmapFrame.Create(new Uri(path), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            Content = image;
+            currentPath = path;
+            if (!IsVisible) Show();
+            return true;
+        }
         if (!LibVlcHelper.TryInitialize(out var errorMessage))
         {
             NetpowerDev.Logger.Debug($"Wallpaper LibVLC init failed: {errorMessage}", "DynamicWallpaper");
@@ -109,6 +123,7 @@ public class VlcWallPaperView : Window
         libVlc ??= LibVlcHelper.CreateWallpaperLibVlc("--input-repeat=100000", "--no-audio");
         mediaPlayer ??= new LibVLCSharp.Shared.MediaPlayer(libVlc);
         videoView.MediaPlayer = mediaPlayer;
+        Content = videoView;
 
         using var media = new Media(libVlc, new Uri(path));
         media.AddOption(LibVlcHelper.GetHardwareDecodeMediaOption());

@@ -96,25 +96,29 @@ namespace SuperDesktop.Models
             => VideoExtensions.Contains(Path.GetExtension(path ?? string.Empty).ToLowerInvariant());
 
         /// <summary>
-        /// Makes the wallpaper file local. A custom wallpaper is its imported file; others keep
-        /// LocalPath as it is (the database download is not written here).
+        /// Makes the wallpaper file local. A custom wallpaper is its imported file; a database
+        /// wallpaper is downloaded through WallpaperHelper (a file already there is kept), and
+        /// LocalPath stays as it was when it cannot be fetched.
         /// </summary>
-        public Task DownloadAsync(bool async = false)
+        public async Task DownloadAsync(bool async = false)
         {
             if (IsCustomWallpaper && !string.IsNullOrEmpty(LocalFilePath)) LocalPath = LocalFilePath;
-            return Task.CompletedTask;
+            else if (IsDatabaseWallpaper) LocalPath = await SuperDesktop.Helpers.WallpaperHelper.DownloadWallpaperAsync(this) ?? LocalPath;
         }
 
         /// <summary>
-        /// Loads Preview once. An imported image is its own preview; other items keep it null
-        /// (the database preview download is not written here).
+        /// Loads Preview once. An imported image is its own preview; a database wallpaper's
+        /// thumbnail is downloaded through WallpaperHelper; other items keep it null.
         /// </summary>
-        public Task DownloadPreviewAsync()
+        public async Task DownloadPreviewAsync()
         {
             if (Preview == null && IsCustomWallpaper && IsImageFile(LocalFilePath) && File.Exists(LocalFilePath))
                 Preview = LoadImage(LocalFilePath);
-            return Task.CompletedTask;
+            else if (Preview == null && IsDatabaseWallpaper && await SuperDesktop.Helpers.WallpaperHelper.DownloadPreviewAsync(this) is string path)
+                Preview = LoadImage(path);
         }
+
+        private bool IsDatabaseWallpaper => !IsCustomWallpaper && !IsAddCustomWallpaper && !IsPlaceholder && !string.IsNullOrWhiteSpace(GUID);
 
         /// <summary>
         /// Banner items use the same preview as the grid.

@@ -394,11 +394,34 @@ public sealed partial class WallpaperView : UserControl
     {
     }
 
+    /// <summary>
+    /// Applies the clicked wallpaper; the add tile opens the import dialog. A non-VIP user gets
+    /// the wallpaper as a preview with the preview countdown, a VIP keeps it.
+    /// </summary>
     private async void WallpaperList_PreviewMouseUp(object sender, MouseButtonEventArgs e)
     {
         if (isButtonDebounced)
             return;
+        if (e.ChangedButton != MouseButton.Left || (e.OriginalSource as FrameworkElement)?.DataContext is not WallpaperInfo wallpaper || wallpaper.IsPlaceholder)
+            return;
         isButtonDebounced = true;
+        try
+        {
+            if (wallpaper.IsAddCustomWallpaper)
+            {
+                ViewModel.ImportCustomWallpaperCommand.Execute(null);
+                return;
+            }
+            bool isVip = App.IsCurrentUserVip();
+            if (!isVip && Program.CurrentApp.TryInterceptPreviewModeVipDirectly())
+                return;
+            if (await ArrangeWallpaperHelper.ApplyUserWallpaperAsync(wallpaper, isVip, false, ArrangeWallpaperHelper.BeginWallpaperOperation()) && !isVip)
+                Program.CurrentApp.StartPreviewModeCountDown();
+        }
+        finally
+        {
+            isButtonDebounced = false;
+        }
     }
 
     private void SearchBox_PreviewKeyDown(object sender, KeyEventArgs e)
