@@ -10,9 +10,6 @@ namespace SuperDesktop.Tests
 {
     public class AiAssistantTests
     {
-        private static string BoundPath(string binding) =>
-            Regex.Match(binding ?? "", @"^\{Binding\s+(?:Path=)?(\w+)").Groups[1].Value;
-
         /// <summary>
         /// Create needs WPF's Application for its texts, so its switch is read from the source:
         /// the case whose value equals Widget must be the todo-on-desktop prompt.
@@ -40,11 +37,11 @@ namespace SuperDesktop.Tests
             var window = SourceTree.MembersOf("SuperDesktop.Views.AiChatWindow");
 
             var input = (string)xaml.Named("InputBox").Attribute("Text");
-            Assert.Equal("InputText", BoundPath(input));
+            Assert.Equal("InputText", xaml.Named("InputBox").BoundPath("Text"));
             Assert.Contains("UpdateSourceTrigger=PropertyChanged", input);
 
-            var history = Assert.Single(xaml.Descendants(), e => BoundPath((string)e.Attribute("ItemsSource")) == "Sessions");
-            Assert.Equal("SelectedSession", BoundPath((string)history.Attribute("SelectedItem")));
+            var history = Assert.Single(xaml.Descendants(), e => e.BoundPath("ItemsSource") == "Sessions");
+            Assert.Equal("SelectedSession", history.BoundPath("SelectedItem"));
             Assert.Equal("Title", (string)history.Attribute("DisplayMemberPath"));
             Assert.Contains(xaml.Named("HistoryPanel").Descendants(), e => e == history);
 

@@ -16,29 +16,23 @@ namespace SuperDesktop.Tests
 {
     public class FeedbackScreenTests
     {
-        private static readonly XNamespace P = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-
-        /// <summary>The path of a "{Binding Path, ...}" attribute.</summary>
-        private static string BoundPath(XElement element, string attribute) =>
-            Regex.Match((string)element.Attribute(attribute) ?? "", @"^\{Binding ([\w.]+)").Groups[1].Value;
-
         [Fact]
         public void FeedbackViewBindsTheRatingsTheValidatedFieldsAndTheSendCommand()
         {
             var xaml = SourceTree.Xaml("Views/FeedbackView.xaml");
             var members = SourceTree.MembersOf("SuperDesktop.ViewModels.FeedbackViewModel");
 
-            var ratings = xaml.Descendants(P + "RadioButton").Select(r => BoundPath(r, "IsChecked")).ToArray();
+            var ratings = xaml.Descendants(SourceTree.Wpf + "RadioButton").Select(r => r.BoundPath("IsChecked")).ToArray();
             Assert.Equal(new[] { "IsBestChecked", "IsGeneralChecked", "IsWorstChecked" }, ratings);
             // One parent groups the three choices, so checking one clears the others.
-            Assert.Single(xaml.Descendants(P + "RadioButton").Select(r => r.Parent).Distinct());
+            Assert.Single(xaml.Descendants(SourceTree.Wpf + "RadioButton").Select(r => r.Parent).Distinct());
 
-            var fields = xaml.Descendants(P + "TextBox").ToDictionary(t => BoundPath(t, "Text"), t => (string)t.Attribute("Text"));
+            var fields = xaml.Descendants(SourceTree.Wpf + "TextBox").ToDictionary(t => t.BoundPath("Text"), t => (string)t.Attribute("Text"));
             Assert.Equal(new[] { "FeedbackContent", "PhoneNumber" }, fields.Keys);
             Assert.All(fields.Values, binding => Assert.Contains("ValidatesOnDataErrors=True", binding));
 
-            var send = Assert.Single(xaml.Descendants(P + "Button"));
-            Assert.Equal("FeedbackCommand", BoundPath(send, "Command"));
+            var send = Assert.Single(xaml.Descendants(SourceTree.Wpf + "Button"));
+            Assert.Equal("FeedbackCommand", send.BoundPath("Command"));
             Assert.All(ratings.Concat(fields.Keys).Append("FeedbackCommand"), m => Assert.Contains(m, members));
         }
 
@@ -48,10 +42,10 @@ namespace SuperDesktop.Tests
             var xaml = SourceTree.Xaml("Views/ComplaintView.xaml");
             var tip = xaml.Named("CommitTip");
 
-            Assert.Equal("TipViewModel.Content", BoundPath(tip, "Text"));
-            Assert.Equal("ShowTip", BoundPath(tip, "Visibility"));
+            Assert.Equal("TipViewModel.Content", tip.BoundPath("Text"));
+            Assert.Equal("ShowTip", tip.BoundPath("Visibility"));
             Assert.Contains("BooleanToVisibilityConverter", (string)tip.Attribute("Visibility"));
-            Assert.Contains(xaml.Descendants(P + "BooleanToVisibilityConverter"), c => (string)c.Attribute(SourceTree.X + "Key") == "BooleanToVisibilityConverter");
+            Assert.Contains(xaml.Descendants(SourceTree.Wpf + "BooleanToVisibilityConverter"), c => (string)c.Attribute(SourceTree.X + "Key") == "BooleanToVisibilityConverter");
             Assert.Subset(SourceTree.MembersOf("SuperDesktop.ViewModels.ComplaintViewModel"), new HashSet<string> { "TipViewModel", "ShowTip", "CommitCommand" });
             Assert.Contains("Content", SourceTree.MembersOf("SuperDesktop.ViewModels.TipViewModel"));
         }
@@ -61,7 +55,7 @@ namespace SuperDesktop.Tests
         [InlineData("Views/ScoreControl.xaml", "SuperDesktop.ViewModels.ScoreControlViewModel", "CloseCommand", "GoComplaintCommand", "GoEncourageCommand")]
         public void ScoreDialogsOfferEveryCommandOfTheirViewModel(string view, string viewModel, params string[] commands)
         {
-            var bound = SourceTree.Xaml(view).Descendants(P + "Button").Select(b => BoundPath(b, "Command"));
+            var bound = SourceTree.Xaml(view).Descendants(SourceTree.Wpf + "Button").Select(b => b.BoundPath("Command"));
 
             Assert.Equal(commands.OrderBy(c => c), bound.OrderBy(c => c));
             Assert.Subset(SourceTree.MembersOf(viewModel), commands.ToHashSet());
@@ -71,12 +65,12 @@ namespace SuperDesktop.Tests
         public void DefaultVipViewListsTheFakeVipUsersWithAvatarAndName()
         {
             var list = SourceTree.Xaml("VipViews/DefaultVipView.xaml").Named("FakeVipUserList");
-            var template = list.Descendants(P + "DataTemplate").Single();
+            var template = list.Descendants(SourceTree.Wpf + "DataTemplate").Single();
 
-            Assert.Equal("FakeVipUsers", BoundPath(list, "ItemsSource"));
+            Assert.Equal("FakeVipUsers", list.BoundPath("ItemsSource"));
             Assert.Contains("FakeVipUsers", SourceTree.MembersOf("SuperDesktop.VipViewModel.DefaultVipViewModel"));
-            Assert.Equal("Avatar", BoundPath(template.Descendants(P + "Image").Single(), "Source"));
-            Assert.Equal("Name", BoundPath(template.Descendants(P + "TextBlock").Single(), "Text"));
+            Assert.Equal("Avatar", template.Descendants(SourceTree.Wpf + "Image").Single().BoundPath("Source"));
+            Assert.Equal("Name", template.Descendants(SourceTree.Wpf + "TextBlock").Single().BoundPath("Text"));
             Assert.Subset(SourceTree.MembersOf("SuperDesktop.Models.FakeVipUser"), new HashSet<string> { "Avatar", "Name" });
         }
     }

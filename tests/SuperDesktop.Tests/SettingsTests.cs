@@ -27,17 +27,12 @@ namespace SuperDesktop.Tests
     /// <summary>Issue 23: the settings, auto-start and widget screens against their view models.</summary>
     public class SettingsScreenTests
     {
-        private static readonly XNamespace Wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         private static readonly XNamespace Interactivity = "http://schemas.microsoft.com/expression/2010/interactivity";
         private static readonly XNamespace MvvmLight = "http://www.galasoft.ch/mvvmlight";
         private const string ConfigSource = "Source={x:Static app:App.Config}";
 
         private static readonly ISet<string> Settings = SourceTree.MembersOf("SuperDesktop.ViewModels.SettingsViewModel");
         private static readonly ISet<string> Config = SourceTree.MembersOf("SuperDesktop.Models.ConfigInfo");
-
-        /// <summary>The path a "{Binding Path, ...}" reads.</summary>
-        private static string PathOf(XElement element, string attribute) =>
-            Regex.Match((string)element.Attribute(attribute) ?? "", @"^\{Binding ([\w.]+)").Groups[1].Value;
 
         /// <summary>The full name of the type a clr-namespace element creates.</summary>
         private static string TypeOf(XElement element) =>
@@ -48,20 +43,20 @@ namespace SuperDesktop.Tests
             element.Descendants(Interactivity + "EventTrigger").Single(t => (string)t.Attribute("EventName") == eventName)
                 .Element(MvvmLight + "EventToCommand");
 
-        private static XElement GeneralTab(XDocument xaml) => xaml.Descendants(Wpf + "TabItem").First();
+        private static XElement GeneralTab(XDocument xaml) => xaml.Descendants(SourceTree.Wpf + "TabItem").First();
 
         [Fact]
         public void HotKeyBoxShowsSearchKeyStartsEditingItAndPassesEveryKeyDown()
         {
-            var box = SourceTree.Xaml("Views/SettingsView.xaml").Descendants(Wpf + "ToggleButton").Single();
+            var box = SourceTree.Xaml("Views/SettingsView.xaml").Descendants(SourceTree.Wpf + "ToggleButton").Single();
 
-            Assert.Equal("FileSearchHotKey", PathOf(box, "Content"));
-            Assert.Equal("ModifyGlobalHotkeyCommand", PathOf(box, "Command"));
+            Assert.Equal("FileSearchHotKey", box.BoundPath("Content"));
+            Assert.Equal("ModifyGlobalHotkeyCommand", box.BoundPath("Command"));
             Assert.Equal("{x:Static models:HotKeyConstant.FileSearchHotKey}", (string)box.Attribute("CommandParameter"));
             // KeyboadHotKey records under this name only when it equals nameof(FileSearchHotKey).
             Assert.Equal("FileSearchHotKey", HotKeyConstant.FileSearchHotKey);
             var keyDown = EventCommand(box, "KeyDown");
-            Assert.Equal("KeyboadHotKeyCommand", PathOf(keyDown, "Command"));
+            Assert.Equal("KeyboadHotKeyCommand", keyDown.BoundPath("Command"));
             Assert.Equal("True", (string)keyDown.Attribute("PassEventArgsToCommand"));
             Assert.Subset(Settings, new HashSet<string> { "FileSearchHotKey", "ModifyGlobalHotkeyCommand", "KeyboadHotKeyCommand" });
             Assert.Contains((string)box.Attribute("PreviewKeyDown"), SourceTree.MembersOf("SuperDesktop.Views.SettingsView"));
@@ -70,13 +65,13 @@ namespace SuperDesktop.Tests
         [Fact]
         public void AutoStartBoxShowsTheConfigStateTheToggleRaises()
         {
-            var box = GeneralTab(SourceTree.Xaml("Views/SettingsView.xaml")).Descendants(Wpf + "CheckBox")
+            var box = GeneralTab(SourceTree.Xaml("Views/SettingsView.xaml")).Descendants(SourceTree.Wpf + "CheckBox")
                 .Single(c => (string)c.Attribute("Content") == "开机自启动");
 
-            Assert.Equal("IsStartup", PathOf(box, "IsChecked"));
+            Assert.Equal("IsStartup", box.BoundPath("IsChecked"));
             Assert.Contains(ConfigSource, (string)box.Attribute("IsChecked"));
             Assert.Contains("IsStartup", Config);
-            Assert.Equal("ToggleAutoStartCommand", PathOf(box, "Command"));
+            Assert.Equal("ToggleAutoStartCommand", box.BoundPath("Command"));
             Assert.Contains("ToggleAutoStartCommand", Settings);
         }
 
@@ -86,7 +81,7 @@ namespace SuperDesktop.Tests
             var local = XNamespace.Get("clr-namespace:SuperDesktop.Views");
             Assert.Single(GeneralTab(SourceTree.Xaml("Views/SettingsView.xaml")).Descendants(local + "EyeCareSettingView"));
 
-            var context = SourceTree.Xaml("Views/EyeCareSettingView.xaml").Root.Element(Wpf + "UserControl.DataContext").Elements().Single();
+            var context = SourceTree.Xaml("Views/EyeCareSettingView.xaml").Root.Element(SourceTree.Wpf + "UserControl.DataContext").Elements().Single();
             Assert.Contains("OpenTimeRangeCommand", SourceTree.MembersOf(TypeOf(context)));
         }
 
@@ -94,14 +89,14 @@ namespace SuperDesktop.Tests
         public void LanguageListOffersConfigLanguagesAndRunsTheCommandOnAChoice()
         {
             var xaml = SourceTree.Xaml("Views/SettingsView.xaml");
-            var list = GeneralTab(xaml).Descendants(Wpf + "ComboBox").Single();
+            var list = GeneralTab(xaml).Descendants(SourceTree.Wpf + "ComboBox").Single();
 
-            Assert.Equal("Languages", PathOf(list, "ItemsSource"));
+            Assert.Equal("Languages", list.BoundPath("ItemsSource"));
             Assert.Contains(ConfigSource, (string)list.Attribute("ItemsSource"));
-            Assert.Equal("Language", PathOf(list, "SelectedItem"));
+            Assert.Equal("Language", list.BoundPath("SelectedItem"));
             Assert.Subset(Config, new HashSet<string> { "Languages", "Language" });
             var choice = EventCommand(list, "SelectionChanged");
-            Assert.Equal("LanguageChangedCommand", PathOf(choice, "Command"));
+            Assert.Equal("LanguageChangedCommand", choice.BoundPath("Command"));
             Assert.Contains("LanguageChangedCommand", Settings);
             Assert.Equal($"{{Binding SelectedItem, ElementName={(string)list.Attribute(SourceTree.X + "Name")}}}", (string)choice.Attribute("CommandParameter"));
         }
@@ -110,13 +105,13 @@ namespace SuperDesktop.Tests
         private static (XDocument xaml, ISet<string> members) AssertWindowCommands(string path, string viewModel, params string[] commands)
         {
             var xaml = SourceTree.Xaml(path);
-            var context = xaml.Root.Element(Wpf + "Window.DataContext").Elements().Single();
+            var context = xaml.Root.Element(SourceTree.Wpf + "Window.DataContext").Elements().Single();
             Assert.Equal(viewModel, TypeOf(context));
             var members = SourceTree.MembersOf(viewModel);
             var window = $"{{Binding ElementName={(string)xaml.Root.Attribute(SourceTree.X + "Name")}}}";
             foreach (var command in commands)
             {
-                var button = xaml.Descendants(Wpf + "Button").Single(b => PathOf(b, "Command") == command);
+                var button = xaml.Descendants(SourceTree.Wpf + "Button").Single(b => b.BoundPath("Command") == command);
                 Assert.Equal(window, (string)button.Attribute("CommandParameter"));
                 Assert.Contains(command, members);
             }
@@ -136,7 +131,7 @@ namespace SuperDesktop.Tests
             var (xaml, members) = AssertWindowCommands("Views/PopUpSetWindow.xaml", "SuperDesktop.ViewModels.PopUpSetWindowModel",
                 "ConfirmCommand", "CloseCommand");
 
-            Assert.Equal("NotPromptAgain", PathOf(xaml.Descendants(Wpf + "CheckBox").Single(), "IsChecked"));
+            Assert.Equal("NotPromptAgain", xaml.Descendants(SourceTree.Wpf + "CheckBox").Single().BoundPath("IsChecked"));
             Assert.Contains("NotPromptAgain", members);
         }
 
@@ -150,7 +145,7 @@ namespace SuperDesktop.Tests
             Assert.Equal(VisibilityOf("ClockView").Replace("ClockVisible", "ScreenshotVisible"), VisibilityOf("ScreenshotPreviewView"));
             var notes = xaml.Named("notesItemsControl");
             Assert.Equal("{x:Static app:App.Config}", (string)notes.Parent.Attribute("DataContext"));
-            Assert.Equal("NoteVisible", PathOf(notes, "Visibility"));
+            Assert.Equal("NoteVisible", notes.BoundPath("Visibility"));
             Assert.Contains("BooleanToVisibilityConverter", (string)notes.Attribute("Visibility"));
             Assert.Subset(Config, new HashSet<string> { "NoteVisible", "ScreenshotVisible", "ClockVisible" });
         }

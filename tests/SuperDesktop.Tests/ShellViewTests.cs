@@ -13,7 +13,6 @@ namespace SuperDesktop.Tests
     /// <summary>The desktop shell and groups (issue 21), read from ShellView's XAML, its view models and App's IL.</summary>
     public class ShellViewTests
     {
-        private static readonly XNamespace P = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
 
         [Fact]
         public void DraggingAnItemFindsABorderBrushItCanFade()
@@ -44,20 +43,20 @@ namespace SuperDesktop.Tests
             var xaml = SourceTree.Xaml("Views/ShellView.xaml");
             var itemsControl = xaml.Named("itemsControl");
             string Setter(XElement scope, string property) =>
-                (string)scope.Descendants(P + "Setter").Single(s => (string)s.Attribute("Property") == property).Attribute("Value");
+                (string)scope.Descendants(SourceTree.Wpf + "Setter").Single(s => (string)s.Attribute("Property") == property).Attribute("Value");
 
             // Main box: a Canvas with each container at the item's DesktopDisplayPosition.
-            var containerStyle = itemsControl.Element(P + "ItemsControl.ItemContainerStyle");
+            var containerStyle = itemsControl.Element(SourceTree.Wpf + "ItemsControl.ItemContainerStyle");
             Assert.Equal("{Binding DesktopDisplayPosition.X}", Setter(containerStyle, "Canvas.Left"));
             Assert.Equal("{Binding DesktopDisplayPosition.Y}", Setter(containerStyle, "Canvas.Top"));
-            var style = itemsControl.Element(P + "ItemsControl.Style").Element(P + "Style");
-            var mainBox = style.Descendants(P + "DataTrigger").Single();
+            var style = itemsControl.Element(SourceTree.Wpf + "ItemsControl.Style").Element(SourceTree.Wpf + "Style");
+            var mainBox = style.Descendants(SourceTree.Wpf + "DataTrigger").Single();
             Assert.Equal(("{Binding IsMainBox}", "True"), ((string)mainBox.Attribute("Binding"), (string)mainBox.Attribute("Value")));
-            Assert.Single(mainBox.Descendants(P + "Canvas"));
+            Assert.Single(mainBox.Descendants(SourceTree.Wpf + "Canvas"));
             // Groups: wrapped, over the items sorted live on PositionIndex.
-            Assert.Single(style.Element(P + "Setter").Descendants(P + "WrapPanel"));
+            Assert.Single(style.Element(SourceTree.Wpf + "Setter").Descendants(SourceTree.Wpf + "WrapPanel"));
             var key = System.Text.RegularExpressions.Regex.Match((string)itemsControl.Attribute("ItemsSource"), @"StaticResource (\w+)").Groups[1].Value;
-            var source = xaml.Descendants(P + "CollectionViewSource").Single(e => (string)e.Attribute(SourceTree.X + "Key") == key);
+            var source = xaml.Descendants(SourceTree.Wpf + "CollectionViewSource").Single(e => (string)e.Attribute(SourceTree.X + "Key") == key);
             Assert.Equal(("{Binding ShellItems}", "True"), ((string)source.Attribute("Source"), (string)source.Attribute("IsLiveSortingRequested")));
             Assert.Equal("PositionIndex", (string)source.Descendants().Single(e => e.Name.LocalName == "SortDescription").Attribute("PropertyName"));
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace SuperDesktop.Tests
@@ -16,6 +17,7 @@ namespace SuperDesktop.Tests
     internal static class SourceTree
     {
         public static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+        public static readonly XNamespace Wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
 
         public static string Root { get; } = FindRoot();
 
@@ -35,6 +37,10 @@ namespace SuperDesktop.Tests
         /// <summary>The element named <paramref name="name"/> with x:Name.</summary>
         public static XElement Named(this XDocument xaml, string name) =>
             xaml.Descendants().Single(e => (string)e.Attribute(X + "Name") == name);
+
+        /// <summary>The path a "{Binding Path, ...}" attribute reads; empty when it is no binding.</summary>
+        public static string BoundPath(this XElement element, string attribute) =>
+            Regex.Match((string)element.Attribute(attribute) ?? "", @"^\{Binding\s+(?:Path=)?([\w.]+)").Groups[1].Value;
 
         /// <summary>Names of the fields, properties, methods and events a type of SuperDesktop declares.</summary>
         public static ISet<string> MembersOf(string fullName)
