@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection.Metadata;
-using System.Reflection.Metadata.Ecma335;
-using System.Reflection.PortableExecutable;
 using System.Xml.Linq;
 using Xunit;
 
@@ -13,7 +9,6 @@ namespace SuperDesktop.Tests
     /// <summary>The desktop shell and groups (issue 21), read from ShellView's XAML, its view models and App's IL.</summary>
     public class ShellViewTests
     {
-
         [Fact]
         public void DraggingAnItemFindsABorderBrushItCanFade()
         {
@@ -76,34 +71,10 @@ namespace SuperDesktop.Tests
         {
             // StartupNextInstance arrives on a pool thread: RunApp must hand the forwarded command
             // to the App's Dispatcher instead of starting it on that thread.
-            var called = CalledBy("SuperDesktop.App", "RunApp");
+            var called = SourceTree.CalledBy("SuperDesktop.App", "RunApp");
             Assert.Contains("get_Dispatcher", called);
             Assert.Contains("BeginInvoke", called);
             Assert.DoesNotContain("RunCommandAfterStartupAsync", called);
-        }
-
-        /// <summary>Names of the methods a method of SuperDesktop calls or constructs with, read from its IL.</summary>
-        private static ISet<string> CalledBy(string typeName, string methodName)
-        {
-            using var stream = File.OpenRead(typeof(SuperDesktop.Models.TodoItem).Assembly.Location);
-            using var pe = new PEReader(stream);
-            var reader = pe.GetMetadataReader();
-            var type = reader.TypeDefinitions.Select(reader.GetTypeDefinition)
-                .Single(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name) == typeName);
-            var method = type.GetMethods().Select(reader.GetMethodDefinition).Single(m => reader.GetString(m.Name) == methodName);
-            var il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILBytes();
-            var names = new HashSet<string>();
-            for (int i = 0; i + 4 < il.Length; i++)
-            {
-                if (il[i] != 0x28 && il[i] != 0x6F && il[i] != 0x73) // call, callvirt, newobj
-                    continue;
-                int token = BitConverter.ToInt32(il, i + 1), row = token & 0xFFFFFF;
-                if (token >> 24 == 0x06 && row >= 1 && row <= reader.GetTableRowCount(TableIndex.MethodDef))
-                    names.Add(reader.GetString(reader.GetMethodDefinition(MetadataTokens.MethodDefinitionHandle(row)).Name));
-                else if (token >> 24 == 0x0A && row >= 1 && row <= reader.GetTableRowCount(TableIndex.MemberRef))
-                    names.Add(reader.GetString(reader.GetMemberReference(MetadataTokens.MemberReferenceHandle(row)).Name));
-            }
-            return names;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
 using System.Reflection.PortableExecutable;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -43,19 +44,44 @@ namespace SuperDesktop.Tests
             Regex.Match((string)element.Attribute(attribute) ?? "", @"^\{Binding\s+(?:Path=)?([\w.]+)").Groups[1].Value;
 
         /// <summary>Names of the fields, properties, methods and events a type of SuperDesktop declares.</summary>
-        public static ISet<string> MembersOf(string fullName)
+        public static ISet<string> MembersOf(string fullName) => ReadType(fullName, (pe, reader, type) =>
         {
-            using var stream = File.OpenRead(typeof(SuperDesktop.Models.TodoItem).Assembly.Location);
-            using var pe = new PEReader(stream);
-            var reader = pe.GetMetadataReader();
-            var type = reader.TypeDefinitions.Select(reader.GetTypeDefinition)
-                .Single(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name) == fullName);
             var names = new HashSet<string>();
             names.UnionWith(type.GetFields().Select(h => reader.GetString(reader.GetFieldDefinition(h).Name)));
             names.UnionWith(type.GetProperties().Select(h => reader.GetString(reader.GetPropertyDefinition(h).Name)));
             names.UnionWith(type.GetMethods().Select(h => reader.GetString(reader.GetMethodDefinition(h).Name)));
             names.UnionWith(type.GetEvents().Select(h => reader.GetString(reader.GetEventDefinition(h).Name)));
             return names;
+        });
+
+        /// <summary>Names of the methods a method of SuperDesktop calls or constructs with, read from its IL.</summary>
+        public static ISet<string> CalledBy(string typeName, string methodName) => ReadType(typeName, (pe, reader, type) =>
+        {
+            var method = type.GetMethods().Select(reader.GetMethodDefinition).Single(m => reader.GetString(m.Name) == methodName);
+            var il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILBytes();
+            var names = new HashSet<string>();
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x28 && il[i] != 0x6F && il[i] != 0x73) // call, callvirt, newobj
+                    continue;
+                int token = BitConverter.ToInt32(il, i + 1), row = token & 0xFFFFFF;
+                if (token >> 24 == 0x06 && row >= 1 && row <= reader.GetTableRowCount(TableIndex.MethodDef))
+                    names.Add(reader.GetString(reader.GetMethodDefinition(MetadataTokens.MethodDefinitionHandle(row)).Name));
+                else if (token >> 24 == 0x0A && row >= 1 && row <= reader.GetTableRowCount(TableIndex.MemberRef))
+                    names.Add(reader.GetString(reader.GetMemberReference(MetadataTokens.MemberReferenceHandle(row)).Name));
+            }
+            return names;
+        });
+
+        /// <summary>Reads a type of the built SuperDesktop assembly, found by its full name, without loading it.</summary>
+        private static T ReadType<T>(string fullName, Func<PEReader, MetadataReader, TypeDefinition, T> read)
+        {
+            using var stream = File.OpenRead(typeof(SuperDesktop.Models.TodoItem).Assembly.Location);
+            using var pe = new PEReader(stream);
+            var reader = pe.GetMetadataReader();
+            var type = reader.TypeDefinitions.Select(reader.GetTypeDefinition)
+                .Single(t => reader.GetString(t.Namespace) + "." + reader.GetString(t.Name) == fullName);
+            return read(pe, reader, type);
         }
     }
 }
