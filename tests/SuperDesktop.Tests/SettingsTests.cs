@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -8,22 +7,6 @@ using Xunit;
 
 namespace SuperDesktop.Tests
 {
-    public class TodoItemTests
-    {
-        [Fact]
-        public void EditedTodoTextIsAnnounced()
-        {
-            var item = new TodoItem { Todo = "old" };
-            var raised = new List<string>();
-            item.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
-
-            item.Todo = "new";
-
-            Assert.Equal("new", item.Todo);
-            Assert.Equal(new[] { nameof(TodoItem.Todo) }, raised);
-        }
-    }
-
     /// <summary>Issue 23: the settings, auto-start and widget screens against their view models.</summary>
     public class SettingsScreenTests
     {

@@ -23,7 +23,7 @@ namespace SuperDesktop.Views
         {
             // Hands the link's URI to the shell to open. Inside a plain UserControl, a Hyperlink
             // does not navigate by itself.
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
     }
 }

@@ -18,9 +18,8 @@ namespace SuperDesktop.Views
         }
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            // Opens the link through the shell, which on .NET Framework hands the URL to the
-            // default browser.
-            Process.Start(e.Uri.ToString());
+            // Opens the link through the shell, which hands the URL to the default browser.
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
 
         protected override void OnClosed(EventArgs e)

@@ -14,7 +14,7 @@ namespace SuperDesktop.VipViews
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Opens the link with the shell's default handler.
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
     }
 }

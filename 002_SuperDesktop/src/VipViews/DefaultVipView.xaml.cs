@@ -34,7 +34,7 @@ namespace SuperDesktop.VipViews
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Hands the link to the shell's default handler, normally the browser.
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
 
         }
     }

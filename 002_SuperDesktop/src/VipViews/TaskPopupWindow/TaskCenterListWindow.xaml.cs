@@ -44,7 +44,7 @@ namespace SuperDesktop.VipViews.TaskPopupWindow
             if (sender is Button button && button.Tag is string url && !string.IsNullOrWhiteSpace(url) && IsWebUrl(url))
             {
                 GeneralHelper.ReportQhTaskStimulateEvent("TaskCenterView", "开始任务");
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
         }
 

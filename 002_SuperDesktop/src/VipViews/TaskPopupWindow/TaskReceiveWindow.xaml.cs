@@ -41,7 +41,7 @@ namespace SuperDesktop.VipViews.TaskPopupWindow
             string url = TaskInfo.TaskContent;
             if (IsWebUrl(url))
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
         }
 
