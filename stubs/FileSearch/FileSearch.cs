@@ -39,22 +39,19 @@ namespace FileSearch
         /// <summary>The pipe App serves (App.SearchViewVisibility).</summary>
         public const string DefaultPipeName = "FileSearchPipe";
 
-        public static void Main(string[] args) => Run(args.Length > 0 ? args[0] : DefaultPipeName, Console.Out);
-
-        /// <summary>Connects to the pipe, applies each line and prints the state; returns it when the pipe closes.</summary>
-        public static SearchWindowState Run(string pipeName, TextWriter output)
+        /// <summary>Connects to the pipe, applies each line and prints the state, until the pipe closes.</summary>
+        public static void Main(string[] args)
         {
             var state = new SearchWindowState();
-            using var pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.In);
+            using var pipe = new NamedPipeClientStream(".", args.Length > 0 ? args[0] : DefaultPipeName, PipeDirection.In);
             pipe.Connect();
             using var reader = new StreamReader(pipe);
             string line;
             while ((line = reader.ReadLine()) != null)
             {
                 state.Apply(JsonConvert.DeserializeObject<FileSearchParameter>(line));
-                output.WriteLine(state);
+                Console.WriteLine(state);
             }
-            return state;
         }
     }
 }
