@@ -537,9 +537,9 @@ namespace Windows.Win32
         /// <include file='Base/Win32/UI/WindowsAndMessaging/Apis.xml' path='doc/member[@name="GetMenu_SafeHandle"]/*' />
         public static DestroyMenuSafeHandle GetMenu_SafeHandle(HWND hWnd)
         {
-            // The menu returned is wrapped as owned, so disposing this wrapper destroys the menu
+            // The menu returned is wrapped as not owned, so disposing this wrapper leaves the menu
             // that the window is still using.
-            return new DestroyMenuSafeHandle((nint)GetMenu(hWnd), true);
+            return new DestroyMenuSafeHandle((nint)GetMenu(hWnd), false);
         }
 
         /// <include file='Base/Win32/UI/WindowsAndMessaging/Apis.xml' path='doc/member[@name="SetMenu"]/*' />
@@ -688,8 +688,8 @@ namespace Windows.Win32
         /// <include file='Base/Win32/UI/WindowsAndMessaging/Apis.xml' path='doc/member[@name="GetSystemMenu_SafeHandle"]/*' />
         public static DestroyMenuSafeHandle GetSystemMenu_SafeHandle(HWND hWnd, BOOL bRevert)
         {
-            // The wrapper owns the system menu handle it returns and destroys it on dispose.
-            return new DestroyMenuSafeHandle((nint)GetSystemMenu(hWnd, bRevert), true);
+            // The wrapper does not own the system menu handle it returns and leaves it on dispose.
+            return new DestroyMenuSafeHandle((nint)GetSystemMenu(hWnd, bRevert), false);
         }
 
         /// <include file='Base/Win32/UI/WindowsAndMessaging/Apis.xml' path='doc/member[@name="CreateMenu_SafeHandle"]/*' />
@@ -777,9 +777,9 @@ namespace Windows.Win32
                     throw new ArgumentNullException(nameof(hMenu));
                 }
 
-                // The submenu is wrapped with ownsHandle true, so disposing it destroys a menu
+                // The submenu is wrapped with ownsHandle false, so disposing it leaves a menu
                 // that still belongs to its parent.
-                return new DestroyMenuSafeHandle((nint)GetSubMenu(hMenu_local, nPos), true);
+                return new DestroyMenuSafeHandle((nint)GetSubMenu(hMenu_local, nPos), false);
             }
             finally
             {
