@@ -264,9 +264,9 @@ namespace Windows.Win32
                 {
                     __local_hMem = (HANDLE)IntPtr.Zero;
                 }
-                // The returned wrapper is created with ownsHandle true, so disposing it closes the
-                // handle value the native call returned.
-                return new SafeFileHandle((IntPtr)SetClipboardData(uFormat, __local_hMem), ownsHandle: true);
+                // The returned wrapper is created with ownsHandle false, because the clipboard
+                // owns the handle value the native call returned.
+                return new SafeFileHandle((IntPtr)SetClipboardData(uFormat, __local_hMem), ownsHandle: false);
             }
             finally
             {
@@ -452,9 +452,9 @@ namespace Windows.Win32
             }
         }
         /// <summary>
-        /// ownsHandle true means disposing the wrapper closes the handle returned for the thread.
+        /// ownsHandle false means disposing the wrapper leaves the handle returned for the thread open.
         /// </summary>
-        public static CloseDesktopSafeHandle GetThreadDesktop_SafeHandle(uint dwThreadId) => new CloseDesktopSafeHandle((IntPtr)GetThreadDesktop(dwThreadId), ownsHandle: true);
+        public static CloseDesktopSafeHandle GetThreadDesktop_SafeHandle(uint dwThreadId) => new CloseDesktopSafeHandle((IntPtr)GetThreadDesktop(dwThreadId), ownsHandle: false);
         /// <summary>
         /// The station name is pinned only for the call. The wrapper owns the returned station
         /// handle.
@@ -491,10 +491,10 @@ namespace Windows.Win32
             }
         }
         /// <summary>
-        /// The wrapper takes ownership, with ownsHandle true, of the handle returned for the
+        /// The wrapper does not take ownership, with ownsHandle false, of the handle returned for the
         /// process's station.
         /// </summary>
-        public static CloseWindowStationSafeHandle GetProcessWindowStation_SafeHandle() => new CloseWindowStationSafeHandle((IntPtr)GetProcessWindowStation(), ownsHandle: true);
+        public static CloseWindowStationSafeHandle GetProcessWindowStation_SafeHandle() => new CloseWindowStationSafeHandle((IntPtr)GetProcessWindowStation(), ownsHandle: false);
         /// <summary>
         /// pvInfo and lpnLengthNeeded are raw pointers that are not pinned here. The caller must
         /// keep them valid for the call. The object handle is required.
