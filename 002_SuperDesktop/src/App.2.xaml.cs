@@ -514,7 +514,7 @@ namespace SuperDesktop
             {
                 MsgBoxDialog dlg = new MsgBoxDialog() { ShowNotPromptAgain = false, ShowCancel = false };
                 dlg.ShowDialog(LanguageHelper.GetResourceValue("HotkeyConflict"), LanguageHelper.GetResourceValue("L_Ui_AHotkeyConflictWasDetectedPleaseCheck"));
-                ((HomeViewModel)homeView.DataContext).SelectedPageIndex = 3;
+                ShowSettingsView();
             }
 
             var wallpaperDataBase = await SuperDesktop.Helpers.WallpaperHelper.GetDataBaseAsync();
@@ -564,14 +564,28 @@ namespace SuperDesktop
                 }
             }
 
-            if (IsProgramRunning(Path.GetFileNameWithoutExtension(fileSearchPath)))
+            try
             {
-                CloseProcessByFileName(Path.GetFileNameWithoutExtension(fileSearchPath));
+                if (IsProgramRunning(Path.GetFileNameWithoutExtension(fileSearchPath)))
+                {
+                    CloseProcessByFileName(Path.GetFileNameWithoutExtension(fileSearchPath));
+                }
+            }
+            catch (Exception ex)
+            {
+                Netpower.Common.NetpowerDev.Logger.Debug(ex.Message, Netpower.Common.NetpowerDev.Logger.EventLogTag.Debug);
             }
 
-            if (IsProgramRunning(Path.GetFileNameWithoutExtension(taskbarfileSearchPath)))
+            try
             {
-                CloseProcessByFileName(Path.GetFileNameWithoutExtension(taskbarfileSearchPath));
+                if (IsProgramRunning(Path.GetFileNameWithoutExtension(taskbarfileSearchPath)))
+                {
+                    CloseProcessByFileName(Path.GetFileNameWithoutExtension(taskbarfileSearchPath));
+                }
+            }
+            catch (Exception ex)
+            {
+                Netpower.Common.NetpowerDev.Logger.Debug(ex.Message, Netpower.Common.NetpowerDev.Logger.EventLogTag.Debug);
             }
 
             try
@@ -1453,6 +1467,7 @@ namespace SuperDesktop
                 try
                 {
                     string message = sr.ReadLine();
+                    if (message == null) break;
                     if (!string.IsNullOrEmpty(message))
                     {
                         this.Dispatcher.Invoke(() =>
@@ -1632,9 +1647,9 @@ namespace SuperDesktop
 
             EnsureArrangeInfosInitialized();
 
-            // A new MainView is created only when the field is null. A closed window that is still
-            // referenced is shown again.
-            if (!WindowHelper.IsWindowExists(mainView) && mainView == null)
+            // A new MainView is created when the field is null or its window has closed; a window
+            // created but not yet shown is shown as it is.
+            if (mainView == null || !Application.Current.Windows.OfType<MainView>().Contains(mainView))
             {
                 MainWindow = mainView = new MainView { DeferInitialDesktopItemsLoad = deferInitialLoad };
             }
@@ -2549,7 +2564,7 @@ namespace SuperDesktop
                 if (Config == null) Config = new ConfigInfo();
             }
 
-            var channel = GeneralHelper.Platform;
+            var channel = PackageHelper.IsRunningAsUwp() ? PublishPlatform.SuperDesktopStore : GeneralHelper.Platform;
 
             // A config saved under a different publish channel is thrown away as a whole.
             // Channel-specific state is never mixed across builds.
@@ -2753,6 +2768,8 @@ namespace SuperDesktop
                     var name = Path.GetFileNameWithoutExtension(fileSearchPath);
                     if (!IsProgramRunning(name))
                     {
+                        pipeServer?.Dispose();
+                        PipeWriter = null;
                         RunProgramSilently(fileSearchPath);
                         // The pipe server is created right after the search process is launched.
                         // The client connects to the named pipe "FileSearchPipe".
@@ -2769,6 +2786,7 @@ namespace SuperDesktop
                         catch (Exception e)
                         {
                             Netpower.Common.NetpowerDev.Logger.Debug(e.Message, Netpower.Common.NetpowerDev.Logger.EventLogTag.Debug);
+                            return;
                         }
                     }
                     // The first show waits until the search process connects. Only then does a
@@ -2810,6 +2828,7 @@ namespace SuperDesktop
                     catch (Exception e)
                     {
                         Netpower.Common.NetpowerDev.Logger.Debug(e.Message, Netpower.Common.NetpowerDev.Logger.EventLogTag.Debug);
+                        return;
                     }
                 }
                 if (!taskbarpipeServer.IsConnected)
@@ -2826,6 +2845,7 @@ namespace SuperDesktop
                         try
                         {
                             string message = sr.ReadLine();
+                            if (message == null) break;
                             if (!string.IsNullOrEmpty(message))
                             {
                                 this.Dispatcher.Invoke(() =>
@@ -2858,6 +2878,7 @@ namespace SuperDesktop
 
                         }
                     }
+                    taskbarpipeServer = null;
                 });
             }
         }
