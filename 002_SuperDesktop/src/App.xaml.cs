@@ -723,7 +723,7 @@ namespace SuperDesktop
             {
                 var dlg = new MsgBoxDialog { ShowNotPromptAgain = false, ShowCancel = false };
                 dlg.ShowDialog(LanguageHelper.GetResourceValue("HotkeyConflict"), LanguageHelper.GetResourceValue("L_Ui_AHotkeyConflictWasDetectedPleaseCheck"));
-                ((HomeViewModel)homeView.DataContext).SelectedPageIndex = 3;
+                if (homeView?.DataContext is HomeViewModel homeViewModel) homeViewModel.SelectedPageIndex = 3;
 
             }
             // The wallpaper database load is awaited before NewPaperCount is read for the
@@ -806,14 +806,28 @@ namespace SuperDesktop
             }
 
             // Helper processes are killed by process name so they do not outlive the app.
-            if (IsProgramRunning(Path.GetFileNameWithoutExtension(fileSearchPath)))
+            try
             {
-                CloseProcessByFileName(Path.GetFileNameWithoutExtension(fileSearchPath));
+                if (IsProgramRunning(Path.GetFileNameWithoutExtension(fileSearchPath)))
+                {
+                    CloseProcessByFileName(Path.GetFileNameWithoutExtension(fileSearchPath));
+                }
+            }
+            catch (Exception ex)
+            {
+                NetpowerDev.Logger.Debug(ex.Message);
             }
 
-            if (IsProgramRunning(Path.GetFileNameWithoutExtension(taskbarfileSearchPath)))
+            try
             {
-                CloseProcessByFileName(Path.GetFileNameWithoutExtension(taskbarfileSearchPath));
+                if (IsProgramRunning(Path.GetFileNameWithoutExtension(taskbarfileSearchPath)))
+                {
+                    CloseProcessByFileName(Path.GetFileNameWithoutExtension(taskbarfileSearchPath));
+                }
+            }
+            catch (Exception ex)
+            {
+                NetpowerDev.Logger.Debug(ex.Message);
             }
 
             try
@@ -2109,9 +2123,9 @@ namespace SuperDesktop
 
             EnsureArrangeInfosInitialized();
 
-            // A new window is built only when the field is null; an existing window is shown
-            // again.
-            if (!WindowHelper.IsWindowExists(mainView) && mainView is null)
+            // A new window is built when the field is null or its window has closed; a window
+            // created but not yet shown is shown as it is.
+            if (mainView is null || !Application.Current.Windows.OfType<MainView>().Contains(mainView))
             {
                 MainWindow = mainView = new MainView { DeferInitialDesktopItemsLoad = deferInitialLoad };
             }
@@ -2963,6 +2977,8 @@ namespace SuperDesktop
                 }
             }
 
+            if (taskbarpipeServer == null) return;
+
             if (!taskbarpipeServer.IsConnected)
             {
                 await taskbarpipeServer.WaitForConnectionAsync();
@@ -2978,6 +2994,7 @@ namespace SuperDesktop
                         try
                         {
                             var message = reader.ReadLine();
+                            if (message == null) break;
                             if (!string.IsNullOrEmpty(message))
                             {
                                 Dispatcher.Invoke(() =>
@@ -3008,6 +3025,7 @@ namespace SuperDesktop
                         }
                     }
                 }
+                taskbarpipeServer = null;
             });
         }
 
@@ -3028,6 +3046,8 @@ namespace SuperDesktop
                 if (!IsProgramRunning(processName))
                 {
                     RunProgramSilently(fileSearchPath);
+                    pipeServer?.Dispose();
+                    PipeWriter = null;
                     pipeServer = new NamedPipeServerStream("FileSearchPipe");
                 }
 
@@ -3044,6 +3064,8 @@ namespace SuperDesktop
                         NetpowerDev.Logger.Debug(ex.Message);
                     }
                 }
+
+                if (pipeServer == null) return;
 
                 if (!pipeServer.IsConnected)
                 {
@@ -3383,7 +3405,7 @@ namespace SuperDesktop
                 if (hasUsableBackup) loadedConfig.ApplyDeserializedBackupSettings(ConfigBackup.Instance);
             }
 
-            var channel = GeneralHelper.Platform;
+            var channel = Config.IsUwp ? PublishPlatform.Formal : GeneralHelper.Platform;
 
             // A configuration saved for a different publish channel is discarded and replaced with
             // defaults.
@@ -3400,8 +3422,7 @@ namespace SuperDesktop
             // The install folder's last write time is recorded as the last update time.
             Config.LastUpdateTime = di.LastWriteTime;
 
-            // A UWP package always reports the Formal channel; this is applied after the mismatch
-            // check above.
+            // A UWP package always reports the Formal channel.
             if (Config.IsUwp) channel = PublishPlatform.Formal;
 
 
