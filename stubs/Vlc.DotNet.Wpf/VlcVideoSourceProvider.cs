@@ -2,7 +2,7 @@
  * Stands in for VlcVideoSourceProvider of the Vlc.DotNet.Wpf library (not served here), over the
  * served LibVLCSharp. Only the members VideoCarousel uses: CreatePlayer builds a LibVLC player
  * whose frames are drawn through the video callbacks into VideoSource, a Bgr32 bitmap that Image
- * controls bind to; MediaPlayer plays, switches and reports playback.
+ * controls bind to; MediaPlayer plays, switches and reports playback and its state.
  */
 using System;
 using System.ComponentModel;
@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using LibVLCSharp.Shared;
+using Vlc.DotNet.Core.Interops.Signatures;
 
 namespace Vlc.DotNet.Wpf;
 
@@ -59,7 +60,7 @@ public sealed class VlcVideoSourceProvider : INotifyPropertyChanged, IDisposable
     /// </summary>
     public void CreatePlayer(DirectoryInfo libDirectory, params string[] options)
     {
-        Core.Initialize(libDirectory.FullName);
+        LibVLCSharp.Shared.Core.Initialize(libDirectory.FullName);
         _libVlc = new LibVLC(options);
         _player = new LibVLCSharp.Shared.MediaPlayer(_libVlc);
         _formatCb = OnFormat;
@@ -179,4 +180,7 @@ public sealed class VlcMediaPlayer
     {
         return _player.IsPlaying;
     }
+
+    public MediaStates State => (MediaStates)_player.State;
 }
+

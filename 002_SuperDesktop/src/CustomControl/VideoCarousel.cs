@@ -14,6 +14,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Vlc.DotNet.Wpf;
+using Vlc.DotNet.Core.Interops.Signatures;
 
 namespace SuperDesktop.CustomControl
 {
@@ -199,6 +200,9 @@ namespace SuperDesktop.CustomControl
                             Source = _newVideoSourceProvider
                         });
                     }
+
+                    if (File != null)
+                        SwitchWallpaper(File);
                 }
             });
         }
@@ -212,9 +216,11 @@ namespace SuperDesktop.CustomControl
                 var path = WallPapers?.ToArray()[SelectedIndex]?.LocalPath;
                 _videoSourceProvider.MediaPlayer.Play(new Uri(path));
 
-                // Polls every 100 ms until playback starts; this never times out if playback never
-                // starts.
-                while (!_videoSourceProvider.MediaPlayer.IsPlaying())
+                // Polls every 100 ms until playback starts, or until the player reports an error
+                // or the end of the media.
+                while (!_videoSourceProvider.MediaPlayer.IsPlaying()
+                    && _videoSourceProvider.MediaPlayer.State != MediaStates.Error
+                    && _videoSourceProvider.MediaPlayer.State != MediaStates.Ended)
                 {
                     await Task.Delay(100);
                 }
@@ -281,7 +287,9 @@ namespace SuperDesktop.CustomControl
                     {
                         _newVideoSourceProvider.MediaPlayer.SetMedia(new Uri(newPath));
                         _newVideoSourceProvider.MediaPlayer.Play();
-                        while (_newVideoSourceProvider.MediaPlayer != null && !_newVideoSourceProvider.MediaPlayer.IsPlaying())
+                        while (_newVideoSourceProvider.MediaPlayer != null && !_newVideoSourceProvider.MediaPlayer.IsPlaying()
+                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Error
+                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Ended)
                         {
                             await Task.Delay(100);
                         }
@@ -308,9 +316,9 @@ namespace SuperDesktop.CustomControl
 
                     if (WallPapers.ToList().IndexOf(currentWallPaper) > WallPapers.ToList().IndexOf(newWallPaper))
                     {
-                        // Indexes 4 and 0 are treated as the wrap points between the last and
-                        // first item, so the wrap direction is right only for a five-item list.
-                        if (WallPapers.ToList().IndexOf(currentWallPaper) == 4 && WallPapers.ToList().IndexOf(newWallPaper) == 0)
+                        // The last index and 0 are treated as the wrap points between the last and
+                        // first item.
+                        if (WallPapers.ToList().IndexOf(currentWallPaper) == WallPapers.Count() - 1 && WallPapers.ToList().IndexOf(newWallPaper) == 0)
                         {
                             nextAnimation.Begin();
                         }
@@ -321,7 +329,7 @@ namespace SuperDesktop.CustomControl
                     }
                     else
                     {
-                        if (WallPapers.ToList().IndexOf(currentWallPaper) == 0 && WallPapers.ToList().IndexOf(newWallPaper) == 4)
+                        if (WallPapers.ToList().IndexOf(currentWallPaper) == 0 && WallPapers.ToList().IndexOf(newWallPaper) == WallPapers.Count() - 1)
                         {
                             preAnimation.Begin();
                         }
@@ -330,10 +338,14 @@ namespace SuperDesktop.CustomControl
                             nextAnimation.Begin();
                         }
                     }
-                    // Waits until both players report playing; a player that never starts keeps
-                    // this loop polling.
+                    // Waits until both players report playing, or until one that has not started
+                    // reports an error or the end of the media.
                     while (_newVideoSourceProvider.MediaPlayer != null && !_newVideoSourceProvider.MediaPlayer.IsPlaying()
-                        || _videoSourceProvider.MediaPlayer != null && !_videoSourceProvider.MediaPlayer.IsPlaying())
+                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Error
+                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Ended
+                        || _videoSourceProvider.MediaPlayer != null && !_videoSourceProvider.MediaPlayer.IsPlaying()
+                            && _videoSourceProvider.MediaPlayer.State != MediaStates.Error
+                            && _videoSourceProvider.MediaPlayer.State != MediaStates.Ended)
                     {
                         await Task.Delay(100);
                     }
