@@ -55,6 +55,8 @@ namespace SuperDesktop.CustomControl
                 Mute = false
             };
             MediaPlayer.Playing += MediaPlayerOnPlaying;
+            if (!string.IsNullOrEmpty(FilePath))
+                Play(FilePath);
         }
 
         private void MediaPlayerOnPlaying(object? sender, EventArgs e)
