@@ -460,13 +460,13 @@ namespace SuperDesktop.CustomControl
                 // Direction comes from the last button or timer step; the old image slides out one
                 // grid width while the new one slides in from the opposite side, e.g. Width 800
                 // gives 0→-800 and 800→0.
-                var next = new DoubleAnimation(0, -_imageGrid.Width, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
-                var current = new DoubleAnimation(_imageGrid.Width, 0, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
+                var next = new DoubleAnimation(0, -_imageGrid.ActualWidth, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
+                var current = new DoubleAnimation(_imageGrid.ActualWidth, 0, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
 
                 if (CurrentCarouselType == CarouselType.Last)
                 {
-                    next = new DoubleAnimation(0, _imageGrid.Width, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
-                    current = new DoubleAnimation(-_imageGrid.Width, 0, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
+                    next = new DoubleAnimation(0, _imageGrid.ActualWidth, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
+                    current = new DoubleAnimation(-_imageGrid.ActualWidth, 0, TimeSpan.FromMilliseconds(500)) { EasingFunction = easing };
                 }
 
                 var bgTransform = new TranslateTransform();
