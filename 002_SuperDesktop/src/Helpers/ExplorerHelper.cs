@@ -35,6 +35,10 @@ namespace SuperDesktop.Helpers
 
         private const int WM_DRAWCLIPBOARD = 0x0016;
 
+        private const int WM_CHANGECBCHAIN = 0x030D;
+
+        private static IntPtr nextClipboardViewer;
+
         private static readonly Guid SID_STopLevelBrowser = new Guid(0x4C96BE40, 0x915C, 0x11CF, 0x99, 0xD3, 0x00, 0xAA, 0x00, 0x4A, 0xE8, 0x37);
 
         #endregion
@@ -148,9 +152,9 @@ namespace SuperDesktop.Helpers
         {
             var window = new MsgFilterWindow();
             window.CreateHandle(new System.Windows.Forms.CreateParams());
-            // This joins the clipboard viewer chain. The window procedure does not forward
+            // This joins the clipboard viewer chain. The window procedure forwards
             // WM_DRAWCLIPBOARD to the next viewer.
-            User32.SetClipboardViewer(window.Handle);
+            nextClipboardViewer = User32.SetClipboardViewer(window.Handle);
 
             // Registering as an app bar is what makes the shell send its full-screen notification
             // to the callback message.
@@ -161,6 +165,7 @@ namespace SuperDesktop.Helpers
             AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
             {
                 Shell32.SHAppBarMessage(ABM.REMOVE, ref abd);
+                User32.ChangeClipboardChain(window.Handle, nextClipboardViewer);
                 window.DestroyHandle();
             };
         }
@@ -194,6 +199,7 @@ namespace SuperDesktop.Helpers
                 // Only the Application object is kept, so the view object can be released in the
                 // finally block.
                 shellFolderViewDual = (IShellFolderViewDual)Marshal.GetObjectForIUnknown(ppv);
+                Marshal.Release(ppv);
                 shellDispatch = (IShellDispatch4)shellFolderViewDual.Application;
             }
             catch { }
@@ -237,6 +243,7 @@ namespace SuperDesktop.Helpers
             if (Shell32.SHCreateItemFromParsingName(filePath, IntPtr.Zero, typeof(IShellItem).GUID, out var ppv) == S_OK)
             {
                 var shellItem = (IShellItem)Marshal.GetObjectForIUnknown(ppv);
+                Marshal.Release(ppv);
                 shellItem.GetDisplayName(SIGDN.NORMALDISPLAY, out var displayName);
                 Marshal.ReleaseComObject(shellItem);
                 return displayName;
@@ -473,6 +480,7 @@ namespace SuperDesktop.Helpers
                     return false;
 
                 dirFolder = (IShellFolder)Marshal.GetObjectForIUnknown(ppv);
+                Marshal.Release(ppv);
             }
             catch { }
             return dirFolder != null;
@@ -571,6 +579,7 @@ namespace SuperDesktop.Helpers
                     return null;
 
                 queryInfo = (IQueryInfo)Marshal.GetObjectForIUnknown(ppv);
+                Marshal.Release(ppv);
                 if (queryInfo.GetInfoTip(0, out var infoTip) != S_OK)
                     return null;
                 return infoTip;
@@ -687,7 +696,17 @@ namespace SuperDesktop.Helpers
                 base.WndProc(ref m);
                 if (m.Msg == WM_DRAWCLIPBOARD)
                 {
+                    if (nextClipboardViewer != IntPtr.Zero)
+                        User32.SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                     ClipboardContentChanged?.Invoke(null, System.EventArgs.Empty);
+                    return;
+                }
+                if (m.Msg == WM_CHANGECBCHAIN)
+                {
+                    if (m.WParam == nextClipboardViewer)
+                        nextClipboardViewer = m.LParam;
+                    else if (nextClipboardViewer != IntPtr.Zero)
+                        User32.SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                     return;
                 }
                 if (m.Msg == WM_TASKBARCREATED)
