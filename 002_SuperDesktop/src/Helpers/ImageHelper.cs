@@ -190,16 +190,16 @@ namespace SuperDesktop.Helpers
         {
             string str = qrcodeStr;
             // 生成二维码
-            QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            using QRCodeGenerator qrGenerator = new QRCodeGenerator();
 
             //生成二维码数据
-            QRCodeData qrCodeData = qrGenerator.CreateQrCode(str, QRCodeGenerator.ECCLevel.Q);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(str, QRCodeGenerator.ECCLevel.Q);
 
-            QRCode qrCode = new QRCode(qrCodeData);
+            using QRCode qrCode = new QRCode(qrCodeData);
 
             //生成二维码的图片
 
-            Bitmap bitmap = qrCode.GetGraphic(4, System.Drawing.Color.Black, System.Drawing.Color.White, null, 32, 2, true);
+            using Bitmap bitmap = qrCode.GetGraphic(4, System.Drawing.Color.Black, System.Drawing.Color.White, null, 32, 2, true);
 
             //加载图片
 
