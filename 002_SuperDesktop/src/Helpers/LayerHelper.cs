@@ -169,6 +169,7 @@ public class LayerHelper
             Api.SendMessageTimeout(progman, 0x052C, 0, IntPtr.Zero, SEND_MESSAGE_TIMEOUT_FLAGS.SMTO_NORMAL, 1000, null);
             HWND target;
             target = default;
+            HWND host = default;
             do
             {
                 // Walks top-level windows of class workerW one after another, and hides each one
@@ -177,10 +178,11 @@ public class LayerHelper
                 if (Api.GetParent(target) == progman)
                 {
                     Api.ShowWindow(target, SHOW_WINDOW_CMD.SW_HIDE);
+                    host = target;
                 }
             } while (target != IntPtr.Zero);
 
-            Api.SetParent(new HWND(handle), target);
+            Api.SetParent(new HWND(handle), host);
         }
         catch (Exception)
         {
