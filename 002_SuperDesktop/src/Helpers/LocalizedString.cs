@@ -80,11 +80,12 @@ namespace SuperDesktop.Helpers
             CreateNewWithName = getString(4199, "创建“%2!ls!”", ref data).Replace("%2!ls!", "(.*?)");
 
             Kernel32.FreeLibrary(data.hLib);
-            // One buffer is reused across both libraries. The second library handle is never
-            // released.
+            // One buffer is reused across both libraries. The second library handle is
+            // released once its text is read.
             data.hLib = Kernel32.LoadLibrary("ntshrui.dll");
 
             GrantAccess = getString(103, "授予访问权限(&G)", ref data);
+            Kernel32.FreeLibrary(data.hLib);
         }
 
         /// <summary>
