@@ -49,6 +49,7 @@ namespace SuperDesktop.Helpers
                 if (Shell32.SHCreateItemFromParsingName(InitialDirectory, IntPtr.Zero, typeof(IShellItem).GUID, out var ppv) == S_OK)
                 {
                     item = (IShellItem)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(ppv);
+                    System.Runtime.InteropServices.Marshal.Release(ppv);
                     openDlg.SetFolder(item);
                 }
             }
