@@ -637,7 +637,7 @@ namespace SuperDesktop.Helpers
             var eventParams = CreateBaseParams("-", "评价/领取试用会员", "展示");
             eventParams["vip_session_id"] = CreateEventId();
             eventParams["entry"] = entry ?? string.Empty;
-            eventParams["is_success"] = vipType ?? string.Empty;
+            eventParams["vip_type"] = vipType ?? string.Empty;
             eventParams["source"] = source ?? string.Empty;
             eventParams["is_vip"] = isVip;
             ReportEvent("SD_PositiveReview", eventParams);
