@@ -336,9 +336,23 @@ public static class ShellContextMenu
                         return;
                     break;
                 case WM_MENUCHAR:
-                    if (contextMenu is IContextMenu3 contextMenu3 &&
-                        contextMenu3.HandleMenuMsg2((uint)m.Msg, m.WParam, m.LParam, IntPtr.Zero) == S_OK)
-                        return;
+                    if (contextMenu is IContextMenu3 contextMenu3)
+                    {
+                        var resultPointer = Marshal.AllocHGlobal(IntPtr.Size);
+                        try
+                        {
+                            Marshal.WriteIntPtr(resultPointer, IntPtr.Zero);
+                            if (contextMenu3.HandleMenuMsg2((uint)m.Msg, m.WParam, m.LParam, resultPointer) == S_OK)
+                            {
+                                m.Result = Marshal.ReadIntPtr(resultPointer);
+                                return;
+                            }
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(resultPointer);
+                        }
+                    }
                     break;
             }
             base.WndProc(ref m);
@@ -538,6 +552,7 @@ public static class ShellContextMenu
             // Order matters: the menu is destroyed, then the window is detached and destroyed, and
             // only then is the shell menu released, so the finalizer cannot release it again.
             if (menu != IntPtr.Zero) User32.DestroyMenu(menu);
+            DeleteResizedMenuBitmaps();
             if (owner != null)
             {
                 owner.Attach(null!);
@@ -622,6 +637,7 @@ public static class ShellContextMenu
                         if (result == S_OK && part != IntPtr.Zero)
                         {
                             contextMenu = (IContextMenu)Marshal.GetObjectForIUnknown(part);
+                            Marshal.Release(part);
                             owner.Attach(contextMenu);
                             // NODEFAULT stops the shell from marking a bold default item on the
                             // background menu.
@@ -651,6 +667,9 @@ public static class ShellContextMenu
                 WriteDebugLog($"ShowForDirectoryBackground shell menu failed, type={ex.GetType().FullName}, message={ex.Message}");
                 // After a failure, no shell menu is attached, so the default branch never invokes
                 // a shell command, and a fresh owner window is created below.
+                owner?.Attach(null!);
+                owner?.DestroyHandle();
+                if (contextMenu != null) Marshal.ReleaseComObject(contextMenu);
                 contextMenu = null;
                 owner = null;
             }
@@ -1038,6 +1057,13 @@ public static class ShellContextMenu
             // 释放对象
             if (pBmp != IntPtr.Zero) Gdi32.DeleteObject(pBmp);
             if (pExplorerMenu != IntPtr.Zero) User32.DestroyMenu(pExplorerMenu);
+            DeleteResizedMenuBitmaps();
+            if (owner != null)
+            {
+                owner.Attach(null!);
+                owner.DestroyHandle();
+            }
+            if (contextMenu != null) Marshal.ReleaseComObject(contextMenu);
             if (desktopFolder != null) Marshal.ReleaseComObject(desktopFolder);
             if (shellFolder != null) Marshal.ReleaseComObject(shellFolder);
             if (pIDL != IntPtr.Zero) Marshal.FreeCoTaskMem(pIDL);
@@ -1238,6 +1264,14 @@ public static class ShellContextMenu
         return string.IsNullOrWhiteSpace(text) ? fallback : text;
     }
 
+    private static readonly List<IntPtr> ResizedMenuBitmaps = new();
+
+    private static void DeleteResizedMenuBitmaps()
+    {
+        ResizedMenuBitmaps.ForEach(x => Gdi32.DeleteObject(x));
+        ResizedMenuBitmaps.Clear();
+    }
+
     /// <summary>
     /// Scales every item bitmap whose width differs from the small icon size down to a square of
     /// that size. A failure on one item is swallowed, so the rest are still processed.
@@ -1263,6 +1297,7 @@ public static class ShellContextMenu
                     if (icon.Width == size) continue;
                     using var resizedIcon = (Bitmap)icon.GetThumbnailImage(size, size, callback, IntPtr.Zero);
                     item.hbmpItem = resizedIcon.GetHbitmap(Color.SkyBlue);
+                    ResizedMenuBitmaps.Add(item.hbmpItem);
                     User32.SetMenuItemInfo(hMenu, index, true, ref item);
                 }
             }
@@ -1277,6 +1312,7 @@ public static class ShellContextMenu
     public static void ShowNativeContextMenu(string pageName, IEnumerable<ToolStripItem> items)
     {
         var menu = IntPtr.Zero;
+        ShellContextMenuStrip? owner = null;
         try
         {
             menu = User32.CreatePopupMenu();
@@ -1285,7 +1321,7 @@ public static class ShellContextMenu
                 User32.AppendMenu(menu, MF.BYCOMMAND, (uint)(index + 1), items.ElementAt(index).Text);
             }
             User32.GetCursorPos(out var point);
-            var owner = new ShellContextMenuStrip(null!);
+            owner = new ShellContextMenuStrip(null!);
             var command = User32.TrackPopupMenuEx(menu, TPM_RETURNCMD, point.X, point.Y, owner.Handle, IntPtr.Zero);
             if (command != 0)
             {
@@ -1297,6 +1333,7 @@ public static class ShellContextMenu
         finally
         {
             if (menu != IntPtr.Zero) User32.DestroyMenu(menu);
+            owner?.DestroyHandle();
         }
     }
 
