@@ -16,13 +16,13 @@ namespace SuperDesktop.Helpers
 
         public static async void CheckUpadte()
         {
+            try
+            {
             using var obj = await WallpaperHelper.dataSource.GetOssObject("windows-datas", "SuperDesktop/Version.json");
             if (obj == null) return;
 
             var time = obj.Metadata.LastModified;
             if (time == lastUpdateTimeUtc) return;
-
-            lastUpdateTimeUtc = obj.Metadata.LastModified;
 
             using var reader = new StreamReader(obj.ResponseStream, Encoding.UTF8);
 
@@ -31,6 +31,7 @@ namespace SuperDesktop.Helpers
             var dataBase = Newtonsoft.Json.JsonConvert.DeserializeObject<VersionDataBase>(json);
 
             var cv = dataBase.Versions.FirstOrDefault(x => x.Channel == App.Config.DataServicesPlatform);
+            lastUpdateTimeUtc = time;
             if (cv != null)
             {
                 var ver = new Version(System.Windows.Forms.Application.ProductVersion);
@@ -84,6 +85,11 @@ namespace SuperDesktop.Helpers
                         }
                     });
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
     }
