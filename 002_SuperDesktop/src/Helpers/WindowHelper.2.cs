@@ -374,12 +374,14 @@ namespace SuperDesktop.Helpers
                 window.SourceInitialized += (_, _) => ApplyLayer();
 
             // 当显示器工作区发生变化时(如新增了显示器），重新调整下窗口大小和位置，保证覆盖整个桌面
-            SystemParameters.StaticPropertyChanged += (_, e) =>
+            System.ComponentModel.PropertyChangedEventHandler onWorkAreaChanged = (_, e) =>
             {
                 if (e.PropertyName != nameof(SystemParameters.WorkArea)) return;
 
                 RefreshDesktopIconLayerWindow(window);
             };
+            SystemParameters.StaticPropertyChanged += onWorkAreaChanged;
+            window.Closed += (_, _) => SystemParameters.StaticPropertyChanged -= onWorkAreaChanged;
 
             void ApplyLayer()
             {
