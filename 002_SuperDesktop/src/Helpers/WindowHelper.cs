@@ -516,6 +516,8 @@ namespace SuperDesktop.Helpers
             ResizeAndMoveWindow(window, GetAllScreensWorkingArea());
         }
 
+        private static readonly Dictionary<Window, System.ComponentModel.PropertyChangedEventHandler> WorkAreaHandlers = new();
+
         /// <summary>
         /// Attach the window to the desktop icon layer.
         /// </summary>
@@ -525,8 +527,11 @@ namespace SuperDesktop.Helpers
             if (helper.Handle != IntPtr.Zero) RefreshDesktopIconLayerWindow(window);
             else window.SourceInitialized += (_, _) => RefreshDesktopIconLayerWindow(window);
 
+            bool firstEmbed = !WorkAreaHandlers.TryGetValue(window, out var previous);
+            if (!firstEmbed) SystemParameters.StaticPropertyChanged -= previous;
+
             //添加对工作区域改变事件处理
-            SystemParameters.StaticPropertyChanged += (_, e) =>
+            System.ComponentModel.PropertyChangedEventHandler handler = (_, e) =>
             {
                 // Reparenting and resizing run again on every work-area change, such as a taskbar
                 // move or a monitor being added.
@@ -535,6 +540,17 @@ namespace SuperDesktop.Helpers
                     RefreshDesktopIconLayerWindow(window);
                 }
             };
+            WorkAreaHandlers[window] = handler;
+            SystemParameters.StaticPropertyChanged += handler;
+
+            if (firstEmbed)
+            {
+                window.Closed += (_, _) =>
+                {
+                    if (WorkAreaHandlers.Remove(window, out var registered))
+                        SystemParameters.StaticPropertyChanged -= registered;
+                };
+            }
         }
 
         public static void EmbedToDesktopWallpaperLayer(Window window)
