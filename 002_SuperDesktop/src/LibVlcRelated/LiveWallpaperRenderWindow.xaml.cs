@@ -52,6 +52,7 @@ public partial class LiveWallpaperRenderWindow : Window
     public LibVLC _libVLC;
     public LibVLCSharp.Shared.MediaPlayer _mediaPlayer;
     private IntPtr? _cacheHandle;
+    private Media _currentMedia;
     private void _mediaPlayer_Playing(object sender, EventArgs e)
     {
     }
@@ -212,8 +213,12 @@ public partial class LiveWallpaperRenderWindow : Window
         // Returns when initialization failed, since CreatelibVLC then leaves the fields null.
         if (_libVLC == null || _mediaPlayer == null)
             return;
+        if (vv.MediaPlayer != _mediaPlayer)
+            vv.MediaPlayer = _mediaPlayer;
         // new Uri needs an absolute path and throws outside any try here.
         var media = new Media(_libVLC, new Uri(file));
+        _currentMedia?.Dispose();
+        _currentMedia = media;
         // Parsing is asynchronous, so the media is assigned and played only once this callback
         // reports Done.
         media.ParsedChanged += (object? sender, MediaParsedChangedEventArgs args) =>
