@@ -37,13 +37,13 @@ internal class VideoRender
                 _contrls.TryAdd(screen, radomRunOutcome);
                 radomRunOutcome.ChangedMediaFile(path);
             }
-            // The work is synchronous, so callers always get an already completed task with true,
-            // even after a failure.
+            // The work is synchronous, so callers get an already completed task with true,
+            // or a faulted task after a failure.
             return Task.FromResult(true);
         }
         catch (Exception ex)
         {
-            return Task.FromResult(true);
+            return Task.FromException<bool>(ex);
         }
     }
 }
