@@ -505,6 +505,7 @@ namespace SuperDesktop.Models
             Instance.IsScoredBackup = App.Config.IsScored;
             Instance.FeedbackTimeRecordBackup = DateTime.MinValue;
             Instance.ClockBackup = App.Config.Clock;
+            Instance.TodoBackup = App.Config.Todo;
             Instance.ScreenshotPreviewBackup = App.Config.ScreenshotPreview;
             // Copies App.Config's lists into new collections so later edits to the backup do not
             // change App.Config's list objects; a null source becomes an empty list.
