@@ -588,7 +588,7 @@ namespace SuperDesktop.Models
             get => feedbackTimeRecord;
             set
             {
-                this.Set("feedbackTimeRecord", ref feedbackTimeRecord, value);
+                this.Set(nameof(FeedbackTimeRecord), ref feedbackTimeRecord, value);
             }
         }
         private bool isScored;
@@ -597,7 +597,7 @@ namespace SuperDesktop.Models
             get => isScored;
             set
             {
-                this.Set("isScored", ref isScored, value);
+                this.Set(nameof(IsScored), ref isScored, value);
             }
         }
 
