@@ -19,7 +19,7 @@ namespace SuperDesktop.Models
 
         public string DefaultUrl { get; set; } = "https://www.bing.com";
 
-        public int HotKeyDefaultVersion { get; set; } = CurrentHotKeyDefaultVersion;
+        public int HotKeyDefaultVersion { get; set; }
 
         public FishHotKeyConfig BossDisguiseHotKey { get; set; } = new FishHotKeyConfig
         {
