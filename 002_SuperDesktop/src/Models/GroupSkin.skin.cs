@@ -103,6 +103,7 @@ namespace SuperDesktop.Models
                     // Decoding runs on the UI thread; if there is no dispatcher nothing is loaded.
                     System.Windows.Application.Current.Dispatcher?.Invoke(new Action(() =>
                     {
+                        if ((PreviewSubscript > 0 ? PreviewSubscript : Subscript) != subscript) return;
                         // OnLoad reads the whole stream inside EndInit, so the file can be closed
                         // right after, and Freeze lets the image be used across threads.
                         using (FileStream fs = new FileStream(path, FileMode.Open))
