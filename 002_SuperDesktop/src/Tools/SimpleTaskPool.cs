@@ -21,6 +21,7 @@ public class SimpleTaskPool
     }
 
     private readonly System.Threading.Thread r_thread;
+    private volatile bool _stopped = false;
     private readonly object r_lock = new object();
     private readonly System.Collections.Generic.Queue<System.Action> r_actions = new(); //任务队列
     private int _runningTaskCount = 0; //当前运行任务数量
@@ -33,7 +34,7 @@ public class SimpleTaskPool
     //任务执行循环
     private void RunTaskLoop()
     {
-        while (true)
+        while (!_stopped)
         {
             try
             {
@@ -107,7 +108,9 @@ public class SimpleTaskPool
     //关闭任务池子
     public void Stop()
     {
-        r_thread.Abort();
+        _stopped = true;
+        r_resetEvent.Set();
+        r_thread.Join();
         r_resetEvent.Dispose();
     }
 }
