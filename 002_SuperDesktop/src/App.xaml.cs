@@ -3791,7 +3791,7 @@ namespace SuperDesktop
 
                     // Empty groups are saved as the raw desktop mode, whatever skin object is set.
                     if (Config.ArrangeSkin == ArrangeSkin.RawDesktop || !Config.Groups.Any()) Config.ArrangeMode = (int)ArrangeMode.原始桌面;
-                    else if (Config.ArrangeSkin == ArrangeSkin.DefaultPartition) Config.ArrangeMode = (int)ArrangeMode.默认皮肤;
+                    else if (ArrangeViewModel.IsDefaultPartition(Config.ArrangeSkin)) Config.ArrangeMode = (int)ArrangeMode.默认皮肤;
                     else if (Config.ArrangeSkin == ArrangeSkin.EfficientOffice) Config.ArrangeMode = (int)ArrangeMode.高效办公皮肤;
                     else if (Config.ArrangeSkin == ArrangeSkin.Minimalism) Config.ArrangeMode = (int)ArrangeMode.极简主义皮肤;
                     else Config.ArrangeMode = (int)ArrangeMode.原始布局皮肤;

@@ -600,7 +600,7 @@ namespace SuperDesktop.Models
         public async Task CheckSkinSettings()
         {
             if (ReferenceEquals(this,RawDesktop)||
-                ReferenceEquals(this, DefaultPartition) || 
+                ArrangeViewModel.IsDefaultPartition(this) || 
                 ReferenceEquals(this, EfficientOffice) || 
                 ReferenceEquals(this, Minimalism) || 
                 ReferenceEquals(this, SquareSpace)||

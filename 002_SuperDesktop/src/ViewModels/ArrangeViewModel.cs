@@ -463,7 +463,7 @@ namespace SuperDesktop.ViewModels
                     // Labels the purchase source with the skin name, and adds a preview marker
                     // when isUse is false.
                     App.Config.PurchaseSource = isUse ? "桌面整理 - " + skin.Name : "桌面整理 - 预览 - " + skin.Name;
-                    if (skin == ArrangeSkin.DefaultPartition)
+                    if (IsDefaultPartition(skin))
                     {
                         await SwitchToDefaultPartitionAsync();
                     }
