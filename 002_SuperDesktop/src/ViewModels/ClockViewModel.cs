@@ -89,9 +89,8 @@ namespace SuperDesktop.ViewModels
 
         private void UpdateTime()
         {
-            // One second is added to the current time before formatting, so the clock shows one
-            // second ahead of the system time.
-            DateTime = System.DateTime.Now.AddSeconds(1);
+            // The current system time is read before formatting.
+            DateTime = System.DateTime.Now;
             // With IsAM on, hh gives 12-hour time without an AM/PM marker. When ShowSecond is off,
             // the null suffix adds nothing.
             Time = dateTime.ToString((isAM ? "hh" : "HH") + ":mm" + (showSecond ? ":ss" : null));
