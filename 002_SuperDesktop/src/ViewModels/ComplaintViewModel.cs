@@ -147,6 +147,7 @@ public class ComplaintViewModel : ViewModelBase, IDataErrorInfo
 
     private async void Commit()
     {
+        FirstInitialize = false;
         Validate();
         // Sending only goes ahead when no property has an error on record.
         if (!IsValidated()) return;
