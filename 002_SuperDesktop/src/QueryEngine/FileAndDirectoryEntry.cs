@@ -28,7 +28,7 @@ namespace QueryEngine
         public string FileName { get; set; }
 
         /// <summary>
-        /// Folder part of the entry's location; folders are matched on it.
+        /// Folder part of the entry's location.
         /// </summary>
         public string Path { get; set; }
 

@@ -35,9 +35,8 @@ namespace SuperDesktop.ViewModels
             set
             {
                 hasData = value;
-                // The event name is the field name "hasData", not the property "HasData", so
-                // bindings to HasData are not told of changes.
-                RaisePropertyChanged("hasData");
+                // The event name is the property "HasData", so bindings to HasData are told of changes.
+                RaisePropertyChanged("HasData");
             }
         }
 
@@ -48,8 +47,8 @@ namespace SuperDesktop.ViewModels
             set
             {
                 Set(() => SearchInfos, ref searchInfos, value);
-                // HasData turns true only for two or more results; a single hit counts as no data.
-                if (value.Count > 1)
+                // HasData turns true for one or more results.
+                if (value.Count > 0)
                     HasData = true;
                 else
                     HasData = false;
@@ -185,9 +184,9 @@ namespace SuperDesktop.ViewModels
                         await Task.Run(() =>
                         {
                             // Results come in a fixed order: programs, then folders, then files.
-                            // Programs and files match on name, folders on full path.
+                            // Programs, folders and files all match on name.
                             var programs = programEntries.Where(f => f.FileName?.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) > -1);
-                            var folders = folderEntries.Where(f => f.Path?.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) > -1);
+                            var folders = folderEntries.Where(f => f.FileName?.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) > -1);
                             var files = fileEntries.Where(f => f.FileName?.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) > -1);
 
                             lock (tempSearchInfos)
