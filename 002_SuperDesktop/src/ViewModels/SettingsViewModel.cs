@@ -241,7 +241,7 @@ namespace SuperDesktop.ViewModels
                 ClearAction = () => {//点击提交之后清空所有视图数据
                     // Submitting replaces the whole feedback view model, which clears every bound
                     // field in one step.
-                    FeedbackViewModel = new FeedbackViewModel();
+                    ResetFeedback();
                 }
             };
             ChannelSuffix = PublishPlatformEx.GetPaymentSuffix(AppManager.Current.AppInfo.Platform);
@@ -274,6 +274,14 @@ namespace SuperDesktop.ViewModels
             ComplaintViewModel = new ComplaintViewModel()
             {
                 ClearAction = ResetComplaint
+            };
+        }
+
+        private void ResetFeedback()
+        {
+            FeedbackViewModel = new FeedbackViewModel()
+            {
+                ClearAction = ResetFeedback
             };
         }
 
@@ -633,14 +641,13 @@ namespace SuperDesktop.ViewModels
                 try
                 {
                     HotKeyHelper.RegisterHotKey(serverModel);
+                    //移除快捷键冲突标记
+                    App.ConflictingHotkeys.Remove(serverModel.HotKeyName);
                 }
                 catch (Exception)
                 {
                 }
                 HotKeyHelper.SaveHotKey(App.SystemInfo.HotKeys);
-
-                //移除快捷键冲突标记
-                App.ConflictingHotkeys.Remove(serverModel.HotKeyName);
                 RefreshTips();
             }
 
