@@ -316,6 +316,8 @@ namespace SuperDesktop.ViewModels
             Shell32.SHGetKnownFolderIDList(foldId, 0, IntPtr.Zero, out pIdl);
             Shell32.SHCreateItemFromIDList(pIdl, typeof(IShellItem).GUID, out var objShellItemPtr);
             var shellItem = (IShellItem)Marshal.GetObjectForIUnknown(objShellItemPtr);
+            Marshal.Release(objShellItemPtr);
+            Marshal.FreeCoTaskMem(pIdl);
             var viewModel = new ShellItemViewModel()
             {
                 CanLink = true,
@@ -608,7 +610,7 @@ namespace SuperDesktop.ViewModels
                     && ExplorerHelper.ExistsCutFilesOnClipboard()
                     && clipbordPaths.Contains(FilePath, StringComparer.OrdinalIgnoreCase);
             }
-            catch { isCutting = false; }
+            catch { IsCutting = false; }
         }
         public void EndRename(string newName)
         {
