@@ -127,6 +127,7 @@ public sealed class SurveyUserControlViewModel : ViewModelBase, IDialogResultabl
         IssueGroups.Clear(); AdditionalOptions.Clear();
         selectedOption = null; selectedPrice = null; otherText = string.Empty; Result = false;
         Kind = kind; Source = source ?? string.Empty;
+        Options = new ObservableCollection<SurveyOption>(); PriceOptions = new ObservableCollection<SurveyOption>();
         if (kind == SurveyKind.NotStarted)
         {
         Question = LanguageHelper.GetResourceValue("SurveyNotStartedQuestion");
