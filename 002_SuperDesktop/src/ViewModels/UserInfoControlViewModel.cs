@@ -149,7 +149,7 @@ namespace SuperDesktop.ViewModels
             {
               DeviceId = (await EvritraDeviceEx.GetEvritraDeviceUserInfoAsync(AppManager.Current.Account)).Id;
             }
-            if (IsQihuIntermodal || AppManager.Current.AppInfo.Platform == PublishPlatform.SEMIntermodal || AppManager.Current.AppInfo.Platform == PublishPlatform.SEMAndEvritra)
+            if (IsQihuIntermodal || AppManager.Current.AppInfo?.Platform == PublishPlatform.SEMIntermodal || AppManager.Current.AppInfo?.Platform == PublishPlatform.SEMAndEvritra)
             {
                 DeviceId = (await NetpowerDeviceAccountEx.GetNetpowerDeviceUserInfoAsync(AppManager.Current.Account)).Id;
             }
@@ -271,6 +271,7 @@ namespace SuperDesktop.ViewModels
                 await AppManager.Current.Account.TryAutoLoginAsync();
             // These flags are computed from the account, so they must be raised explicitly for
             // bindings to pick up the new login state.
+            RaisePropertyChanged("HeadImg");
             RaisePropertyChanged("IsLogin");
             RaisePropertyChanged("IsVip");
             RaisePropertyChanged("IsEvritraDevice");
