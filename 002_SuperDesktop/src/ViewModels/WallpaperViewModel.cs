@@ -224,6 +224,7 @@ namespace SuperDesktop.ViewModels
 
                         var sortData = typeData.ToList();
                         SetWallpaperSearchResult(sortData, false);
+                        StorageWallPapers = sortData;
                         WallPapers.Clear();
                         foreach (var item in sortData)
                         {
