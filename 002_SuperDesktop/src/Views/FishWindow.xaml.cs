@@ -38,6 +38,7 @@ namespace SuperDesktop.Views
         private static readonly Random AdRandom = new Random();
         private static readonly string[] BuiltInAdExtensions = new[] { ".png", ".jpg", ".jpeg", ".bmp", ".webp" };
         private bool webInitialized;
+        private System.Threading.Tasks.Task<bool>? webInitTask;
         private bool isApplyingConfig;
         private bool suppressNovelScrollSave;
         private FishContentMode currentMode = FishContentMode.Choice;
@@ -297,9 +298,24 @@ namespace SuperDesktop.Views
                 return false;
             }
 
+            // Navigations started while setup is running wait on the same task.
+            webInitTask ??= InitWebCoreAsync();
+            try
+            {
+                return await webInitTask;
+            }
+            catch
+            {
+                webInitTask = null;
+                throw;
+            }
+        }
+
+        private async System.Threading.Tasks.Task<bool> InitWebCoreAsync()
+        {
             await WebView2Helper.EnsureTempDataEnvAsync(webView);
-            // The handlers are attached only here; webInitialized prevents them from being
-            // attached twice.
+            // The handlers are attached only here; the shared task and webInitialized prevent
+            // them from being attached twice.
             webView.CoreWebView2.NewWindowRequested += WebView_NewWindowRequested;
             webView.CoreWebView2.NavigationCompleted += WebView_NavigationCompleted;
             webInitialized = true;
