@@ -111,7 +111,11 @@ namespace SuperDesktop.Views
                     image.Source = null;
                     image.Visibility = Visibility.Collapsed;
 
-                    Play();
+                    existsMaximized = WindowHelper.IsAnyWindowMaximized();
+                    if (App.Config.AutoPauseWhenMaximized && existsMaximized)
+                        Pause(false);
+                    else
+                        Play();
                     timer.Start();
                 }
                 else
