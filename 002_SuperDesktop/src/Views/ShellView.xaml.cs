@@ -184,7 +184,8 @@ namespace SuperDesktop.Views
 						};
 						if (rect.IntersectsWith(rectItem))
 						{
-							list.Add(item);
+							if (!item.IsSelected || rectSelectedItems?.Contains(item) == true)
+								list.Add(item);
 							item.IsSelected = true;
 						}
 					}
@@ -227,6 +228,7 @@ namespace SuperDesktop.Views
 
 			if (IsPressCtrl)
 			{
+				e.Handled = true;
 				// Ctrl+wheel steps through IconSizes one entry per wheel event, whatever the size
 				// of Delta. The lowest allowed index is the first size at least 16 times the DPI
 				// scale. At scale 1.5 that bound is 24, which is index 4.
