@@ -171,6 +171,7 @@ namespace SuperDesktop.Views
             if (e.ClickCount == 2 && sender is TextBlock textBlock && textBlock.DataContext is TodoItem item)
             {
                 item.IsEditing = true;
+                e.Handled = true;
                 // The short delay lets the editing TextBox be created before it is looked up; if
                 // it is not there yet, no focus is set.
                 await Task.Delay(20);
@@ -366,6 +367,7 @@ namespace SuperDesktop.Views
 
         private void itemsControl_PreviewMouseMove(object sender, MouseEventArgs e)
         {
+            DragDropAdorner adorner = null;
             try
             {
                 Point mousePos = e.GetPosition(null);
@@ -395,7 +397,7 @@ namespace SuperDesktop.Views
 
                     var uiContainerForCorrespondingItemToAdorn = FindAncestor<ContentPresenter>(Result.VisualHit); // HitTesting gives us the exact visual element that were hovering over
 
-                    DragDropAdorner adorner = new DragDropAdorner(uiContainerForCorrespondingItemToAdorn);
+                    adorner = new DragDropAdorner(uiContainerForCorrespondingItemToAdorn);
                     mAdornerLayer = AdornerLayer.GetAdornerLayer(this.first); // FrameworkElement is just a Visual element that has Adorner layer on top of it.
                     mAdornerLayer.Add(adorner);
 
@@ -412,9 +414,13 @@ namespace SuperDesktop.Views
                     mAdornerLayer = null; // Set to null so that it isn't updating unnecessarily during idle.
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Console.WriteLine("?");
+                if (adorner != null)
+                    mAdornerLayer?.Remove(adorner);
+                mAdornerLayer = null;
+                mStartHoverTime = DateTime.MinValue;
+                Console.WriteLine(ex);
             }
         }
 
