@@ -34,4 +34,10 @@ public partial class WallPaperTipWin:Window
     {
         base.Close();
     }
+
+    protected override void OnClosed(System.EventArgs e)
+    {
+        ViewModels.ViewModelLocator.Instance.WallPaperTipViewModel.CloseCommand -= OnClosed;
+        base.OnClosed(e);
+    }
 }
