@@ -75,6 +75,7 @@ public sealed partial class WebLoginView
                 // 这里不能立即执行关闭操作，因为QH360SDK的登录状态还未被刷新，只是浏览器页面已经具备登录状态，
                 // 这样会导致用户执行其他操作后跳出再次进入无需再次登录的情况。
                 // 等到QH360SDK的登录状态被刷新后会自动关闭该界面。
+                e.Cancel = true;
             }
         };
         webView2.SetBinding(WebView2.SourceProperty, new System.Windows.Data.Binding(nameof(ViewModel.LoginUrl))
@@ -131,6 +132,8 @@ public sealed partial class WebLoginView
                     browser.Navigate(ViewModel.LoginUrl);
             }
         };
+        if (ViewModel.LoginUrl is not null)
+            browser.Navigate(ViewModel.LoginUrl);
     }
 
     private static void SetCornerRadius(HwndHost host, int cornerRadius)
@@ -141,7 +144,7 @@ public sealed partial class WebLoginView
         int width = (int)(host.ActualWidth * transform.M11);
         int height = (int)(host.ActualHeight * transform.M22);
         nint hRgn = Gdi32.CreateRoundRectRgn(0, 0, width, height, cornerRadius, cornerRadius);
-        User32.SetWindowRgn(host.Handle, hRgn, true);
-        Gdi32.DeleteObject(hRgn);
+        if (Convert.ToInt32(User32.SetWindowRgn(host.Handle, hRgn, true)) == 0)
+            Gdi32.DeleteObject(hRgn);
     }
 }
