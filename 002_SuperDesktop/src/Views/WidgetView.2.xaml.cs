@@ -123,12 +123,13 @@ namespace SuperDesktop.Views
                     return;
                 }
 
-                // A second click on a selected eye-care item turns it off and saves. Marking the
-                // event handled keeps the item selected in the list.
+                // A second click on a selected eye-care item turns it off and saves. The item is
+                // deselected here, and marking the event handled stops the ListBox toggling it.
                 if (item == protectionItem && item.IsSelected)
                 {
                     e.Handled = true;
                     App.Config.ProtectionVisible = false;
+                    item.IsSelected = false;
                     Program.CurrentApp?.publicSaveConfig();
                     return;
                 }
