@@ -148,6 +148,15 @@ public sealed partial class WidgetView : UserControl
             {
                 e.Handled = true;
                 App.Config.ProtectionVisible = false;
+                isApplyingWidget = true;
+                try
+                {
+                    item.IsSelected = false;
+                }
+                finally
+                {
+                    isApplyingWidget = false;
+                }
                 Program.CurrentApp?.publicSaveConfig();
                 return;
             }
