@@ -482,6 +482,11 @@ namespace SuperDesktop.VipViewModel
         private int _tensDigit;
         private int _unitsDigit;
 
+        public PreviewCountDownViewModel()
+        {
+            RemainingSeconds = _remainingSeconds;
+        }
+
         public int RemainingSeconds
         {
             get => _remainingSeconds;
