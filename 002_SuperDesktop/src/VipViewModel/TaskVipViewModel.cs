@@ -95,7 +95,20 @@ namespace SuperDesktop.VipViewModel
             TaskOrderCommand = new Mvvm.RelayCommand<TaskInfoDetail>(TaskOrder);
             OpenTaskRulesCommand=new Mvvm.RelayCommand(OpenTaskRules);
           
-            InitGetListAsync();
+            LoadTaskListsAsync();
+        }
+
+        private async void LoadTaskListsAsync()
+        {
+            try
+            {
+                await InitGetListAsync();
+            }
+            catch (Exception)
+            {
+                var dlg = new MsgBoxDialog { ShowNotPromptAgain = false, ShowCancel = false };
+                dlg.ShowDialog("获取任务失败，请稍后再试");
+            }
         }
         
         private void DispatcherTimer_Tick(object sender, EventArgs e)
@@ -165,7 +178,16 @@ namespace SuperDesktop.VipViewModel
         {
             GeneralHelper.ReportQhTaskStimulateEvent("TaskVipView", "打开任务中心");
             TaskCenterCollection.Clear();
-            TaskCenterList =await AppManager.Current.Account.Qh360GetTastCenterListAsync(30);
+            try
+            {
+                TaskCenterList =await AppManager.Current.Account.Qh360GetTastCenterListAsync(30);
+            }
+            catch (Exception)
+            {
+                var dlg = new MsgBoxDialog { ShowNotPromptAgain = false, ShowCancel = false };
+                dlg.ShowDialog("获取任务失败，请稍后再试");
+                return;
+            }
             foreach (var task in TaskCenterList)
             {
                 if (!task.TaskDesc.Contains("下载"))
