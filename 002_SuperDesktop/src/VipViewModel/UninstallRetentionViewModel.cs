@@ -20,7 +20,7 @@ namespace SuperDesktop.VipViewModel
         public System.Windows.Input.ICommand UninstallCommand { get; set; }
 
 
-        private static readonly System.Windows.Threading.DispatcherTimer _dispatcherTimer =
+        private readonly System.Windows.Threading.DispatcherTimer _dispatcherTimer =
             new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Render)
             {
                 Interval = TimeSpan.FromMilliseconds(41)
@@ -54,6 +54,12 @@ namespace SuperDesktop.VipViewModel
         {
             if (IsInDesignMode)
                 return;
+            if (Window != null)
+                Window.Closed += (_, _) =>
+                {
+                    _dispatcherTimer.Stop();
+                    _dispatcherTimer.Tick -= DispatcherTimer_Tick;
+                };
             IsGoodsLoading = true;
             try
             {
