@@ -47,8 +47,8 @@ namespace FakeUser
         /// </summary>
         static UserCreator()
         {
-            // One shared Random instance. It is not synchronised, so concurrent calls may corrupt
-            // its state.
+            // One shared Random instance. Callers lock on it before use, so concurrent calls
+            // do not corrupt its state.
             random = new Random();
 
             Names = new List<string>();
@@ -72,7 +72,11 @@ namespace FakeUser
             FakeUserInfo fakeUserInfo = new FakeUserInfo();
 
             //指定一个随机ID
-            int id = random.Next(0, 100);
+            int id;
+            lock (random)
+            {
+                id = random.Next(0, 100);
+            }
 
             //获取随机用户名
             string name = Names[id];
