@@ -343,7 +343,7 @@ namespace Windows.Win32
         {
             fixed (char* plpString = lpString)
             {
-                return new SafeFileHandle((IntPtr)GetProp(hWnd, plpString), true);
+                return new SafeFileHandle((IntPtr)GetProp(hWnd, plpString), false);
             }
         }
 
@@ -433,7 +433,7 @@ namespace Windows.Win32
                     __hCursor = (HCURSOR)new IntPtr(0L);
                 }
 
-                return new DestroyCursorSafeHandle((IntPtr)SetCursor(__hCursor), true);
+                return new DestroyCursorSafeHandle((IntPtr)SetCursor(__hCursor), false);
             }
             finally
             {
@@ -470,7 +470,7 @@ namespace Windows.Win32
 
         public static DestroyCursorSafeHandle GetCursor_SafeHandle()
         {
-            return new DestroyCursorSafeHandle((IntPtr)GetCursor(), true);
+            return new DestroyCursorSafeHandle((IntPtr)GetCursor(), false);
         }
 
         public static BOOL CreateCaret(HWND hWnd, SafeHandle hBitmap, int nWidth, int nHeight)
@@ -750,7 +750,7 @@ namespace Windows.Win32
                         __hInstance = (HINSTANCE)new IntPtr(0L);
                     }
 
-                    return new DestroyIconSafeHandle((IntPtr)LoadIcon(__hInstance, plpIconName), true);
+                    return new DestroyIconSafeHandle((IntPtr)LoadIcon(__hInstance, plpIconName), false);
                 }
             }
             finally
