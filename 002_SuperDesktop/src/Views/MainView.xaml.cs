@@ -49,6 +49,11 @@ namespace SuperDesktop.Views
             Loaded += MainView_Loaded;
             SystemParameters.StaticPropertyChanged += SystemParameters_StaticPropertyChanged;
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
+            Closed += (_, _) =>
+            {
+                SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged;
+                Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+            };
         }
 
         private async void MainView_Loaded(object sender, RoutedEventArgs e)
