@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SuperDesktop.Tests
 {
-    /// <summary>Issue 23: the settings, auto-start and widget screens against their view models.</summary>
+    /// <summary>The settings, auto-start and widget screens against their view models.</summary>
     public class SettingsScreenTests
     {
         private static readonly XNamespace Interactivity = "http://schemas.microsoft.com/expression/2010/interactivity";

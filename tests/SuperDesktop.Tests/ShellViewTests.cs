@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SuperDesktop.Tests
 {
-    /// <summary>The desktop shell and groups (issue 21), read from ShellView's XAML, its view models and App's IL.</summary>
+    /// <summary>The desktop shell and groups, read from ShellView's XAML, its view models and App's IL.</summary>
     public class ShellViewTests
     {
         [Fact]
