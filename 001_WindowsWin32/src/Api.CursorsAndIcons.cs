@@ -15,7 +15,7 @@ namespace Windows.Win32
     {
         public static unsafe BOOL SetMenuInfo(SafeHandle param0, in MENUINFO param1)
         {
-            bool h0 = false;
+            bool param0_addRef = false;
             try
             {
                 fixed (MENUINFO* pparam1 = &param1)
@@ -23,7 +23,7 @@ namespace Windows.Win32
                     HMENU __param0;
                     if (param0 is not null)
                     {
-                        param0.DangerousAddRef(ref h0);
+                        param0.DangerousAddRef(ref param0_addRef);
                         __param0 = (HMENU)param0.DangerousGetHandle();
                     }
                     else
@@ -36,7 +36,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (param0_addRef)
                 {
                     param0.DangerousRelease();
                 }
@@ -45,7 +45,7 @@ namespace Windows.Win32
 
         public static unsafe BOOL InsertMenuItem(SafeHandle hmenu, uint item, BOOL fByPosition, in MENUITEMINFOW lpmi)
         {
-            bool h0 = false;
+            bool hmenu_addRef = false;
             try
             {
                 fixed (MENUITEMINFOW* plpmi = &lpmi)
@@ -53,7 +53,7 @@ namespace Windows.Win32
                     HMENU __hmenu;
                     if (hmenu is not null)
                     {
-                        hmenu.DangerousAddRef(ref h0);
+                        hmenu.DangerousAddRef(ref hmenu_addRef);
                         __hmenu = (HMENU)hmenu.DangerousGetHandle();
                     }
                     else
@@ -66,7 +66,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hmenu_addRef)
                 {
                     hmenu.DangerousRelease();
                 }
@@ -75,7 +75,7 @@ namespace Windows.Win32
 
         public static unsafe BOOL GetMenuItemInfo(SafeHandle hmenu, uint item, BOOL fByPosition, ref MENUITEMINFOW lpmii)
         {
-            bool h0 = false;
+            bool hmenu_addRef = false;
             try
             {
                 fixed (MENUITEMINFOW* plpmii = &lpmii)
@@ -83,7 +83,7 @@ namespace Windows.Win32
                     HMENU __hmenu;
                     if (hmenu is not null)
                     {
-                        hmenu.DangerousAddRef(ref h0);
+                        hmenu.DangerousAddRef(ref hmenu_addRef);
                         __hmenu = (HMENU)hmenu.DangerousGetHandle();
                     }
                     else
@@ -96,7 +96,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hmenu_addRef)
                 {
                     hmenu.DangerousRelease();
                 }
@@ -105,7 +105,7 @@ namespace Windows.Win32
 
         public static unsafe BOOL SetMenuItemInfo(SafeHandle hmenu, uint item, BOOL fByPositon, in MENUITEMINFOW lpmii)
         {
-            bool h0 = false;
+            bool hmenu_addRef = false;
             try
             {
                 fixed (MENUITEMINFOW* plpmii = &lpmii)
@@ -113,7 +113,7 @@ namespace Windows.Win32
                     HMENU __hmenu;
                     if (hmenu is not null)
                     {
-                        hmenu.DangerousAddRef(ref h0);
+                        hmenu.DangerousAddRef(ref hmenu_addRef);
                         __hmenu = (HMENU)hmenu.DangerousGetHandle();
                     }
                     else
@@ -126,7 +126,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hmenu_addRef)
                 {
                     hmenu.DangerousRelease();
                 }
@@ -135,13 +135,13 @@ namespace Windows.Win32
 
         public static uint GetMenuDefaultItem(SafeHandle hMenu, uint fByPos, GET_MENU_DEFAULT_ITEM_FLAGS gmdiFlags)
         {
-            bool h0 = false;
+            bool hMenu_addRef = false;
             try
             {
                 HMENU __hMenu;
                 if (hMenu is not null)
                 {
-                    hMenu.DangerousAddRef(ref h0);
+                    hMenu.DangerousAddRef(ref hMenu_addRef);
                     __hMenu = (HMENU)hMenu.DangerousGetHandle();
                 }
                 else
@@ -153,7 +153,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hMenu_addRef)
                 {
                     hMenu.DangerousRelease();
                 }
@@ -162,13 +162,13 @@ namespace Windows.Win32
 
         public static BOOL SetMenuDefaultItem(SafeHandle hMenu, uint uItem, uint fByPos)
         {
-            bool h0 = false;
+            bool hMenu_addRef = false;
             try
             {
                 HMENU __hMenu;
                 if (hMenu is not null)
                 {
-                    hMenu.DangerousAddRef(ref h0);
+                    hMenu.DangerousAddRef(ref hMenu_addRef);
                     __hMenu = (HMENU)hMenu.DangerousGetHandle();
                 }
                 else
@@ -180,7 +180,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hMenu_addRef)
                 {
                     hMenu.DangerousRelease();
                 }
@@ -189,7 +189,7 @@ namespace Windows.Win32
 
         public static unsafe BOOL GetMenuItemRect(HWND hWnd, SafeHandle hMenu, uint uItem, out RECT lprcItem)
         {
-            bool h1 = false;
+            bool hMenu_addRef = false;
             try
             {
                 fixed (RECT* plprcItem = &lprcItem)
@@ -197,7 +197,7 @@ namespace Windows.Win32
                     HMENU __hMenu;
                     if (hMenu is not null)
                     {
-                        hMenu.DangerousAddRef(ref h1);
+                        hMenu.DangerousAddRef(ref hMenu_addRef);
                         __hMenu = (HMENU)hMenu.DangerousGetHandle();
                     }
                     else
@@ -210,7 +210,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hMenu_addRef)
                 {
                     hMenu.DangerousRelease();
                 }
@@ -219,13 +219,13 @@ namespace Windows.Win32
 
         public static int MenuItemFromPoint(HWND hWnd, SafeHandle hMenu, Point ptScreen)
         {
-            bool h1 = false;
+            bool hMenu_addRef = false;
             try
             {
                 HMENU __hMenu;
                 if (hMenu is not null)
                 {
-                    hMenu.DangerousAddRef(ref h1);
+                    hMenu.DangerousAddRef(ref hMenu_addRef);
                     __hMenu = (HMENU)hMenu.DangerousGetHandle();
                 }
                 else
@@ -237,7 +237,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hMenu_addRef)
                 {
                     hMenu.DangerousRelease();
                 }
@@ -246,13 +246,13 @@ namespace Windows.Win32
 
         public static uint DragObject(HWND hwndParent, HWND hwndFrom, uint fmt, UIntPtr data, SafeHandle hcur)
         {
-            bool h4 = false;
+            bool hcur_addRef = false;
             try
             {
                 HCURSOR __hcur = default;
                 if (hcur is not null)
                 {
-                    hcur.DangerousAddRef(ref h4);
+                    hcur.DangerousAddRef(ref hcur_addRef);
                     __hcur = (HCURSOR)hcur.DangerousGetHandle();
                 }
                 else
@@ -264,7 +264,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h4)
+                if (hcur_addRef)
                 {
                     hcur.DangerousRelease();
                 }
@@ -273,13 +273,13 @@ namespace Windows.Win32
 
         public static BOOL DrawIcon(HDC hDC, int X, int Y, SafeHandle hIcon)
         {
-            bool h3 = false;
+            bool hIcon_addRef = false;
             try
             {
                 HICON __hIcon;
                 if (hIcon is not null)
                 {
-                    hIcon.DangerousAddRef(ref h3);
+                    hIcon.DangerousAddRef(ref hIcon_addRef);
                     __hIcon = (HICON)hIcon.DangerousGetHandle();
                 }
                 else
@@ -291,7 +291,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h3)
+                if (hIcon_addRef)
                 {
                     hIcon.DangerousRelease();
                 }
@@ -311,7 +311,7 @@ namespace Windows.Win32
 
         public static unsafe BOOL SetProp(HWND hWnd, [MarshalAs(UnmanagedType.LPWStr)] string lpString, SafeHandle? hData)
         {
-            bool h1 = false;
+            bool hData_addRef = false;
             try
             {
                 fixed (char* plpString = lpString)
@@ -319,7 +319,7 @@ namespace Windows.Win32
                     HANDLE __hData = default;
                     if (hData is not null)
                     {
-                        hData.DangerousAddRef(ref h1);
+                        hData.DangerousAddRef(ref hData_addRef);
                         __hData = (HANDLE)hData.DangerousGetHandle();
                     }
                     else
@@ -332,7 +332,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hData_addRef)
                 {
                     hData.DangerousRelease();
                 }
@@ -419,13 +419,13 @@ namespace Windows.Win32
 
         public static DestroyCursorSafeHandle SetCursor(SafeHandle hCursor)
         {
-            bool h0 = false;
+            bool hCursor_addRef = false;
             try
             {
                 HCURSOR __hCursor = default;
                 if (hCursor is not null)
                 {
-                    hCursor.DangerousAddRef(ref h0);
+                    hCursor.DangerousAddRef(ref hCursor_addRef);
                     __hCursor = (HCURSOR)hCursor.DangerousGetHandle();
                 }
                 else
@@ -437,7 +437,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hCursor_addRef)
                 {
                     hCursor.DangerousRelease();
                 }
@@ -475,13 +475,13 @@ namespace Windows.Win32
 
         public static BOOL CreateCaret(HWND hWnd, SafeHandle hBitmap, int nWidth, int nHeight)
         {
-            bool h1 = false;
+            bool hBitmap_addRef = false;
             try
             {
                 HBITMAP __hBitmap = default;
                 if (hBitmap is not null)
                 {
-                    hBitmap.DangerousAddRef(ref h1);
+                    hBitmap.DangerousAddRef(ref hBitmap_addRef);
                     __hBitmap = (HBITMAP)hBitmap.DangerousGetHandle();
                 }
                 else
@@ -493,7 +493,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hBitmap_addRef)
                 {
                     hBitmap.DangerousRelease();
                 }
@@ -561,13 +561,13 @@ namespace Windows.Win32
 
         public static UnhookWindowsHookExSafeHandle SetWindowsHookEx(WINDOWS_HOOK_ID idHook, HOOKPROC lpfn, SafeHandle? hmod, uint dwThreadId)
         {
-            bool h2 = false;
+            bool hmod_addRef = false;
             try
             {
                 HINSTANCE __hmod = default;
                 if (hmod is not null)
                 {
-                    hmod.DangerousAddRef(ref h2);
+                    hmod.DangerousAddRef(ref hmod_addRef);
                     __hmod = (HINSTANCE)hmod.DangerousGetHandle();
                 }
                 else
@@ -579,7 +579,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h2)
+                if (hmod_addRef)
                 {
                     hmod.DangerousRelease();
                 }
@@ -588,13 +588,13 @@ namespace Windows.Win32
 
         public static LRESULT CallNextHookEx(SafeHandle? hhk, int nCode, WPARAM wParam, LPARAM lParam)
         {
-            bool h0 = false;
+            bool hhk_addRef = false;
             try
             {
                 HHOOK __hhk = default;
                 if (hhk is not null)
                 {
-                    hhk.DangerousAddRef(ref h0);
+                    hhk.DangerousAddRef(ref hhk_addRef);
                     __hhk = (HHOOK)hhk.DangerousGetHandle();
                 }
                 else
@@ -606,7 +606,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hhk_addRef)
                 {
                     hhk.DangerousRelease();
                 }
@@ -615,13 +615,13 @@ namespace Windows.Win32
 
         public static BOOL CheckMenuRadioItem(SafeHandle hmenu, uint first, uint last, uint check, uint flags)
         {
-            bool h0 = false;
+            bool hmenu_addRef = false;
             try
             {
                 HMENU __hmenu;
                 if (hmenu is not null)
                 {
-                    hmenu.DangerousAddRef(ref h0);
+                    hmenu.DangerousAddRef(ref hmenu_addRef);
                     __hmenu = (HMENU)hmenu.DangerousGetHandle();
                 }
                 else
@@ -633,7 +633,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hmenu_addRef)
                 {
                     hmenu.DangerousRelease();
                 }
@@ -642,7 +642,7 @@ namespace Windows.Win32
 
         public static unsafe DestroyCursorSafeHandle LoadCursor(SafeHandle? hInstance, [MarshalAs(UnmanagedType.LPWStr)] string lpCursorName)
         {
-            bool h1 = false;
+            bool hInstance_addRef = false;
             try
             {
                 fixed (char* plpCursorName = lpCursorName)
@@ -650,7 +650,7 @@ namespace Windows.Win32
                     HINSTANCE __hInstance = default;
                     if (hInstance is not null)
                     {
-                        hInstance.DangerousAddRef(ref h1);
+                        hInstance.DangerousAddRef(ref hInstance_addRef);
                         __hInstance = (HINSTANCE)hInstance.DangerousGetHandle();
                     }
                     else
@@ -663,7 +663,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hInstance_addRef)
                 {
                     hInstance.DangerousRelease();
                 }
@@ -680,13 +680,13 @@ namespace Windows.Win32
 
         public static unsafe DestroyCursorSafeHandle CreateCursor(SafeHandle? hInst, int xHotSpot, int yHotSpot, int nWidth, int nHeight, void* pvANDPlane, void* pvXORPlane)
         {
-            bool h1 = false;
+            bool hInst_addRef = false;
             try
             {
                 HINSTANCE __hInst = default;
                 if (hInst is not null)
                 {
-                    hInst.DangerousAddRef(ref h1);
+                    hInst.DangerousAddRef(ref hInst_addRef);
                     __hInst = (HINSTANCE)hInst.DangerousGetHandle();
                 }
                 else
@@ -698,7 +698,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hInst_addRef)
                 {
                     hInst.DangerousRelease();
                 }
@@ -707,13 +707,13 @@ namespace Windows.Win32
 
         public static BOOL SetSystemCursor(SafeHandle hcur, SYSTEM_CURSOR_ID id)
         {
-            bool h0 = false;
+            bool hcur_addRef = false;
             try
             {
                 HCURSOR __hcur;
                 if (hcur is not null)
                 {
-                    hcur.DangerousAddRef(ref h0);
+                    hcur.DangerousAddRef(ref hcur_addRef);
                     __hcur = (HCURSOR)hcur.DangerousGetHandle();
                 }
                 else
@@ -725,7 +725,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (hcur_addRef)
                 {
                     hcur.DangerousRelease();
                 }
@@ -734,7 +734,7 @@ namespace Windows.Win32
 
         public static unsafe DestroyIconSafeHandle LoadIcon(SafeHandle? hInstance, [MarshalAs(UnmanagedType.LPWStr)] string lpIconName)
         {
-            bool h1 = false;
+            bool hInstance_addRef = false;
             try
             {
                 fixed (char* plpIconName = lpIconName)
@@ -742,7 +742,7 @@ namespace Windows.Win32
                     HINSTANCE __hInstance = default;
                     if (hInstance is not null)
                     {
-                        hInstance.DangerousAddRef(ref h1);
+                        hInstance.DangerousAddRef(ref hInstance_addRef);
                         __hInstance = (HINSTANCE)hInstance.DangerousGetHandle();
                     }
                     else
@@ -755,7 +755,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hInstance_addRef)
                 {
                     hInstance.DangerousRelease();
                 }
@@ -775,13 +775,13 @@ namespace Windows.Win32
 
         public static unsafe DestroyIconSafeHandle CreateIcon(SafeHandle? hInstance, int nWidth, int nHeight, byte cPlanes, byte cBitsPixel, byte* lpbANDbits, byte* lpbXORbits)
         {
-            bool h1 = false;
+            bool hInstance_addRef = false;
             try
             {
                 HINSTANCE __hInstance = default;
                 if (hInstance is not null)
                 {
-                    hInstance.DangerousAddRef(ref h1);
+                    hInstance.DangerousAddRef(ref hInstance_addRef);
                     __hInstance = (HINSTANCE)hInstance.DangerousGetHandle();
                 }
                 else
@@ -793,7 +793,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hInstance_addRef)
                 {
                     hInstance.DangerousRelease();
                 }
@@ -834,7 +834,7 @@ namespace Windows.Win32
 
         public static unsafe SafeFileHandle LoadImage(SafeHandle? hInst, [MarshalAs(UnmanagedType.LPWStr)] string name, GDI_IMAGE_TYPE type, int cx, int cy, IMAGE_FLAGS fuLoad)
         {
-            bool h1 = false;
+            bool hInst_addRef = false;
             try
             {
                 fixed (char* pname = name)
@@ -842,7 +842,7 @@ namespace Windows.Win32
                     HINSTANCE __hInst = default;
                     if (hInst is not null)
                     {
-                        hInst.DangerousAddRef(ref h1);
+                        hInst.DangerousAddRef(ref hInst_addRef);
                         __hInst = (HINSTANCE)hInst.DangerousGetHandle();
                     }
                     else
@@ -855,7 +855,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h1)
+                if (hInst_addRef)
                 {
                     hInst.DangerousRelease();
                 }
@@ -864,13 +864,13 @@ namespace Windows.Win32
 
         public static SafeFileHandle CopyImage(SafeHandle h, GDI_IMAGE_TYPE type, int cx, int cy, IMAGE_FLAGS flags)
         {
-            bool h0 = false;
+            bool h_addRef = false;
             try
             {
                 HANDLE __h;
                 if (h is not null)
                 {
-                    h.DangerousAddRef(ref h0);
+                    h.DangerousAddRef(ref h_addRef);
                     __h = (HANDLE)h.DangerousGetHandle();
                 }
                 else
@@ -882,7 +882,7 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h0)
+                if (h_addRef)
                 {
                     h.DangerousRelease();
                 }
@@ -891,14 +891,14 @@ namespace Windows.Win32
 
         public static BOOL DrawIconEx(HDC hdc, int xLeft, int yTop, SafeHandle hIcon, int cxWidth, int cyWidth, uint istepIfAniCur, SafeHandle? hbrFlickerFreeDraw, DI_FLAGS diFlags)
         {
-            bool h3 = false;
-            bool h7 = false;
+            bool hIcon_addRef = false;
+            bool hbrFlickerFreeDraw_addRef = false;
             try
             {
                 HICON __hIcon;
                 if (hIcon is not null)
                 {
-                    hIcon.DangerousAddRef(ref h3);
+                    hIcon.DangerousAddRef(ref hIcon_addRef);
                     __hIcon = (HICON)hIcon.DangerousGetHandle();
                 }
                 else
@@ -909,7 +909,7 @@ namespace Windows.Win32
                 HBRUSH __hbrFlickerFreeDraw = default;
                 if (hbrFlickerFreeDraw is not null)
                 {
-                    hbrFlickerFreeDraw.DangerousAddRef(ref h7);
+                    hbrFlickerFreeDraw.DangerousAddRef(ref hbrFlickerFreeDraw_addRef);
                     __hbrFlickerFreeDraw = (HBRUSH)hbrFlickerFreeDraw.DangerousGetHandle();
                 }
                 else
@@ -921,12 +921,12 @@ namespace Windows.Win32
             }
             finally
             {
-                if (h3)
+                if (hIcon_addRef)
                 {
                     hIcon.DangerousRelease();
                 }
 
-                if (h7)
+                if (hbrFlickerFreeDraw_addRef)
                 {
                     hbrFlickerFreeDraw.DangerousRelease();
                 }
