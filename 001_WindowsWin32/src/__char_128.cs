@@ -17,7 +17,7 @@ public unsafe struct __char_128
     /// <value>It always returns the same value as <see cref="SpanLength"/>.</value>
     public readonly int Length
     {
-        get => 128;
+        get => SpanLength;
     }
 
     /// <inheritdoc cref="Length"/>

@@ -17,7 +17,7 @@ public unsafe struct __float_16
     /// <value>It always returns the same value as <see cref="SpanLength"/>.</value>
     public readonly int Length
     {
-        get => 16;
+        get => SpanLength;
     }
 
     /// <inheritdoc cref="Length"/>
