@@ -19,14 +19,14 @@ public unsafe struct __byte_1
         {
             // Slice throws when length exceeds 1 and CopyTo throws when target is shorter than
             // length.
-            new ReadOnlySpan<byte>((void*)value, SpanLength).Slice(0, length).CopyTo(target);
+            new ReadOnlySpan<byte>(value, SpanLength).Slice(0, length).CopyTo(target);
         }
     }
     public readonly byte[] ToArray(int length = SpanLength)
     {
         fixed (byte* value = Value)
         {
-            return new ReadOnlySpan<byte>((void*)value, SpanLength).Slice(0, length).ToArray();
+            return new ReadOnlySpan<byte>(value, SpanLength).Slice(0, length).ToArray();
         }
     }
     public readonly bool Equals(ReadOnlySpan<byte> value)
@@ -34,7 +34,7 @@ public unsafe struct __byte_1
         fixed (byte* span = Value)
         {
             // Compares the full buffer, so the span must be exactly 1 byte long to match.
-            return new ReadOnlySpan<byte>((void*)span, SpanLength).SequenceEqual(value);
+            return new ReadOnlySpan<byte>(span, SpanLength).SequenceEqual(value);
         }
     }
     public static implicit operator __byte_1(ReadOnlySpan<byte> value)

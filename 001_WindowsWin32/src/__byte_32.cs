@@ -19,14 +19,14 @@ public unsafe struct __byte_32
         {
             // Slice throws when length exceeds 32 and CopyTo throws when target is shorter than
             // length.
-            new ReadOnlySpan<byte>((void*)value, SpanLength).Slice(0, length).CopyTo(target);
+            new ReadOnlySpan<byte>(value, SpanLength).Slice(0, length).CopyTo(target);
         }
     }
     public readonly byte[] ToArray(int length = SpanLength)
     {
         fixed (byte* value = Value)
         {
-            return new ReadOnlySpan<byte>((void*)value, SpanLength).Slice(0, length).ToArray();
+            return new ReadOnlySpan<byte>(value, SpanLength).Slice(0, length).ToArray();
         }
     }
     public readonly bool Equals(ReadOnlySpan<byte> value)
@@ -34,7 +34,7 @@ public unsafe struct __byte_32
         fixed (byte* span = Value)
         {
             // Compares all 32 bytes, so a shorter span never matches, even if the tail is zero.
-            return new ReadOnlySpan<byte>((void*)span, SpanLength).SequenceEqual(value);
+            return new ReadOnlySpan<byte>(span, SpanLength).SequenceEqual(value);
         }
     }
     public static implicit operator __byte_32(ReadOnlySpan<byte> value)

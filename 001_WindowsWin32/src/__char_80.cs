@@ -19,14 +19,14 @@ public unsafe struct __char_80
     {
         fixed (char* value = Value)
         {
-            new ReadOnlySpan<char>((void*)value, SpanLength).Slice(0, length).CopyTo(target);
+            new ReadOnlySpan<char>(value, SpanLength).Slice(0, length).CopyTo(target);
         }
     }
     public readonly char[] ToArray(int length = SpanLength)
     {
         fixed (char* value = Value)
         {
-            return new ReadOnlySpan<char>((void*)value, SpanLength).Slice(0, length).ToArray();
+            return new ReadOnlySpan<char>(value, SpanLength).Slice(0, length).ToArray();
         }
     }
     public readonly bool Equals(ReadOnlySpan<char> value)
@@ -49,7 +49,7 @@ public unsafe struct __char_80
         fixed (char* value = Value)
         {
             // Returns exactly length chars, embedded nulls included. Length over 80 throws.
-            return new ReadOnlySpan<char>((void*)value, SpanLength).Slice(0, length).ToString();
+            return new ReadOnlySpan<char>(value, SpanLength).Slice(0, length).ToString();
         }
     }
     public override readonly unsafe string ToString()
@@ -57,7 +57,7 @@ public unsafe struct __char_80
         fixed (char* value = Value)
         {
             // Stops at the first null. With no null, all 80 chars are returned.
-            return new ReadOnlySpan<char>((void*)value, SpanLength).SliceAtNull().ToString();
+            return new ReadOnlySpan<char>(value, SpanLength).SliceAtNull().ToString();
         }
     }
     /// <summary>
