@@ -1529,29 +1529,29 @@ namespace SuperDesktop
             };
 
             var menuSetting = new MenuItem(LanguageHelper.GetResourceValue("OpenSetting"));
-            var item1 = new MenuItem("-");
-            var item2 = new MenuItem(LanguageHelper.GetResourceValue("OneClick"));
-            var item3 = new MenuItem(LanguageHelper.GetResourceValue("StopDesktop"));
-            var item3_1 = new MenuItem(LanguageHelper.GetResourceValue("EnableDesktop"));
-            var item4 = new MenuItem("-");
-            var item5 = new MenuItem(LanguageHelper.GetResourceValue("PlayDynamicWallpaper"));
-            var item6 = new MenuItem(LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
-            var item7 = new MenuItem(LanguageHelper.GetResourceValue("DeactivateWallpaper"));
-            var item8 = new MenuItem(LanguageHelper.GetResourceValue("EnableWallpaper"));
-            var item9 = new MenuItem("-");
+            var settingsSeparator = new MenuItem("-");
+            var oneClickArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("OneClick"));
+            var stopArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("StopDesktop"));
+            var enableArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("EnableDesktop"));
+            var arrangeSeparator = new MenuItem("-");
+            var playWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("PlayDynamicWallpaper"));
+            var pauseWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
+            var disableWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("DeactivateWallpaper"));
+            var enableWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("EnableWallpaper"));
+            var wallpaperSeparator = new MenuItem("-");
             var menuExit = new MenuItem(LanguageHelper.GetResourceValue("ExitDesktop"));
             notifyIcon.ContextMenu.MenuItems.AddRange(new[] {
-                menuSetting, item1, item2, item3, item3_1, item4, item5, item6, item7, item8, item9, menuExit
+                menuSetting, settingsSeparator, oneClickArrangeItem, stopArrangeItem, enableArrangeItem, arrangeSeparator, playWallpaperItem, pauseWallpaperItem, disableWallpaperItem, enableWallpaperItem, wallpaperSeparator, menuExit
             });
 
             TrackTrayMenuItemClick(menuSetting, "open_settings");
-            TrackTrayMenuItemClick(item2, "one_click_arrange");
-            TrackTrayMenuItemClick(item3, "disable_desktop_arrange");
-            TrackTrayMenuItemClick(item3_1, "enable_desktop_arrange");
-            TrackTrayMenuItemClick(item5, "play_dynamic_wallpaper");
-            TrackTrayMenuItemClick(item6, "pause_dynamic_wallpaper");
-            TrackTrayMenuItemClick(item7, "disable_wallpaper");
-            TrackTrayMenuItemClick(item8, "enable_wallpaper");
+            TrackTrayMenuItemClick(oneClickArrangeItem, "one_click_arrange");
+            TrackTrayMenuItemClick(stopArrangeItem, "disable_desktop_arrange");
+            TrackTrayMenuItemClick(enableArrangeItem, "enable_desktop_arrange");
+            TrackTrayMenuItemClick(playWallpaperItem, "play_dynamic_wallpaper");
+            TrackTrayMenuItemClick(pauseWallpaperItem, "pause_dynamic_wallpaper");
+            TrackTrayMenuItemClick(disableWallpaperItem, "disable_wallpaper");
+            TrackTrayMenuItemClick(enableWallpaperItem, "enable_wallpaper");
             TrackTrayMenuItemClick(menuExit, "exit_app");
 
             notifyIcon.MouseClick += (sender, e) =>
@@ -1565,45 +1565,45 @@ namespace SuperDesktop
                 // Menu entries are shown or hidden each time the menu opens, so they match the
                 // current arrange and wallpaper state.
                 bool isShow = Config.ArrangeSkin != ArrangeSkin.RawDesktop;
-                item2.Visible = item3.Visible = isShow && IsMainShowing;
-                item3_1.Visible = isShow && !IsMainShowing;
-                item4.Visible = isShow;
+                oneClickArrangeItem.Visible = stopArrangeItem.Visible = isShow && IsMainShowing;
+                enableArrangeItem.Visible = isShow && !IsMainShowing;
+                arrangeSeparator.Visible = isShow;
 
                 isShow = Config.Wallpaper?.GUID != null;
-                item5.Visible = isShow && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => !x.IsPlaying);
-                item6.Visible = isShow && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => x.IsPlaying);
-                item7.Visible = isShow && IsLiveDesktopShowing;
-                item8.Visible = isShow && !IsLiveDesktopShowing;
-                item9.Visible = isShow;
+                playWallpaperItem.Visible = isShow && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => !x.IsPlaying);
+                pauseWallpaperItem.Visible = isShow && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => x.IsPlaying);
+                disableWallpaperItem.Visible = isShow && IsLiveDesktopShowing;
+                enableWallpaperItem.Visible = isShow && !IsLiveDesktopShowing;
+                wallpaperSeparator.Visible = isShow;
             };
 
             menuSetting.Click += (sender, e) => ShowSettingsView();
 
-            item2.Click += (sender, e) => DesktopShellViewModel.OneKeyArrange();
+            oneClickArrangeItem.Click += (sender, e) => DesktopShellViewModel.OneKeyArrange();
 
-            item3.Click += (sender, e) =>
+            stopArrangeItem.Click += (sender, e) =>
             {
                 HideMainView();
                 Config.AutoUseArrangeOnStart = false;
                 MainViewModel.Instance.Arrange.ClearSkinSelection();
             };
 
-            item3_1.Click += async (sender, e) =>
+            enableArrangeItem.Click += async (sender, e) =>
             {
                 if (ArrangeViewModel.IsDefaultPartition(Config.ArrangeSkin)) await VIPManagHelper.InitializeDefaultDesktopTidyTrialAsync();
                 ShowMainView();
             };
 
-            item5.Click += (sender, e) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Play());
-            item6.Click += (sender, e) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Pause(true));
-            item7.Click += (sender, e) =>
+            playWallpaperItem.Click += (sender, e) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Play());
+            pauseWallpaperItem.Click += (sender, e) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Pause(true));
+            disableWallpaperItem.Click += (sender, e) =>
             {
                 HideLiveDesktopView();
                 Config.AutoSetWallpaperOnStart = false;
                 ConfigBackup.Instance.WhethErenableWallpaper = Config.AutoSetWallpaperOnStart;
                 _vlcWallPaperViews.Clear();
             };
-            item8.Click += (sender, e) => ShowLiveDesktopView();
+            enableWallpaperItem.Click += (sender, e) => ShowLiveDesktopView();
 
             menuExit.Click += (sender, e) =>
             {

@@ -1997,7 +1997,7 @@ namespace SuperDesktop
         }
 
         /// <summary>
-        /// Builds the tray icon and its twelve-item menu; items 2, 6 and 11 are separators.
+        /// Builds the tray icon and its twelve-item menu; three of its items are separators.
         /// Visibility is recomputed each time the menu opens.
         /// </summary>
         void ShowTrayIcon()
@@ -2009,29 +2009,29 @@ namespace SuperDesktop
                 ContextMenuStrip = new ContextMenuStrip(),
                 Visible = true
             };
-            var item1 = new MenuItem(LanguageHelper.GetResourceValue("OpenSetting"));
-            var item2 = new ToolStripSeparator();
-            var item3 = new MenuItem(LanguageHelper.GetResourceValue("OneClick"));
-            var item4 = new MenuItem(LanguageHelper.GetResourceValue("StopDesktop"));
-            var item5 = new MenuItem(LanguageHelper.GetResourceValue("EnableDesktop"));
-            var item6 = new ToolStripSeparator();
-            var item7 = new MenuItem(LanguageHelper.GetResourceValue("PlayDynamicWallpaper"));
-            var item8 = new MenuItem(LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
-            var item9 = new MenuItem(LanguageHelper.GetResourceValue("DeactivateWallpaper"));
-            var item10 = new MenuItem(LanguageHelper.GetResourceValue("EnableWallpaper"));
-            var item11 = new ToolStripSeparator();
-            var item12 = new MenuItem(LanguageHelper.GetResourceValue("ExitDesktop"));
-            notifyIcon.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11, item12 });
+            var openSettingsItem = new MenuItem(LanguageHelper.GetResourceValue("OpenSetting"));
+            var settingsSeparator = new ToolStripSeparator();
+            var oneClickArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("OneClick"));
+            var stopArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("StopDesktop"));
+            var enableArrangeItem = new MenuItem(LanguageHelper.GetResourceValue("EnableDesktop"));
+            var arrangeSeparator = new ToolStripSeparator();
+            var playWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("PlayDynamicWallpaper"));
+            var pauseWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
+            var disableWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("DeactivateWallpaper"));
+            var enableWallpaperItem = new MenuItem(LanguageHelper.GetResourceValue("EnableWallpaper"));
+            var wallpaperSeparator = new ToolStripSeparator();
+            var exitItem = new MenuItem(LanguageHelper.GetResourceValue("ExitDesktop"));
+            notifyIcon.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { openSettingsItem, settingsSeparator, oneClickArrangeItem, stopArrangeItem, enableArrangeItem, arrangeSeparator, playWallpaperItem, pauseWallpaperItem, disableWallpaperItem, enableWallpaperItem, wallpaperSeparator, exitItem });
 
-            TrackTrayMenuItemClick(item1, "open_settings");
-            TrackTrayMenuItemClick(item3, "one_click_arrange");
-            TrackTrayMenuItemClick(item4, "disable_desktop_arrange");
-            TrackTrayMenuItemClick(item5, "enable_desktop_arrange");
-            TrackTrayMenuItemClick(item7, "play_dynamic_wallpaper");
-            TrackTrayMenuItemClick(item8, "pause_dynamic_wallpaper");
-            TrackTrayMenuItemClick(item9, "disable_wallpaper");
-            TrackTrayMenuItemClick(item10, "enable_wallpaper");
-            TrackTrayMenuItemClick(item12, "exit_app");
+            TrackTrayMenuItemClick(openSettingsItem, "open_settings");
+            TrackTrayMenuItemClick(oneClickArrangeItem, "one_click_arrange");
+            TrackTrayMenuItemClick(stopArrangeItem, "disable_desktop_arrange");
+            TrackTrayMenuItemClick(enableArrangeItem, "enable_desktop_arrange");
+            TrackTrayMenuItemClick(playWallpaperItem, "play_dynamic_wallpaper");
+            TrackTrayMenuItemClick(pauseWallpaperItem, "pause_dynamic_wallpaper");
+            TrackTrayMenuItemClick(disableWallpaperItem, "disable_wallpaper");
+            TrackTrayMenuItemClick(enableWallpaperItem, "enable_wallpaper");
+            TrackTrayMenuItemClick(exitItem, "exit_app");
 
             // Any mouse click on the icon, left or right, opens the home window.
             notifyIcon.MouseClick += (o, eventArgs) =>
@@ -2044,26 +2044,26 @@ namespace SuperDesktop
                 // Arrange items are shown only for a non-raw skin, with One-click and Stop while
                 // the arrange window is visible and Enable while it is not.
                 var isRegular = Config.ArrangeSkin != ArrangeSkin.RawDesktop;
-                item3.Visible = item4.Visible = isRegular && IsMainShowing;
-                item5.Visible = isRegular && !IsMainShowing;
-                item6.Visible = isRegular;
+                oneClickArrangeItem.Visible = stopArrangeItem.Visible = isRegular && IsMainShowing;
+                enableArrangeItem.Visible = isRegular && !IsMainShowing;
+                arrangeSeparator.Visible = isRegular;
                 var hasWallpaper = Config.Wallpaper?.GUID != null;
                 // Play appears when any dynamic wallpaper window is paused and Pause when any is
                 // playing, so both can appear at once.
-                item7.Visible = hasWallpaper && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => !x.IsPlaying);
-                item8.Visible = hasWallpaper && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => x.IsPlaying);
-                item9.Visible = hasWallpaper && IsLiveDesktopShowing;
-                item10.Visible = hasWallpaper && !IsLiveDesktopShowing;
-                item11.Visible = hasWallpaper;
+                playWallpaperItem.Visible = hasWallpaper && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => !x.IsPlaying);
+                pauseWallpaperItem.Visible = hasWallpaper && IsLiveDesktopShowing && Config.Wallpaper.Type == WallpaperType.Dynamic && _vlcWallPaperViews.Values.Any(x => x.IsPlaying);
+                disableWallpaperItem.Visible = hasWallpaper && IsLiveDesktopShowing;
+                enableWallpaperItem.Visible = hasWallpaper && !IsLiveDesktopShowing;
+                wallpaperSeparator.Visible = hasWallpaper;
             };
-            item1.Click += (_, _) => ShowSettingsView();
-            item3.Click += (_, _) => DesktopShellViewModel.OneKeyArrange(false);
-            item4.Click += (_, _) =>
+            openSettingsItem.Click += (_, _) => ShowSettingsView();
+            oneClickArrangeItem.Click += (_, _) => DesktopShellViewModel.OneKeyArrange(false);
+            stopArrangeItem.Click += (_, _) =>
             {
                 StopDesktopArrange();
                 RequestSaveConfig();
             };
-            item5.Click += async (_, _) =>
+            enableArrangeItem.Click += async (_, _) =>
             {
                 // For the default partition skin, the trial state is refreshed before ShowMainView
                 // checks it.
@@ -2073,19 +2073,19 @@ namespace SuperDesktop
                 }
                 ShowMainView();
             };
-            item7.Click += (_, _) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Play());
-            item8.Click += (_, _) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Pause(true));
+            playWallpaperItem.Click += (_, _) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Play());
+            pauseWallpaperItem.Click += (_, _) => _vlcWallPaperViews.Values.ToList().ForEach(x => x.Pause(true));
             // Disabling the wallpaper turns off autostart in both Config and ConfigBackup so the
             // next start does not re-apply it.
-            item9.Click += (_, _) =>
+            disableWallpaperItem.Click += (_, _) =>
             {
                 HideLiveDesktopView();
                 Config.AutoSetWallpaperOnStart = false;
                 ConfigBackup.Instance.WhethErenableWallpaper = Config.AutoSetWallpaperOnStart;
                 _vlcWallPaperViews.Clear();
             };
-            item10.Click += (_, _) => ShowLiveDesktopView();
-            item12.Click += async (_, _) =>
+            enableWallpaperItem.Click += (_, _) => ShowLiveDesktopView();
+            exitItem.Click += async (_, _) =>
             {
                 // Ignored while an exit is already running; the survey helper receives a callback
                 // that starts the exit and returns its task.
