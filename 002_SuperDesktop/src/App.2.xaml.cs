@@ -2276,7 +2276,7 @@ namespace SuperDesktop
         {
             isInstall = true;
             KillInstaller();
-            Isx64AndMoveFile();
+            CopyShellExtensionFilesForBitness();
             if (!IsWindows11())
             {
                 SuperDesktop.Helpers.ShellContextMenu.RegisterSystemContextMenu();
@@ -2369,7 +2369,7 @@ namespace SuperDesktop
             Environment.Exit(0);
         }
 
-        private void Isx64AndMoveFile()
+        private void CopyShellExtensionFilesForBitness()
         {
             // An 8-byte pointer means a 64-bit process, so the x64 shell files are copied.
             // Otherwise the x86 files are.

@@ -3104,7 +3104,7 @@ namespace SuperDesktop
 
             KillInstaller();
 
-            Isx64AndMoveFile();
+            CopyShellExtensionFilesForBitness();
 
             if (!IsWindows11())
             {
@@ -3217,7 +3217,7 @@ namespace SuperDesktop
         /// A pointer size of 8 means a 64-bit process, which gets the x64 shell extension files;
         /// otherwise the x86 ones.
         /// </summary>
-        void Isx64AndMoveFile()
+        void CopyShellExtensionFilesForBitness()
         {
             int size = IntPtr.Size;
             if (size == 8)
