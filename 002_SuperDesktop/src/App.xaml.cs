@@ -3222,13 +3222,13 @@ namespace SuperDesktop
             int size = IntPtr.Size;
             if (size == 8)
             {
-                var temp = Path.Combine(Environment.CurrentDirectory, "NppShell", "x64");
-                CopyFolder(temp, Environment.CurrentDirectory);
+                var sourceFolder = Path.Combine(Environment.CurrentDirectory, "NppShell", "x64");
+                CopyFolder(sourceFolder, Environment.CurrentDirectory);
             }
             else
             {
-                var temp = Path.Combine(Environment.CurrentDirectory, "NppShell", "x86");
-                CopyFolder(temp, Environment.CurrentDirectory);
+                var sourceFolder = Path.Combine(Environment.CurrentDirectory, "NppShell", "x86");
+                CopyFolder(sourceFolder, Environment.CurrentDirectory);
             }
         }
 
@@ -3268,15 +3268,15 @@ namespace SuperDesktop
         {
             try
             {
-                var temp = Environment.CurrentDirectory;
+                var currentDirectory = Environment.CurrentDirectory;
                 string dllPath = string.Empty;
                 if (IntPtr.Size == 8)
                 {
-                    dllPath = Path.Combine(temp, "NppShell.x64.dll");
+                    dllPath = Path.Combine(currentDirectory, "NppShell.x64.dll");
                 }
                 else
                 {
-                    dllPath = Path.Combine(temp, "NppShell.x86.dll");
+                    dllPath = Path.Combine(currentDirectory, "NppShell.x86.dll");
                 }
 
 
