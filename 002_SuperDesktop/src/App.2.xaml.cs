@@ -995,7 +995,7 @@ namespace SuperDesktop
                 foreach (var view in _vlcWallPaperViews.Values.ToList())
                 {
                     if (!WindowHelper.IsWindowExists(view)) continue;
-                    view.ResolutionAutoWare();
+                    view.FitToScreen();
                     view.RefreshVideoLayout();
                 }
 

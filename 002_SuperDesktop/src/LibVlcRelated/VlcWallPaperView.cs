@@ -63,14 +63,14 @@ public class VlcWallPaperView : Window
         }
 
         var handle = new WindowInteropHelper(this).EnsureHandle();
-        ResolutionAutoWare();
+        FitToScreen();
         return handle != IntPtr.Zero;
     }
 
     /// <summary>
     /// Fits the window to its screen's bounds, which are in pixels, in WPF units.
     /// </summary>
-    public void ResolutionAutoWare()
+    public void FitToScreen()
     {
         if (Screen == null) return;
         var dpi = VisualTreeHelper.GetDpi(this);
