@@ -482,8 +482,7 @@ namespace SuperDesktop
         private IList<Language> InitLanguage()
         {
             var languageReource = new ResourceDictionary() { Source = new Uri(@"pack://application:,,,/Languages;component/Languages.xaml", UriKind.RelativeOrAbsolute), };
-            var languagelist = (IList<Language>)languageReource["Language"];
-            return languagelist;
+            return (IList<Language>)languageReource["Language"];
         }
         /// <summary>
         /// Runs twice on the first launch, once from RunApp and once inside LoadConfig after Config
@@ -2090,8 +2089,7 @@ namespace SuperDesktop
                 // Ignored while an exit is already running; the survey helper receives a callback
                 // that starts the exit and returns its task.
                 if (isExiting || (exitApplicationTask is { IsCompleted: false })) return;
-                var homeWindow = homeView;
-                await SurveyExitHelper.HandleTrayExitAsync(homeWindow, () => { ExitApplication(); return exitApplicationTask ?? Task.CompletedTask; });
+                await SurveyExitHelper.HandleTrayExitAsync(homeView, () => { ExitApplication(); return exitApplicationTask ?? Task.CompletedTask; });
             };
         }
 
@@ -3219,8 +3217,7 @@ namespace SuperDesktop
         /// </summary>
         void CopyShellExtensionFilesForBitness()
         {
-            int size = IntPtr.Size;
-            if (size == 8)
+            if (IntPtr.Size == 8)
             {
                 var sourceFolder = Path.Combine(Environment.CurrentDirectory, "NppShell", "x64");
                 CopyFolder(sourceFolder, Environment.CurrentDirectory);
@@ -3298,7 +3295,6 @@ namespace SuperDesktop
                 proc.StartInfo.CreateNoWindow = true;
                 proc.Start();
                 proc.WaitForExit();
-                int exitCode = proc.ExitCode;
             }
             catch (Exception ex)
             {
