@@ -619,8 +619,6 @@ namespace SuperDesktop.Helpers
         /// </summary>
         private static async void Account_UserChanging(object sender, Netpower.AppBase.UserChangingEventArgs e)
         {
-            StackTrace st = new StackTrace();
-            string s = st.ToString();
             if (e.NewUser != null)
             {
             }
