@@ -783,7 +783,7 @@ public static class ShellContextMenu
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, IS_SHOW_EXTCLASS_MENU_ITEM, LanguageHelper.GetResourceValue("ShowExtension"));
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("OneClick"));
-                User32.AppendMenu(pOptions, MF.BYCOMMAND, UNEABLE_ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("StopDesktop"));
+                User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("StopDesktop"));
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 if (App.Config.Wallpaper != null)
                 {
@@ -798,10 +798,10 @@ public static class ShellContextMenu
                             else
                                 User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
                         }
-                        User32.AppendMenu(pOptions, MF.BYCOMMAND, UNEABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("DeactivateWallpaper"));
+                        User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("DeactivateWallpaper"));
                     }
                     else if (App.Config.Wallpaper != null)
-                        User32.AppendMenu(pOptions, MF.BYCOMMAND, EABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("EnableWallpaper"));
+                        User32.AppendMenu(pOptions, MF.BYCOMMAND, ENABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("EnableWallpaper"));
                 }
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, EXIT_SOFTWARE_MENU_ITEM, LanguageHelper.GetResourceValue("ExitDesktop"));
@@ -1091,11 +1091,11 @@ public static class ShellContextMenu
     private const uint IS_SHOW_LINK_ICON_MENU_ITEM = 2006;
     private const uint IS_SHOW_EXTCLASS_MENU_ITEM = 2007;
     private const uint ARRANGE_MENU_ITEM = 2008;
-    private const uint UNEABLE_ARRANGE_MENU_ITEM = 2009;
+    private const uint DISABLE_ARRANGE_MENU_ITEM = 2009;
     private const uint ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM = 2010;
     private const uint DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM = 2011;
-    private const uint UNEABLE_WALLPAPER_MENU_ITEM = 2012;
-    private const uint EABLE_WALLPAPER_MENU_ITEM = 2013;
+    private const uint DISABLE_WALLPAPER_MENU_ITEM = 2012;
+    private const uint ENABLE_WALLPAPER_MENU_ITEM = 2013;
     private const uint EXIT_SOFTWARE_MENU_ITEM = 2014;
 
     private const uint LARGE_ICON_MENU_ITEM = 3001;
@@ -1152,11 +1152,11 @@ public static class ShellContextMenu
             IS_SHOW_LINK_ICON_MENU_ITEM => "toggle_link_icon_visible",
             IS_SHOW_EXTCLASS_MENU_ITEM => "toggle_show_extension",
             ARRANGE_MENU_ITEM => "one_click_arrange",
-            UNEABLE_ARRANGE_MENU_ITEM => "disable_desktop_arrange",
+            DISABLE_ARRANGE_MENU_ITEM => "disable_desktop_arrange",
             ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM => "play_dynamic_wallpaper",
             DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM => "pause_dynamic_wallpaper",
-            UNEABLE_WALLPAPER_MENU_ITEM => "disable_wallpaper",
-            EABLE_WALLPAPER_MENU_ITEM => "enable_wallpaper",
+            DISABLE_WALLPAPER_MENU_ITEM => "disable_wallpaper",
+            ENABLE_WALLPAPER_MENU_ITEM => "enable_wallpaper",
             EXIT_SOFTWARE_MENU_ITEM => "exit_app",
             LARGE_ICON_MENU_ITEM => "view_large_icons",
             MEDIUM_ICON_MENU_ITEM => "view_medium_icons",
@@ -1196,11 +1196,11 @@ public static class ShellContextMenu
             IS_SHOW_LINK_ICON_MENU_ITEM => GetLanguageText("DisplaySmallArrow", "显示小箭头"),
             IS_SHOW_EXTCLASS_MENU_ITEM => GetLanguageText("ShowExtension", "显示扩展名"),
             ARRANGE_MENU_ITEM => GetLanguageText("OneClick", "一键整理"),
-            UNEABLE_ARRANGE_MENU_ITEM => GetLanguageText("StopDesktop", "停用桌面整理"),
+            DISABLE_ARRANGE_MENU_ITEM => GetLanguageText("StopDesktop", "停用桌面整理"),
             ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM => GetLanguageText("PlayDynamicWallpaper", "播放动态壁纸"),
             DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM => GetLanguageText("StopDynamicWallpaper", "暂停动态壁纸"),
-            UNEABLE_WALLPAPER_MENU_ITEM => GetLanguageText("DeactivateWallpaper", "停用壁纸"),
-            EABLE_WALLPAPER_MENU_ITEM => GetLanguageText("EnableWallpaper", "启用壁纸"),
+            DISABLE_WALLPAPER_MENU_ITEM => GetLanguageText("DeactivateWallpaper", "停用壁纸"),
+            ENABLE_WALLPAPER_MENU_ITEM => GetLanguageText("EnableWallpaper", "启用壁纸"),
             EXIT_SOFTWARE_MENU_ITEM => GetLanguageText("ExitDesktop", "退出桌面"),
             LARGE_ICON_MENU_ITEM => GetLanguageText("BigIcon", "大图标"),
             MEDIUM_ICON_MENU_ITEM => GetLanguageText("MediumIcon", "中等图标"),
