@@ -884,135 +884,135 @@ public static class ShellContextMenu
                 {
                     // The ids match the constants below. Paste and undo replay the click handlers
                     // of the items built earlier.
-                    case 1001:
+                    case REFRESH_MENU_ITEM:
                         view.LoadItemsAsync();
                         break;
 
-                    case 1002:
+                    case PASTE_MENU_ITEM:
                         // IsPasting is set before the paste handler runs.
                         view.IsPasting = true;
                         pasteItems[0].PerformClick();
                         break;
 
-                    case 1003:
+                    case PASTE_SHORTCUT_MENU_ITEM:
                         view.IsPasting = true;
                         pasteItems[1].PerformClick();
                         break;
 
-                    case 1004:
+                    case UNDO_MENU_ITEM:
                         undoItem.PerformClick();
                         break;
 
-                    case 1005:
+                    case REDO_MENU_ITEM:
                         redoItem.PerformClick();
                         break;
 
-                    case 2001:
+                    case CREATE_NEW_PARTITION_MENU_ITEM:
                         GroupViewModel.CreateNewDesktopShellView(group);
                         break;
 
-                    case 2002:
+                    case CREATE_NEW_FOLDER_MENU_ITEM:
                         GroupViewModel.CreateNewMapShellView(group, null);
                         break;
 
-                    case 2003:
+                    case DISSOLVE_CURRENT_PARTITION_MENU_ITEM:
                         group.DeleteCurrentShellView();
                         break;
 
-                    case 2004:
+                    case DISSOLVE_ALL_PARTITION_MENU_ITEM:
                         group.DeleteAllShellViews();
                         break;
 
-                    case 2005:
+                    case IS_DOUBLECLICK_HIDE_ICON_MENU_ITEM:
                         App.Config.DoubleClickHideIcons = !App.Config.DoubleClickHideIcons;
                         break;
 
-                    case 2006:
+                    case IS_SHOW_LINK_ICON_MENU_ITEM:
                         App.Config.LinkIconVisible = !App.Config.LinkIconVisible;
                         break;
 
-                    case 2007:
+                    case IS_SHOW_EXTCLASS_MENU_ITEM:
                         showExtensionItem?.PerformClick();
                         break;
 
-                    case 2008:
+                    case ARRANGE_MENU_ITEM:
                         DesktopShellViewModel.OneKeyArrange(false);
                         break;
 
-                    case 2009:
+                    case DISABLE_ARRANGE_MENU_ITEM:
                         Program.CurrentApp.HideMainView();
                         App.Config.AutoUseArrangeOnStart = false;
                         MainViewModel.Instance.Arrange.ClearSkinSelection();
                         break;
 
-                    case 2010:
+                    case ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM:
                         liveDesktopViews.ForEach(x => x.Play());
                         break;
 
-                    case 2011:
+                    case DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM:
                         liveDesktopViews.ForEach(x => x.Pause(true));
                         break;
 
-                    case 2012:
+                    case DISABLE_WALLPAPER_MENU_ITEM:
                         Program.CurrentApp.HideLiveDesktopView();
                         App.Config.AutoSetWallpaperOnStart = false;
                         ConfigBackup.Instance.WhethErenableWallpaper = App.Config.AutoSetWallpaperOnStart;
                         break;
 
-                    case 2013:
+                    case ENABLE_WALLPAPER_MENU_ITEM:
                         Program.CurrentApp.ShowLiveDesktopView(true);
                         break;
 
-                    case 2014:
+                    case EXIT_SOFTWARE_MENU_ITEM:
                         Program.CurrentApp.ExitApplication();
                         break;
 
-                    case 3001:
+                    case LARGE_ICON_MENU_ITEM:
                         view.IconSize = 100;
                         break;
 
-                    case 3002:
+                    case MEDIUM_ICON_MENU_ITEM:
                         view.IconSize = 48;
                         break;
 
-                    case 3003:
+                    case SMALL_ICON_MENU_ITEM:
                         view.IconSize = 32;
                         break;
 
-                    case 3004:
+                    case LIST_MENU_ITEM:
                         view.IconSize = 16;
                         break;
 
-                    case 3005:
+                    case SHOW_DESKTOP_ICON_MENU_ITEM:
                         if (MainViewModel.Instance.IconsVisible) MainViewModel.Instance.HideIcons();
                         else MainViewModel.Instance.ShowIcons();
                         break;
 
-                    case 4001:
+                    case SORT_BY_NAME_MENU_ITEM:
                         view.SortMode = SortMode.DisplayName;
                         break;
 
-                    case 4002:
+                    case SORT_BY_SIZE_MENU_ITEM:
                         view.SortMode = SortMode.FileSize;
                         break;
 
-                    case 4003:
+                    case SORT_BY_TYPE_MENU_ITEM:
                         view.SortMode = SortMode.FileType;
                         break;
 
-                    case 4004:
+                    case SORT_BY_TIME_MENU_ITEM:
                         view.SortMode = SortMode.ModifiedTime;
                         break;
 
-                    case 4005:
+                    case SORT_INCREMENT_MENU_ITEM:
                         view.ReverseSort = false;
                         break;
 
-                    case 4006:
+                    case SORT_DECREASING_MENU_ITEM:
                         view.ReverseSort = true;
                         break;
 
-                    case 4007:
+                    case IS_AUTOSORT_MENU_ITEM:
                         view.AutoSort = !view.AutoSort;
                         break;
 
@@ -1031,10 +1031,10 @@ public static class ShellContextMenu
 
                 // Choosing the current sort key again flips the direction. For example, picking
                 // Name while sorted by name toggles ReverseSort.
-                if (radioIndex is >= 4001 and <= 4004 && defaultSortMode == view.SortMode)
+                if (radioIndex is >= SORT_BY_NAME_MENU_ITEM and <= SORT_BY_TIME_MENU_ITEM && defaultSortMode == view.SortMode)
                     view.ReverseSort = !view.ReverseSort;
 
-                if (radioIndex is >= 2001 and <= 2009)
+                if (radioIndex is >= CREATE_NEW_PARTITION_MENU_ITEM and <= DISABLE_ARRANGE_MENU_ITEM)
                 {
                     // With BYCOMMAND, the text is also found inside the tool's submenu, which is
                     // where ids 2001–2009 live.
