@@ -482,7 +482,7 @@ public static class ShellContextMenu
         if (string.IsNullOrWhiteSpace(verb)) throw new ArgumentException("A canonical verb is required.", nameof(verb));
         // Walks from the last position to the first, so deleting an item never shifts an item that
         // has not yet been visited.
-        for (var index = (int)User32.GetMenuItemCount(handle) - 1; index >= 0; --index)
+        for (var index = User32.GetMenuItemCount(handle) - 1; index >= 0; --index)
         {
             var id = User32.GetMenuItemID(handle, (uint)index);
             if (string.Equals(GetFileMenuVerb(menu, id), verb, StringComparison.OrdinalIgnoreCase))

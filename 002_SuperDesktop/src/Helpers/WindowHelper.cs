@@ -631,7 +631,7 @@ namespace SuperDesktop.Helpers
                 // activating it.
                 _ = User32.SetWindowPos(helper.Handle, HWND_BOTTOM, 0, 0, 0, 0, SWP.NOSIZE | SWP.NOMOVE | SWP.NOACTIVATE);
                 // Message of window being always pushed to Bottom
-                HwndSource source = HwndSource.FromHwnd((nint)helper.Handle);
+                HwndSource source = HwndSource.FromHwnd(helper.Handle);
                 // The hook then keeps the window there by stripping Z-order changes; it is removed
                 // when the window starts closing.
                 source.AddHook(KeepBottomHook);
