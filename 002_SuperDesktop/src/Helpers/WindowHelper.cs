@@ -314,7 +314,7 @@ namespace SuperDesktop.Helpers
                     {
                         // A nonzero return means Progman handled the message within the timeout,
                         // which ends the retries.
-                        if (IntPtr.Zero != User32.SendMessageTimeout((nint)hProgman, WM_SPAWN_WORKER, IntPtr.Zero, IntPtr.Zero, 0, 1000, out _))
+                        if (IntPtr.Zero != User32.SendMessageTimeout((nint)hProgman, WM_SPAWN_WORKER, IntPtr.Zero, IntPtr.Zero, SMTO_NORMAL, 1000, out _))
                         {
                             break;
                         }
