@@ -318,8 +318,8 @@ namespace SuperDesktop.Views
 
 		SHDRAGIMAGE CreateDragImage(Point pMouse)
 		{
-			var list1 = new List<Border>();
-			var list2 = new List<ShellItemView>();
+			var selectedBorders = new List<Border>();
+			var hiddenItemViews = new List<ShellItemView>();
 			var generator = itemsControl.ItemContainerGenerator;
 			Console.WriteLine(pMouse);
 			foreach (var item in ViewModel.VisibleItems)
@@ -327,29 +327,29 @@ namespace SuperDesktop.Views
 				var itemView = generator.ContainerFromItem(item).FindVisualChild<ShellItemView>();
 				// Selected items are drawn without their border and background, and all other
 				// items are hidden, while the drag image is captured. The loops below restore
-				// both. list1 must be non-empty, or Min and Max throw.
+				// both. selectedBorders must be non-empty, or Min and Max throw.
 				if (item.IsSelected)
 				{
 					itemView.border.BorderBrush.Opacity = itemView.border.Background.Opacity = 0;
-					list1.Add(itemView.border);
+					selectedBorders.Add(itemView.border);
 				}
 				else
 				{
 					itemView.Opacity = 0;
-					list2.Add(itemView);
+					hiddenItemViews.Add(itemView);
 				}
 			}
 
-			int _x = (int)list1.Min(x => Canvas.GetLeft(x));
-			int _y = (int)list1.Min(x => Canvas.GetTop(x));
-			int width = (int)list1.Max(x => Canvas.GetLeft(x) + x.ActualWidth) - _x;
-			int height = (int)list1.Max(x => Canvas.GetTop(x) + x.ActualHeight) - _y;
-			var si = ShellDragDrop.CreateDragImage(this, new Rect(_x, _y, width, height), pMouse, ViewModel.DpiScale);
+			int left = (int)selectedBorders.Min(x => Canvas.GetLeft(x));
+			int top = (int)selectedBorders.Min(x => Canvas.GetTop(x));
+			int width = (int)selectedBorders.Max(x => Canvas.GetLeft(x) + x.ActualWidth) - left;
+			int height = (int)selectedBorders.Max(x => Canvas.GetTop(x) + x.ActualHeight) - top;
+			var dragImage = ShellDragDrop.CreateDragImage(this, new Rect(left, top, width, height), pMouse, ViewModel.DpiScale);
 
-			list1.ForEach(x => x.BorderBrush.Opacity = x.Background.Opacity = 1);
-			list2.ForEach(x => x.Opacity = 1);
+			selectedBorders.ForEach(x => x.BorderBrush.Opacity = x.Background.Opacity = 1);
+			hiddenItemViews.ForEach(x => x.Opacity = 1);
 
-			return si;
+			return dragImage;
 		}
 
 		void ItemMouseDown(object sender, MouseButtonEventArgs e)
