@@ -13,7 +13,7 @@ using SuperDesktop.Helpers;
 namespace SuperDesktop.LibVlcRelated;
 internal class VideoRender
 {
-    public static readonly ConcurrentDictionary<string, LiveWallpaperRenderWindow> _contrls = new ConcurrentDictionary<string, LiveWallpaperRenderWindow>();
+    public static readonly ConcurrentDictionary<string, LiveWallpaperRenderWindow> renderWindows = new ConcurrentDictionary<string, LiveWallpaperRenderWindow>();
     private CancellationTokenSource _showWallpaperCts = new CancellationTokenSource();
     public Task InnerShowWallpaper(string path, int screenIndex)
     {
@@ -23,19 +23,19 @@ internal class VideoRender
             var screen = WallpaperApi.Screens[screenIndex];
             // The dictionary is keyed by screen name, so each monitor keeps one window and later
             // calls only switch its file.
-            var exists = _contrls.TryGetValue(screen, out var cont);
+            var exists = renderWindows.TryGetValue(screen, out var window);
             if (exists)
             {
-                cont.ChangedMediaFile(path);
+                window.ChangedMediaFile(path);
             }
             else
             {
-                var radomRunOutcome = LiveWallpaperRenderWindow.GetHost(screen);
+                var renderWindow = LiveWallpaperRenderWindow.GetHost(screen);
                 // screenIndex indexes both screen lists. An out-of-range index throws and is
                 // caught below.
-                radomRunOutcome.CurrentScreen = ResolutionHelper.AllScreens[screenIndex];
-                _contrls.TryAdd(screen, radomRunOutcome);
-                radomRunOutcome.ChangedMediaFile(path);
+                renderWindow.CurrentScreen = ResolutionHelper.AllScreens[screenIndex];
+                renderWindows.TryAdd(screen, renderWindow);
+                renderWindow.ChangedMediaFile(path);
             }
             // The work is synchronous, so callers get an already completed task with true,
             // or a faulted task after a failure.
