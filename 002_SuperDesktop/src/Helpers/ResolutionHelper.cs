@@ -98,7 +98,7 @@ namespace SuperDesktop.Helpers
             return useR;
         }
 
-        public static double ScaleRatio(double width, double height, Screen screen, IntPtr intPtr)
+        public static double ScaleRatio(double width, double height, Screen screen, IntPtr hwnd)
         {
             double dpi;
             // The primary screen's bounds are used as they are; other screens are divided by
@@ -119,9 +119,9 @@ namespace SuperDesktop.Helpers
             return User32.GetDpiForSystem();
         }
 
-        public static int GetDpiForWindowVoid(IntPtr monitor)
+        public static int GetDpiForWindowHandle(IntPtr hwnd)
         {
-            return GetDpiForWindow(monitor);
+            return GetDpiForWindow(hwnd);
         }
 
         /// <summary>
@@ -129,11 +129,11 @@ namespace SuperDesktop.Helpers
         /// </summary>
         /// <param name="w"></param>
         /// <param name="h"></param>
-        public static void ChangeWindowSize(IntPtr handler, int w, int h)
+        public static void ChangeWindowSize(IntPtr hwnd, int w, int h)
         {
             // A zero insert-after handle without SWP_NOZORDER raises the window to the top of the
             // Z-order. SWP_FRAMECHANGED makes Windows recompute the frame.
-            User32.SetWindowPos(handler, IntPtr.Zero, 0, 0, w, h,
+            User32.SetWindowPos(hwnd, IntPtr.Zero, 0, 0, w, h,
                 User32.SetWindowPosFlags.SWP_FRAMECHANGED | User32.SetWindowPosFlags.SWP_SHOWWINDOW);
         }
 
@@ -144,9 +144,9 @@ namespace SuperDesktop.Helpers
         /// <param name="y"></param>
         /// <param name="w"></param>
         /// <param name="h"></param>
-        public static void ChangeWindowSize(IntPtr handler, int x, int y, int w, int h)
+        public static void ChangeWindowSize(IntPtr hwnd, int x, int y, int w, int h)
         {
-            User32.SetWindowPos(handler, IntPtr.Zero, x, y, w, h,
+            User32.SetWindowPos(hwnd, IntPtr.Zero, x, y, w, h,
                 User32.SetWindowPosFlags.SWP_FRAMECHANGED | User32.SetWindowPosFlags.SWP_SHOWWINDOW);
         }
 
