@@ -482,7 +482,7 @@ public static class ShellContextMenu
         if (string.IsNullOrWhiteSpace(verb)) throw new ArgumentException("A canonical verb is required.", nameof(verb));
         // Walks from the last position to the first, so deleting an item never shifts an item that
         // has not yet been visited.
-        for (var index = (int)User32.GetMenuItemCount(handle) - 1; index >= 0; --index)
+        for (var index = User32.GetMenuItemCount(handle) - 1; index >= 0; --index)
         {
             var id = User32.GetMenuItemID(handle, (uint)index);
             if (string.Equals(GetFileMenuVerb(menu, id), verb, StringComparison.OrdinalIgnoreCase))
@@ -783,7 +783,7 @@ public static class ShellContextMenu
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, IS_SHOW_EXTCLASS_MENU_ITEM, LanguageHelper.GetResourceValue("ShowExtension"));
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("OneClick"));
-                User32.AppendMenu(pOptions, MF.BYCOMMAND, UNEABLE_ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("StopDesktop"));
+                User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_ARRANGE_MENU_ITEM, LanguageHelper.GetResourceValue("StopDesktop"));
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 if (App.Config.Wallpaper != null)
                 {
@@ -798,10 +798,10 @@ public static class ShellContextMenu
                             else
                                 User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("StopDynamicWallpaper"));
                         }
-                        User32.AppendMenu(pOptions, MF.BYCOMMAND, UNEABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("DeactivateWallpaper"));
+                        User32.AppendMenu(pOptions, MF.BYCOMMAND, DISABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("DeactivateWallpaper"));
                     }
                     else if (App.Config.Wallpaper != null)
-                        User32.AppendMenu(pOptions, MF.BYCOMMAND, EABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("EnableWallpaper"));
+                        User32.AppendMenu(pOptions, MF.BYCOMMAND, ENABLE_WALLPAPER_MENU_ITEM, LanguageHelper.GetResourceValue("EnableWallpaper"));
                 }
                 User32.AppendMenu(pOptions, MF.SEPARATOR, 0, null);
                 User32.AppendMenu(pOptions, MF.BYCOMMAND, EXIT_SOFTWARE_MENU_ITEM, LanguageHelper.GetResourceValue("ExitDesktop"));
@@ -884,135 +884,135 @@ public static class ShellContextMenu
                 {
                     // The ids match the constants below. Paste and undo replay the click handlers
                     // of the items built earlier.
-                    case 1001:
+                    case REFRESH_MENU_ITEM:
                         view.LoadItemsAsync();
                         break;
 
-                    case 1002:
+                    case PASTE_MENU_ITEM:
                         // IsPasting is set before the paste handler runs.
                         view.IsPasting = true;
                         pasteItems[0].PerformClick();
                         break;
 
-                    case 1003:
+                    case PASTE_SHORTCUT_MENU_ITEM:
                         view.IsPasting = true;
                         pasteItems[1].PerformClick();
                         break;
 
-                    case 1004:
+                    case UNDO_MENU_ITEM:
                         undoItem.PerformClick();
                         break;
 
-                    case 1005:
+                    case REDO_MENU_ITEM:
                         redoItem.PerformClick();
                         break;
 
-                    case 2001:
+                    case CREATE_NEW_PARTITION_MENU_ITEM:
                         GroupViewModel.CreateNewDesktopShellView(group);
                         break;
 
-                    case 2002:
+                    case CREATE_NEW_FOLDER_MENU_ITEM:
                         GroupViewModel.CreateNewMapShellView(group, null);
                         break;
 
-                    case 2003:
+                    case DISSOLVE_CURRENT_PARTITION_MENU_ITEM:
                         group.DeleteCurrentShellView();
                         break;
 
-                    case 2004:
+                    case DISSOLVE_ALL_PARTITION_MENU_ITEM:
                         group.DeleteAllShellViews();
                         break;
 
-                    case 2005:
+                    case IS_DOUBLECLICK_HIDE_ICON_MENU_ITEM:
                         App.Config.DoubleClickHideIcons = !App.Config.DoubleClickHideIcons;
                         break;
 
-                    case 2006:
+                    case IS_SHOW_LINK_ICON_MENU_ITEM:
                         App.Config.LinkIconVisible = !App.Config.LinkIconVisible;
                         break;
 
-                    case 2007:
+                    case IS_SHOW_EXTCLASS_MENU_ITEM:
                         showExtensionItem?.PerformClick();
                         break;
 
-                    case 2008:
+                    case ARRANGE_MENU_ITEM:
                         DesktopShellViewModel.OneKeyArrange(false);
                         break;
 
-                    case 2009:
+                    case DISABLE_ARRANGE_MENU_ITEM:
                         Program.CurrentApp.HideMainView();
                         App.Config.AutoUseArrangeOnStart = false;
                         MainViewModel.Instance.Arrange.ClearSkinSelection();
                         break;
 
-                    case 2010:
+                    case ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM:
                         liveDesktopViews.ForEach(x => x.Play());
                         break;
 
-                    case 2011:
+                    case DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM:
                         liveDesktopViews.ForEach(x => x.Pause(true));
                         break;
 
-                    case 2012:
+                    case DISABLE_WALLPAPER_MENU_ITEM:
                         Program.CurrentApp.HideLiveDesktopView();
                         App.Config.AutoSetWallpaperOnStart = false;
                         ConfigBackup.Instance.WhethErenableWallpaper = App.Config.AutoSetWallpaperOnStart;
                         break;
 
-                    case 2013:
+                    case ENABLE_WALLPAPER_MENU_ITEM:
                         Program.CurrentApp.ShowLiveDesktopView(true);
                         break;
 
-                    case 2014:
+                    case EXIT_SOFTWARE_MENU_ITEM:
                         Program.CurrentApp.ExitApplication();
                         break;
 
-                    case 3001:
+                    case LARGE_ICON_MENU_ITEM:
                         view.IconSize = 100;
                         break;
 
-                    case 3002:
+                    case MEDIUM_ICON_MENU_ITEM:
                         view.IconSize = 48;
                         break;
 
-                    case 3003:
+                    case SMALL_ICON_MENU_ITEM:
                         view.IconSize = 32;
                         break;
 
-                    case 3004:
+                    case LIST_MENU_ITEM:
                         view.IconSize = 16;
                         break;
 
-                    case 3005:
+                    case SHOW_DESKTOP_ICON_MENU_ITEM:
                         if (MainViewModel.Instance.IconsVisible) MainViewModel.Instance.HideIcons();
                         else MainViewModel.Instance.ShowIcons();
                         break;
 
-                    case 4001:
+                    case SORT_BY_NAME_MENU_ITEM:
                         view.SortMode = SortMode.DisplayName;
                         break;
 
-                    case 4002:
+                    case SORT_BY_SIZE_MENU_ITEM:
                         view.SortMode = SortMode.FileSize;
                         break;
 
-                    case 4003:
+                    case SORT_BY_TYPE_MENU_ITEM:
                         view.SortMode = SortMode.FileType;
                         break;
 
-                    case 4004:
+                    case SORT_BY_TIME_MENU_ITEM:
                         view.SortMode = SortMode.ModifiedTime;
                         break;
 
-                    case 4005:
+                    case SORT_INCREMENT_MENU_ITEM:
                         view.ReverseSort = false;
                         break;
 
-                    case 4006:
+                    case SORT_DECREASING_MENU_ITEM:
                         view.ReverseSort = true;
                         break;
 
-                    case 4007:
+                    case IS_AUTOSORT_MENU_ITEM:
                         view.AutoSort = !view.AutoSort;
                         break;
 
@@ -1031,10 +1031,10 @@ public static class ShellContextMenu
 
                 // Choosing the current sort key again flips the direction. For example, picking
                 // Name while sorted by name toggles ReverseSort.
-                if (radioIndex is >= 4001 and <= 4004 && defaultSortMode == view.SortMode)
+                if (radioIndex is >= SORT_BY_NAME_MENU_ITEM and <= SORT_BY_TIME_MENU_ITEM && defaultSortMode == view.SortMode)
                     view.ReverseSort = !view.ReverseSort;
 
-                if (radioIndex is >= 2001 and <= 2009)
+                if (radioIndex is >= CREATE_NEW_PARTITION_MENU_ITEM and <= DISABLE_ARRANGE_MENU_ITEM)
                 {
                     // With BYCOMMAND, the text is also found inside the tool's submenu, which is
                     // where ids 2001–2009 live.
@@ -1091,11 +1091,11 @@ public static class ShellContextMenu
     private const uint IS_SHOW_LINK_ICON_MENU_ITEM = 2006;
     private const uint IS_SHOW_EXTCLASS_MENU_ITEM = 2007;
     private const uint ARRANGE_MENU_ITEM = 2008;
-    private const uint UNEABLE_ARRANGE_MENU_ITEM = 2009;
+    private const uint DISABLE_ARRANGE_MENU_ITEM = 2009;
     private const uint ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM = 2010;
     private const uint DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM = 2011;
-    private const uint UNEABLE_WALLPAPER_MENU_ITEM = 2012;
-    private const uint EABLE_WALLPAPER_MENU_ITEM = 2013;
+    private const uint DISABLE_WALLPAPER_MENU_ITEM = 2012;
+    private const uint ENABLE_WALLPAPER_MENU_ITEM = 2013;
     private const uint EXIT_SOFTWARE_MENU_ITEM = 2014;
 
     private const uint LARGE_ICON_MENU_ITEM = 3001;
@@ -1152,11 +1152,11 @@ public static class ShellContextMenu
             IS_SHOW_LINK_ICON_MENU_ITEM => "toggle_link_icon_visible",
             IS_SHOW_EXTCLASS_MENU_ITEM => "toggle_show_extension",
             ARRANGE_MENU_ITEM => "one_click_arrange",
-            UNEABLE_ARRANGE_MENU_ITEM => "disable_desktop_arrange",
+            DISABLE_ARRANGE_MENU_ITEM => "disable_desktop_arrange",
             ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM => "play_dynamic_wallpaper",
             DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM => "pause_dynamic_wallpaper",
-            UNEABLE_WALLPAPER_MENU_ITEM => "disable_wallpaper",
-            EABLE_WALLPAPER_MENU_ITEM => "enable_wallpaper",
+            DISABLE_WALLPAPER_MENU_ITEM => "disable_wallpaper",
+            ENABLE_WALLPAPER_MENU_ITEM => "enable_wallpaper",
             EXIT_SOFTWARE_MENU_ITEM => "exit_app",
             LARGE_ICON_MENU_ITEM => "view_large_icons",
             MEDIUM_ICON_MENU_ITEM => "view_medium_icons",
@@ -1196,11 +1196,11 @@ public static class ShellContextMenu
             IS_SHOW_LINK_ICON_MENU_ITEM => GetLanguageText("DisplaySmallArrow", "显示小箭头"),
             IS_SHOW_EXTCLASS_MENU_ITEM => GetLanguageText("ShowExtension", "显示扩展名"),
             ARRANGE_MENU_ITEM => GetLanguageText("OneClick", "一键整理"),
-            UNEABLE_ARRANGE_MENU_ITEM => GetLanguageText("StopDesktop", "停用桌面整理"),
+            DISABLE_ARRANGE_MENU_ITEM => GetLanguageText("StopDesktop", "停用桌面整理"),
             ENABLE_DYNAMIC_WALLPAPER_MENU_ITEM => GetLanguageText("PlayDynamicWallpaper", "播放动态壁纸"),
             DISABLE_DYNAMIC_WALLPAPER_MENU_ITEM => GetLanguageText("StopDynamicWallpaper", "暂停动态壁纸"),
-            UNEABLE_WALLPAPER_MENU_ITEM => GetLanguageText("DeactivateWallpaper", "停用壁纸"),
-            EABLE_WALLPAPER_MENU_ITEM => GetLanguageText("EnableWallpaper", "启用壁纸"),
+            DISABLE_WALLPAPER_MENU_ITEM => GetLanguageText("DeactivateWallpaper", "停用壁纸"),
+            ENABLE_WALLPAPER_MENU_ITEM => GetLanguageText("EnableWallpaper", "启用壁纸"),
             EXIT_SOFTWARE_MENU_ITEM => GetLanguageText("ExitDesktop", "退出桌面"),
             LARGE_ICON_MENU_ITEM => GetLanguageText("BigIcon", "大图标"),
             MEDIUM_ICON_MENU_ITEM => GetLanguageText("MediumIcon", "中等图标"),
