@@ -134,7 +134,7 @@ namespace SuperDesktop.ViewModels
             CloseCommand = new RelayCommand(Close, false);
             LoginOutCommand = new RelayCommand(OutLogin, false);
             RefreshCommand = new RelayCommand(Refresh, false);
-            OpenVipCommand = new RelayCommand(Libera, false);
+            OpenVipCommand = new RelayCommand(OpenVip, false);
             LoadedCommand = new RelayCommand(Loade, false);
 
         }
@@ -165,7 +165,7 @@ namespace SuperDesktop.ViewModels
             await AppManager.Current.Account.UpdateUserAsync();
         }
 
-        private async void Libera()
+        private async void OpenVip()
         {
             // The panel closes before the membership page opens with the default entry.
             this.Close();
