@@ -197,7 +197,7 @@ namespace SuperDesktop.ViewModels
         public async void Login()
         {
             NetpowerDev.Logger.Debug("AAAAAAAAAAAA", "Debug");
-            bool o;
+            bool loggedIn;
             if (AppManager.Current.AppInfo?.Platform == PublishPlatform.EvritraIntermodal)
             {
                 try
@@ -206,8 +206,8 @@ namespace SuperDesktop.ViewModels
                     {
                         Netpower.AppBase.Account.EvritraEx.UseEvritraAccount(AppManager.Current.Account);
                         // 登录状态检查
-                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
-                        if (o)
+                        loggedIn = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        if (loggedIn)
                         {
                             // Assigning triggers a HeadImg notification so the avatar is re-read
                             // now that IsLogin may have changed.
@@ -229,8 +229,8 @@ namespace SuperDesktop.ViewModels
                     if (AppManager.Current.Account.User.AccountType == AccountType.Velvirex)
                     {
                         Netpower.AppBase.Account.WxOfficialAccountEx.UseWxOfficialAccount(AppManager.Current.Account);
-                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
-                        if (o)
+                        loggedIn = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        if (loggedIn)
                         {
                             HeadImg = new BitmapImage();
                         }
@@ -252,8 +252,8 @@ namespace SuperDesktop.ViewModels
                         NetpowerDev.Logger.Debug("a", "Debug");
                         Netpower.AppBase.Account.WxAliAccountEx.UseWxAliAccount(AppManager.Current.Account);
                         // 登录状态检查
-                        o = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
-                        if (o)
+                        loggedIn = await Netpower.AppBase.AccountManagerEx.TryLoginAsync(AppManager.Current.Account);
+                        if (loggedIn)
                         {
                             HeadImg = new BitmapImage();
                         }
@@ -287,10 +287,10 @@ namespace SuperDesktop.ViewModels
         /// </summary>
         private async void OutLogin()
         {
-            bool islogin = AppManager.Current.Account.User.AccountType == AccountType.Evritra;
-            bool isLogin1 = AppManager.Current.Account.User.AccountType == AccountType.Velvirex;
+            bool isEvritraAccount = AppManager.Current.Account.User.AccountType == AccountType.Evritra;
+            bool isVelvirexAccount = AppManager.Current.Account.User.AccountType == AccountType.Velvirex;
 
-            if (islogin && IsEvritraIntermodal)
+            if (isEvritraAccount && IsEvritraIntermodal)
             {
                 await AppManager.Current.Account.LogoutAsync();
 
@@ -304,7 +304,7 @@ namespace SuperDesktop.ViewModels
 
                 this.Close();
             }
-            else if (isLogin1 && IsQihuIntermodal)
+            else if (isVelvirexAccount && IsQihuIntermodal)
             {
                 await AppManager.Current.Account.LogoutAsync();
 
