@@ -452,10 +452,10 @@ namespace SuperDesktop.ViewModels
                             var firstSixItems = models.Take(6).ToList();
                             var last7Days = DateTime.Now.AddDays(-7);
                             // Except removes the first six, so an item is never listed twice.
-                            var next8Items = models.Except(firstSixItems).Where(x => x.CreateTime >= last7Days).ToList();
-                            var remainingItems = models.Except(firstSixItems).Except(next8Items).ToList();
+                            var recentItems = models.Except(firstSixItems).Where(x => x.CreateTime >= last7Days).ToList();
+                            var remainingItems = models.Except(firstSixItems).Except(recentItems).ToList();
 
-                            var result = firstSixItems.Concat(next8Items).Concat(remainingItems).ToList();
+                            var result = firstSixItems.Concat(recentItems).Concat(remainingItems).ToList();
                             return result;
                         }
 
