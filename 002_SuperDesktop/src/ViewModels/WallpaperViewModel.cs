@@ -441,9 +441,9 @@ namespace SuperDesktop.ViewModels
                 switch (sortType)
                 {
                     case WallpaperSortType.Comprehensive:
-                        var counts = models.Select(x => x.CreateTime >= DateTime.Now.AddDays(-7));
-                        var m = counts.Count();
-                        if (m > 0)
+                        var recentFlags = models.Select(x => x.CreateTime >= DateTime.Now.AddDays(-7));
+                        var flagCount = recentFlags.Count();
+                        if (flagCount > 0)
                         {
                             models = HotSortByPlatform(models);
                             // Comprehensive order is the 6 hottest items, then the remaining items
