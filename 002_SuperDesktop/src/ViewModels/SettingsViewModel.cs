@@ -595,34 +595,34 @@ namespace SuperDesktop.ViewModels
         {
             // Modifier keys pressed alone are ignored; a hotkey is only recorded once a
             // non-modifier key arrives together with the modifiers held at that moment.
-            bool keyBoolea = e.Key.ToString().Contains("Alt") || e.Key.ToString().Contains("Shift") || e.Key.ToString().Contains("Ctrl") || e.Key.ToString().Contains("Win");
-            if (keyBoolea)
+            bool isModifierKey = e.Key.ToString().Contains("Alt") || e.Key.ToString().Contains("Shift") || e.Key.ToString().Contains("Ctrl") || e.Key.ToString().Contains("Win");
+            if (isModifierKey)
             {
                 Console.WriteLine(e.Key.ToString());
             }
             else
             {
-                var hotstr = KeyboardHelper.GetModifierText(Keyboard.Modifiers);
-                string hotdesription = String.Empty;
+                var modifierText = KeyboardHelper.GetModifierText(Keyboard.Modifiers);
+                string hotKeyDescription = String.Empty;
                 // With no modifier text the description stays empty, but the key is still
                 // registered and saved.
-                if (hotstr != null)
+                if (modifierText != null)
                 {
                     switch (KeyBoardHotKey)
                     {//根据快捷键的值来设置快捷键的描述
                         case nameof(FileSearchHotKey):
-                            FileSearchHotKey = $"{hotstr}{e.Key}";
+                            FileSearchHotKey = $"{modifierText}{e.Key}";
                             break;
       
                     }
-                    hotdesription= $"{hotstr}{e.Key}";
+                    hotKeyDescription= $"{modifierText}{e.Key}";
 
                 }
-                var serverModel = new HotKeyItem
+                var hotKeyItem = new HotKeyItem
                 {
                     Key = e.Key,
                     Modifiers = Keyboard.Modifiers,
-                    HotKeyDescription = hotdesription,
+                    HotKeyDescription = hotKeyDescription,
                     HotKeyName = KeyBoardHotKey
                 };
                 // An existing entry with the same name is removed and unregistered first, so the
@@ -635,14 +635,14 @@ namespace SuperDesktop.ViewModels
                     App.SystemInfo.HotKeys.Remove(oldHotKey);
                     HotKeyHelper.UnregisterHotKey(oldHotKey);
                 }
-                App.SystemInfo.HotKeys.Add(serverModel);
+                App.SystemInfo.HotKeys.Add(hotKeyItem);
                 // Registration can throw, for example when another program holds the combination;
                 // the hotkey is still saved so the user's choice persists.
                 try
                 {
-                    HotKeyHelper.RegisterHotKey(serverModel);
+                    HotKeyHelper.RegisterHotKey(hotKeyItem);
                     //移除快捷键冲突标记
-                    App.ConflictingHotkeys.Remove(serverModel.HotKeyName);
+                    App.ConflictingHotkeys.Remove(hotKeyItem.HotKeyName);
                 }
                 catch (Exception)
                 {
