@@ -37,9 +37,9 @@ namespace SuperDesktop.Views
                 {
                     var item = DataContext;
 
-                    if (item is HomeViewModel czViewModel)
+                    if (item is HomeViewModel homeViewModel)
                     {
-                        czViewModel.OsTipViewModel.Visibility=Visibility.Visible;    
+                        homeViewModel.OsTipViewModel.Visibility=Visibility.Visible;    
                     }
                 }
 
