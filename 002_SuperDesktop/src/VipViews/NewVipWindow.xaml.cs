@@ -61,8 +61,8 @@ namespace SuperDesktop.VipViews
         protected override void OnClosed(EventArgs e)
         {
             // Disposes the DataContext, if it is disposable, before the base close handling.
-            IDisposable It = this.DataContext as IDisposable;
-            It?.Dispose();
+            IDisposable disposable = this.DataContext as IDisposable;
+            disposable?.Dispose();
             base.OnClosed(e);
         }
     }
