@@ -50,34 +50,34 @@ namespace SuperDesktop.Views
             this.Foreground = Brushes.Black;
             // The order of these five bindings must match the indices the converter reads: Url,
             // width, height, foreground, level.
-            MultiBinding u = new MultiBinding()
+            MultiBinding sourceBinding = new MultiBinding()
             {
                 Converter = new QRCodeImageConverter(),
             };
-            u.Bindings.Add(new Binding("Url")
+            sourceBinding.Bindings.Add(new Binding("Url")
             {
                 Source = this,
             });
-            u.Bindings.Add(new Binding("ActualWidth")
+            sourceBinding.Bindings.Add(new Binding("ActualWidth")
             {
                 Source = this,
             });
-            u.Bindings.Add(new Binding("ActualHeight")
+            sourceBinding.Bindings.Add(new Binding("ActualHeight")
             {
                 Source = this,
             });
-            u.Bindings.Add(new Binding("Foreground")
+            sourceBinding.Bindings.Add(new Binding("Foreground")
             {
                 Source = this,
             });
-            u.Bindings.Add(new Binding("ECCLevel")
+            sourceBinding.Bindings.Add(new Binding("ECCLevel")
             {
                 Source = this,
             });
 
-            Image i = new Image();
-            i.SetBinding(Image.SourceProperty, u);
-            this.Content = i;
+            Image image = new Image();
+            image.SetBinding(Image.SourceProperty, sourceBinding);
+            this.Content = image;
         }
 
         private sealed class QRCodeImageConverter
