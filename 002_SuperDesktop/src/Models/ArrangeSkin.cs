@@ -729,8 +729,8 @@ namespace SuperDesktop.Models
         public static async Task EnsureSkinHaveDll()
         {
             if (App.Config.ArrangeSkin == null) return;
-            var o = App.Config.ArrangeSkin.Key;
-            var appliedskin = FunkySkins.FirstOrDefault(x => x.key == o);
+            var appliedKey = App.Config.ArrangeSkin.Key;
+            var appliedskin = FunkySkins.FirstOrDefault(x => x.key == appliedKey);
             if (appliedskin != null && appliedskin.Groups.Count == 0)
             {
                 await appliedskin.CheckSkinSettings();
