@@ -481,16 +481,16 @@ namespace SuperDesktop.CustomControl
                 var wallpaper = Wallpapers.ElementAtOrDefault(SelectedWallpaperIndex);
                 SetSelectedWallpaper(wallpaper);
 
-                var tovisbitmap = wallpaper?.Preview;
+                var incomingPreview = wallpaper?.Preview;
                 // With no preview the slide animation still runs but the images are not swapped.
-                if (tovisbitmap == null)
+                if (incomingPreview == null)
                 {
                     isWallpaperSwiping = false;
                     return;
                 }
                 // The outgoing image moves to the background layer so it is visible sliding out.
                 _backgroundImage.Source = _videoImage.Source;
-                _videoImage.Source = tovisbitmap;
+                _videoImage.Source = incomingPreview;
                 isWallpaperSwiping = false;
             }
             catch (Exception)
