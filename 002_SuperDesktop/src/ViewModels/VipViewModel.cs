@@ -101,28 +101,28 @@ namespace SuperDesktop.ViewModels
 
             for (var i = 0; i < fakeVipUserCount; i++)
             {
-                var tmp = new FakeVipUser
+                var fakeVipUser = new FakeVipUser
                 {
                     Name = users[i].Name,
                     Avatar = users[i].Avatar,
                 };
-                FakeVipUsers.Add(tmp);
+                FakeVipUsers.Add(fakeVipUser);
             }
 
             var array = FakeAskInfo.Questions.ToArray();
             for (var i = fakeVipUserCount; i < users.Count - 1; i += 2)
             {
-                var tmp = array[(i - fakeVipUserCount) / 2];
+                var questionAnswer = array[(i - fakeVipUserCount) / 2];
 
-                var tmp2 = new FakeAskInfo
+                var fakeAskInfo = new FakeAskInfo
                 {
                     AskAvatar = users[i].Avatar,
                     AnswerAvatar = users[i + 1].Avatar,
-                    Ask = tmp.Key,
-                    Answer = tmp.Value
+                    Ask = questionAnswer.Key,
+                    Answer = questionAnswer.Value
                 };
 
-                FakeAskInfos.Add(tmp2);
+                FakeAskInfos.Add(fakeAskInfo);
             }
         }
 
