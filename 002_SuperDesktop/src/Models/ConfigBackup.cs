@@ -543,9 +543,9 @@ namespace SuperDesktop.Models
                     // Adding items after assigning the collection does not call the setter, so
                     // these additions are never saved on their own.
                     Instance.TodoItemsBackup = new System.Collections.ObjectModel.ObservableCollection<TodoItem>();
-                    foreach (var tmp in App.Config.TodoItems)
+                    foreach (var todoItem in App.Config.TodoItems)
                     {
-                        Instance.TodoItemsBackup.Add(tmp);
+                        Instance.TodoItemsBackup.Add(todoItem);
                     }
                 }
 
@@ -559,9 +559,9 @@ namespace SuperDesktop.Models
                 if (Instance.NotesBackup == null && App.Config.Notes != null)
                 {
                     Instance.NotesBackup = new System.Collections.ObjectModel.ObservableCollection<NoteViewModel>();
-                    foreach (var tmp in App.Config.Notes)
+                    foreach (var note in App.Config.Notes)
                     {
-                        Instance.NotesBackup.Add(tmp);
+                        Instance.NotesBackup.Add(note);
                     }
                 }
 
