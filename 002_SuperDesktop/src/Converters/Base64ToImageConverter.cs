@@ -18,8 +18,8 @@ namespace SuperDesktop.Converters
         {
             try
             {
-                bool b = (bool)value;
-                if (b)
+                bool showAvatar = (bool)value;
+                if (showAvatar)
                 {
                     switch (AppManager.Current.AppInfo.Platform)
                     {
