@@ -45,8 +45,7 @@ namespace SuperDesktop.Converters
                 }
                 else
                 {
-                    BitmapImage bi1 = ImageHelper.GetBitImageSource("pack://application:,,,/SuperDesktop;component/Images/UserInfo/header.png");
-                    return bi1;
+                    return ImageHelper.GetBitImageSource("pack://application:,,,/SuperDesktop;component/Images/UserInfo/header.png");
                 }
             }
             catch (Exception)
