@@ -127,11 +127,11 @@ namespace SuperDesktop.Helpers
             try
             {
                 string s = path;
-                BitmapImage bitmap1 = new BitmapImage();
-                bitmap1.BeginInit();
-                bitmap1.UriSource = new Uri(s);
-                bitmap1.EndInit();
-                return bitmap1;
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(s);
+                bitmap.EndInit();
+                return bitmap;
             }
             catch (Exception e)
             {
