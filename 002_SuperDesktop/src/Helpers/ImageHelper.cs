@@ -126,10 +126,9 @@ namespace SuperDesktop.Helpers
         {
             try
             {
-                string s = path;
                 BitmapImage bitmap = new BitmapImage();
                 bitmap.BeginInit();
-                bitmap.UriSource = new Uri(s);
+                bitmap.UriSource = new Uri(path);
                 bitmap.EndInit();
                 return bitmap;
             }
@@ -154,8 +153,7 @@ namespace SuperDesktop.Helpers
                 img.BeginInit();
                 img.StreamSource = stream;
                 img.EndInit();
-                ImageSource imageSource = img;
-                return imageSource;
+                return img;
             }
             catch (Exception e)
             {
@@ -188,12 +186,11 @@ namespace SuperDesktop.Helpers
         /// <returns></returns>
         public static ImageSource QRcodeStrToImageSource(string qrcodeStr)
         {
-            string str = qrcodeStr;
             // 生成二维码
             using QRCodeGenerator qrGenerator = new QRCodeGenerator();
 
             //生成二维码数据
-            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(str, QRCodeGenerator.ECCLevel.Q);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrcodeStr, QRCodeGenerator.ECCLevel.Q);
 
             using QRCode qrCode = new QRCode(qrCodeData);
 
