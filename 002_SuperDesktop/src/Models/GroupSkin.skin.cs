@@ -84,8 +84,7 @@ namespace SuperDesktop.Models
             string path = ArrangeSkin.GetSkinPicturesLocalPath(ArrangeSkin.skinDataModel.FirstOrDefault(x => string.Equals(ArrangeKey, x.Key)), SkinEnum.Skin, ArrangeKey, subscript);
             if (!File.Exists(path))
             {
-                var _path = await ArrangeSkin.DownloadSkinsPicturesAsync(ArrangeSkin.skinDataModel.FirstOrDefault(x => string.Equals(ArrangeKey, x.Key)), SkinEnum.Skin, ArrangeKey, subscript);
-                path = _path;
+                path = await ArrangeSkin.DownloadSkinsPicturesAsync(ArrangeSkin.skinDataModel.FirstOrDefault(x => string.Equals(ArrangeKey, x.Key)), SkinEnum.Skin, ArrangeKey, subscript);
                 // Gives up without an image when the download returns no path.
                 if (string.IsNullOrEmpty(path))
                 {
