@@ -35,9 +35,7 @@ namespace SuperDesktop.Views
             {
                 if (App.Config.OsType == OsType.Win7)
                 {
-                    var item = DataContext;
-
-                    if (item is HomeViewModel homeViewModel)
+                    if (DataContext is HomeViewModel homeViewModel)
                     {
                         homeViewModel.OsTipViewModel.Visibility=Visibility.Visible;    
                     }
