@@ -442,7 +442,7 @@ public sealed partial class WallpaperView : UserControl
         searchTip.Visibility = isEmpty ? Visibility.Visible : Visibility.Collapsed;
     }
 
-    private bool IsItemVisible_two(ListBox listView, object item)
+    private bool IsItemVisible(ListBox listView, object item)
     {
         // Items without a realized container count as not visible.
         if (listView.ItemContainerGenerator.ContainerFromItem(item) is not FrameworkElement container)
