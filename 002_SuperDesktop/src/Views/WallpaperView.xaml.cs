@@ -466,7 +466,7 @@ public sealed partial class WallpaperView : UserControl
         double percent = (!(e.ExtentHeight == 0)) ? ((e.VerticalOffset + e.ViewportHeight) / e.ExtentHeight) : 0.0;
 
         // The back-to-top button appears after scrolling more than 400 DIPs.
-        if (e.VerticalOffset > 400 || e.ViewportHeight > 2147483647.0)
+        if (e.VerticalOffset > 400 || e.ViewportHeight > int.MaxValue)
         {
             backTopButton.Visibility = Visibility.Visible;
         }
