@@ -106,9 +106,6 @@ namespace SuperDesktop.ViewModels
 
             Thumb thumb = (Thumb)sender;
 
-            // 最小宽度
-            const double minWidth = MinimumWidth;
-
             const double minHeight = 140.0;
 
             // The thumb's alignment tells which edge is being dragged; a centred thumb changes
@@ -117,7 +114,7 @@ namespace SuperDesktop.ViewModels
             {
                 case HorizontalAlignment.Left:
                     {
-                        var newWidth = Math.Max(minWidth, Width - e.HorizontalChange);  //计算新的窗口宽度
+                        var newWidth = Math.Max(MinimumWidth, Width - e.HorizontalChange);  //计算新的窗口宽度
                         if (newWidth != Width)
                         {
                             // Dragging the left edge moves Left by the width change so the right
@@ -130,7 +127,7 @@ namespace SuperDesktop.ViewModels
                     }
                 case HorizontalAlignment.Right:
                     {
-                        Width = Math.Max(minWidth, Width + e.HorizontalChange); //计算新的窗口宽度
+                        Width = Math.Max(MinimumWidth, Width + e.HorizontalChange); //计算新的窗口宽度
                         break;
                     }
             }
