@@ -171,6 +171,7 @@ namespace SuperDesktop.Views
             if (e.ClickCount == 2 && sender is TextBlock textBlock && textBlock.DataContext is TodoItem item)
             {
                 item.IsEditing = true;
+                // Only double clicks are marked handled; single clicks pass on.
                 e.Handled = true;
                 // The short delay lets the editing TextBox be created before it is looked up; if
                 // it is not there yet, no focus is set.
@@ -188,8 +189,6 @@ namespace SuperDesktop.Views
                         textBox.CaretIndex = textBox.Text.Length;
                     }
                 }
-                // Only double clicks are marked handled; single clicks pass on.
-                e.Handled = true;
             }
 
         }
