@@ -144,7 +144,7 @@ public sealed partial class WebLoginView
         int width = (int)(host.ActualWidth * transform.M11);
         int height = (int)(host.ActualHeight * transform.M22);
         nint hRgn = Gdi32.CreateRoundRectRgn(0, 0, width, height, cornerRadius, cornerRadius);
-        if (Convert.ToInt32(User32.SetWindowRgn(host.Handle, hRgn, true)) == 0)
+        if (User32.SetWindowRgn(host.Handle, hRgn, true) == 0)
             Gdi32.DeleteObject(hRgn);
     }
 }
