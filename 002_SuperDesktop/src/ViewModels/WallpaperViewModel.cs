@@ -441,9 +441,9 @@ namespace SuperDesktop.ViewModels
                 switch (sortType)
                 {
                     case WallpaperSortType.Comprehensive:
-                        var counts = models.Select(x => x.CreateTime >= DateTime.Now.AddDays(-7));
-                        var m = counts.Count();
-                        if (m > 0)
+                        var recentFlags = models.Select(x => x.CreateTime >= DateTime.Now.AddDays(-7));
+                        var flagCount = recentFlags.Count();
+                        if (flagCount > 0)
                         {
                             models = HotSortByPlatform(models);
                             // Comprehensive order is the 6 hottest items, then the remaining items
@@ -452,10 +452,10 @@ namespace SuperDesktop.ViewModels
                             var firstSixItems = models.Take(6).ToList();
                             var last7Days = DateTime.Now.AddDays(-7);
                             // Except removes the first six, so an item is never listed twice.
-                            var next8Items = models.Except(firstSixItems).Where(x => x.CreateTime >= last7Days).ToList();
-                            var remainingItems = models.Except(firstSixItems).Except(next8Items).ToList();
+                            var recentItems = models.Except(firstSixItems).Where(x => x.CreateTime >= last7Days).ToList();
+                            var remainingItems = models.Except(firstSixItems).Except(recentItems).ToList();
 
-                            var result = firstSixItems.Concat(next8Items).Concat(remainingItems).ToList();
+                            var result = firstSixItems.Concat(recentItems).Concat(remainingItems).ToList();
                             return result;
                         }
 

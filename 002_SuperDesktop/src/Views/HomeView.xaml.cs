@@ -35,11 +35,9 @@ namespace SuperDesktop.Views
             {
                 if (App.Config.OsType == OsType.Win7)
                 {
-                    var item = DataContext;
-
-                    if (item is HomeViewModel czViewModel)
+                    if (DataContext is HomeViewModel homeViewModel)
                     {
-                        czViewModel.OsTipViewModel.Visibility=Visibility.Visible;    
+                        homeViewModel.OsTipViewModel.Visibility=Visibility.Visible;    
                     }
                 }
 

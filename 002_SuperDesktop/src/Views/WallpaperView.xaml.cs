@@ -442,7 +442,7 @@ public sealed partial class WallpaperView : UserControl
         searchTip.Visibility = isEmpty ? Visibility.Visible : Visibility.Collapsed;
     }
 
-    private bool IsItemVisible_two(ListBox listView, object item)
+    private bool IsItemVisible(ListBox listView, object item)
     {
         // Items without a realized container count as not visible.
         if (listView.ItemContainerGenerator.ContainerFromItem(item) is not FrameworkElement container)
@@ -466,7 +466,7 @@ public sealed partial class WallpaperView : UserControl
         double percent = (!(e.ExtentHeight == 0)) ? ((e.VerticalOffset + e.ViewportHeight) / e.ExtentHeight) : 0.0;
 
         // The back-to-top button appears after scrolling more than 400 DIPs.
-        if (e.VerticalOffset > 400 || e.ViewportHeight > 2147483647.0)
+        if (e.VerticalOffset > 400 || e.ViewportHeight > int.MaxValue)
         {
             backTopButton.Visibility = Visibility.Visible;
         }
