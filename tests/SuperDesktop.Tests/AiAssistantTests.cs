@@ -17,7 +17,7 @@ namespace SuperDesktop.Tests
         [Fact]
         public void WidgetPromptIsTheTodoOnDesktopPrompt()
         {
-            var source = File.ReadAllLines(Path.Combine(SourceTree.Root, "002_SuperDesktop", "src", "Models", "AiDesktopModels.cs"));
+            var source = File.ReadAllLines(Path.Combine(SourceTree.Root, "SuperDesktop", "src", "Models", "AiDesktopModels.cs"));
             var cases = source
                 .Select(l => (Line: l, Match: Regex.Match(l, @"case AiProactivePromptType\.(\w+):")))
                 .Where(c => c.Match.Success)
@@ -69,7 +69,7 @@ namespace SuperDesktop.Tests
             Assert.Null(ball.Attribute("Visibility"));
             Assert.Null(ball.Attribute("IsHitTestVisible"));
 
-            var path = Path.Combine(SourceTree.Root, "002_SuperDesktop", "src", ((string)ball.Attribute("Source") ?? "").TrimStart('/'));
+            var path = Path.Combine(SourceTree.Root, "SuperDesktop", "src", ((string)ball.Attribute("Source") ?? "").TrimStart('/'));
             Assert.True(File.Exists(path), path);
             var png = File.ReadAllBytes(path);
             Assert.Equal("IHDR", Encoding.ASCII.GetString(png, 12, 4));

@@ -116,7 +116,7 @@ namespace SuperDesktop.Tests
         [Fact]
         public void StartupStartsTheSessionTimerSoAQuickFirstRunStoreExitQualifiesForTheSurvey()
         {
-            var app = File.ReadAllText(Path.Combine(SourceTree.Root, "002_SuperDesktop", "src", "App.xaml.cs"));
+            var app = File.ReadAllText(Path.Combine(SourceTree.Root, "SuperDesktop", "src", "App.xaml.cs"));
             Assert.Single(Regex.Matches(app, @"SurveyExitHelper\.StartSurveySessionTimer\(\);"));
 
             // A first run of the Store build, its data folder (and so its local store) in a temporary folder.

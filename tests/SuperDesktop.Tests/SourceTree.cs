@@ -32,8 +32,8 @@ namespace SuperDesktop.Tests
             return dir;
         }
 
-        /// <summary>A XAML file of 002, by its path under src/.</summary>
-        public static XDocument Xaml(string path) => XDocument.Load(Path.Combine(Root, "002_SuperDesktop", "src", path));
+        /// <summary>A XAML file of SuperDesktop, by its path under src/.</summary>
+        public static XDocument Xaml(string path) => XDocument.Load(Path.Combine(Root, "SuperDesktop", "src", path));
 
         /// <summary>The element named <paramref name="name"/> with x:Name.</summary>
         public static XElement Named(this XDocument xaml, string name) =>
