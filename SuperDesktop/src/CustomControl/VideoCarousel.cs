@@ -218,9 +218,7 @@ namespace SuperDesktop.CustomControl
 
                 // Polls every 100 ms until playback starts, or until the player reports an error
                 // or the end of the media.
-                while (!_videoSourceProvider.MediaPlayer.IsPlaying()
-                    && _videoSourceProvider.MediaPlayer.State != MediaStates.Error
-                    && _videoSourceProvider.MediaPlayer.State != MediaStates.Ended)
+                while (IsStarting(_videoSourceProvider))
                 {
                     await Task.Delay(100);
                 }
@@ -229,6 +227,16 @@ namespace SuperDesktop.CustomControl
             {
                 // ignored
             }
+        }
+
+        /// <summary>
+        /// True while the provider's player exists and has neither started playing nor reported an
+        /// error or the end of the media.
+        /// </summary>
+        private static bool IsStarting(VlcVideoSourceProvider provider)
+        {
+            var player = provider.MediaPlayer;
+            return player != null && !player.IsPlaying() && player.State != MediaStates.Error && player.State != MediaStates.Ended;
         }
 
         private void InitAnimation()
@@ -287,9 +295,7 @@ namespace SuperDesktop.CustomControl
                     {
                         _newVideoSourceProvider.MediaPlayer.SetMedia(new Uri(newPath));
                         _newVideoSourceProvider.MediaPlayer.Play();
-                        while (_newVideoSourceProvider.MediaPlayer != null && !_newVideoSourceProvider.MediaPlayer.IsPlaying()
-                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Error
-                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Ended)
+                        while (IsStarting(_newVideoSourceProvider))
                         {
                             await Task.Delay(100);
                         }
@@ -340,12 +346,7 @@ namespace SuperDesktop.CustomControl
                     }
                     // Waits until both players report playing, or until one that has not started
                     // reports an error or the end of the media.
-                    while (_newVideoSourceProvider.MediaPlayer != null && !_newVideoSourceProvider.MediaPlayer.IsPlaying()
-                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Error
-                            && _newVideoSourceProvider.MediaPlayer.State != MediaStates.Ended
-                        || _videoSourceProvider.MediaPlayer != null && !_videoSourceProvider.MediaPlayer.IsPlaying()
-                            && _videoSourceProvider.MediaPlayer.State != MediaStates.Error
-                            && _videoSourceProvider.MediaPlayer.State != MediaStates.Ended)
+                    while (IsStarting(_newVideoSourceProvider) || IsStarting(_videoSourceProvider))
                     {
                         await Task.Delay(100);
                     }
