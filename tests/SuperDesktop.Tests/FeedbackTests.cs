@@ -14,6 +14,7 @@ using Xunit;
 
 namespace SuperDesktop.Tests
 {
+    [Collection("AppManager")]
     public class FeedbackScreenTests
     {
         [Fact]

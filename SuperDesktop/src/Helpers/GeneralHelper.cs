@@ -65,7 +65,7 @@ namespace SuperDesktop.Helpers
                             if (account.User.AccountType != AccountType.NetpowerDevice)
                             {
                                 account.RegisterNetpowerDeviceAccount();
-                                account.UseWxAliAccount();
+                                account.UseNetpowerDeviceAccount();
                                 account.EnableUsingNetpowerDeviceVipInfo(false);
                             }
 

@@ -156,11 +156,13 @@ namespace SuperDesktop.Models
                         FileInfo fi = new FileInfo(libPath);
                         if (!fi.Exists || obj.Metadata.LastModified>fi.LastWriteTimeUtc)
                         {
-                            using (var fs = new FileStream(libPath, FileMode.Create))
+                            string temporaryPath = libPath + ".download";
+                            using (var fs = new FileStream(temporaryPath, FileMode.Create))
                             {
                                 obj.ResponseStream.CopyTo(fs);
                                 await fs.FlushAsync();
                             }
+                            File.Move(temporaryPath, libPath, true);
                             await Task.Delay(200);
                         }
                     }
@@ -638,6 +640,7 @@ namespace SuperDesktop.Models
                 var info = (string)dic["Key"];
                 var skininfo = FunkySkins.FirstOrDefault(x => x.Key == info.ToString());
                 if (skininfo == null) continue;
+                skininfo.Groups.Clear();
                 skininfo.Wallpaper = new WallpaperInfo
                 {
                     GUID = (string)dic["Wallpaper"],
@@ -665,7 +668,7 @@ namespace SuperDesktop.Models
                             Rect rect = (Rect)dic["Rect" + item];
                             skininfo.Groups.Add(skin, rect);
 
-                            var g = group.FirstOrDefault(x => x.ArrangeName == skin.ArrangeName && x.GroupName == skin.GroupName);
+                            var g = group.FirstOrDefault(x => x.GroupName == skin.GroupName);
                             if (g != null)
                             {
                                 g.Skin= (ControlTemplate)dic[item];
@@ -686,6 +689,7 @@ namespace SuperDesktop.Models
             ResourceDictionary dic = dics.MergedDictionaries[0];
             var info = (string)dic["Key"];
             var skininfo = FunkySkins.FirstOrDefault(x => x.Key == info.ToString());
+            skininfo.Groups.Clear();
             int Subscript = 1;
             var group = GroupSkins.Where(x => x.ArrangeKey == info);
             foreach (string item in dic.Keys)
@@ -705,7 +709,7 @@ namespace SuperDesktop.Models
                     skininfo.Groups.Add(skin, rect);
 
 
-                    var g = group.FirstOrDefault(x => x.ArrangeName == skin.ArrangeName && x.GroupName == skin.GroupName);
+                    var g = group.FirstOrDefault(x => x.GroupName == skin.GroupName);
                     if (g != null)
                     {
                         g.Skin = (ControlTemplate)dic[item];

@@ -30,9 +30,8 @@ namespace SuperDesktop.Models
 
         public string GetTimeStamp()
         {
-            // Seconds since 1970 measured from local time, so the value is shifted by the
-            // machine's UTC offset.
-            return Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // Seconds since 1970 in UTC.
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
 
         public string GetNoncestr()

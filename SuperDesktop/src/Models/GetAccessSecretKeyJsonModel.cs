@@ -74,9 +74,8 @@ namespace SuperDesktop.Models
 
         public string GetTimeStamp()
         {
-            // Local time is treated as if it were UTC, so the result differs from true Unix time
-            // by the UTC offset.
-            return Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // Seconds since 1970 in UTC.
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
     }
 }

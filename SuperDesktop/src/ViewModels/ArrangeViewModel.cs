@@ -522,15 +522,15 @@ namespace SuperDesktop.ViewModels
                             var gvm = new GroupViewModel(rect) { Skin = group.Key };
                             MainViewModel.Instance.Groups.Add(gvm);
 
-                            // Group i gets a box titled after rvms[i]. A skin whose group count
-                            // differs from rvms.Count changes which group becomes the catch-all.
+                            // Group i gets a box titled after rvms[i]. The last group, or the group
+                            // for the last rule, is the catch-all and also takes the rules after i.
                             var view = CreateDefaultRuleView(rvms[i].RuleType);
                             gvm.ShellViews.Add(view);
 
                             //将其他项目归类
-                            if (i == rvms.Count - 1)
+                            if (i == rvms.Count - 1 || i == skin.Groups.Count - 1)
                             {
-                                foreach (var rule in others)
+                                foreach (var rule in others.Concat(rvms.Skip(i)).Distinct())
                                 {
                                     await view.LoadArrangeRuleItemsAsync(rule);
                                     rule.TargetView = view;

@@ -84,8 +84,14 @@ namespace SuperDesktop.ViewModels
         private bool renameInProgress;
         public ShellItemViewModel()
         {
-            ExplorerHelper.FileExtensionVisibleChanged += (sender, e) => LoadDisplayName();
-            ExplorerHelper.ClipboardContentChanged += (sender, e) => UpdateCutState();
+            // The static events hold the item weakly, so a dropped item can be collected and its
+            // finalizer can release the shell item; each handler then unsubscribes itself.
+            var weakSelf = new WeakReference<ShellItemViewModel>(this);
+            EventHandler onExtensionVisibleChanged = null, onClipboardContentChanged = null;
+            onExtensionVisibleChanged = (sender, e) => { if (weakSelf.TryGetTarget(out var item)) item.LoadDisplayName(); else ExplorerHelper.FileExtensionVisibleChanged -= onExtensionVisibleChanged; };
+            onClipboardContentChanged = (sender, e) => { if (weakSelf.TryGetTarget(out var item)) item.UpdateCutState(); else ExplorerHelper.ClipboardContentChanged -= onClipboardContentChanged; };
+            ExplorerHelper.FileExtensionVisibleChanged += onExtensionVisibleChanged;
+            ExplorerHelper.ClipboardContentChanged += onClipboardContentChanged;
         }
         ~ShellItemViewModel()
         {

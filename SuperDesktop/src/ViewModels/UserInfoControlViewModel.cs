@@ -157,12 +157,14 @@ namespace SuperDesktop.ViewModels
 
         }
         /// <summary>
-        /// Refreshes the account's user data but raises no notifications, so computed flags such as
-        /// IsVip change in the view only when something else notifies them.
+        /// Refreshes the account's user data, then raises the computed flags so the view re-reads them.
         /// </summary>
         private async void Refresh()
         {
             await AppManager.Current.Account.UpdateUserAsync();
+            RaisePropertyChanged("HeadImg");
+            RaisePropertyChanged("IsLogin");
+            RaisePropertyChanged("IsVip");
         }
 
         private async void OpenVip()
